@@ -1,0 +1,13 @@
+using System.Drawing;
+
+namespace valneza
+{
+    public class SVGColour
+	{
+		public SVGColour()
+		{
+		}
+		public Color rgb;
+		public string name;
+	}
+}
