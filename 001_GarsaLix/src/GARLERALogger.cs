@@ -55,6 +55,11 @@ namespace GarsaLix
             }
         }
 
+        public static void LogError(string callmethod, Exception e)
+        {
+            LogError(callmethod, e, "");
+        }
+
         public static void LogError(string callmethod, Exception e, string extra)
         {
             StringBuilder s = new StringBuilder(callmethod);
