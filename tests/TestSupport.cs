@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using QuasaVia;
+
+// The tests share static state (the logger's file, the connection pool, open forms): run them one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MapAuthor.Tests
+{
+    // Temporary folders, databases made from the shipped schema file, and the closing of modal boxes.
+    static class TestSupport
+    {
+        public static string RepoRoot
+        {
+            get
+            {
+                string d = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(d, "MapAuthor.sln")))
+                    d = Path.GetDirectoryName(d.TrimEnd(Path.DirectorySeparatorChar));
+                return d;
+            }
+        }
+
+        public static string NewFolder()
+        {
+            string d = Path.Combine(Path.GetTempPath(), "mat" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(d);
+            return d;
+        }
+
+        // A database file made by sqlite3 from 006_MapAuthor/db/mapauthor.sql.
+        public static string CreateDatabase(string file)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("sqlite3", "\"" + file + "\"");
+            psi.UseShellExecute = false;
+            psi.RedirectStandardInput = true;
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardInput.Write(File.ReadAllText(Path.Combine(RepoRoot, "006_MapAuthor", "db", "mapauthor.sql")));
+                p.StandardInput.Close();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new Exception("sqlite3 failed on " + file);
+            }
+            return file;
+        }
+
+        public static string JetString(string file)
+        {
+            return "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=\"" + file + "\";Mode=Share Deny None;";
+        }
+
+        public static DBConnection OpenDatabase()
+        {
+            DBConnection conn = new DBConnection(JetString(CreateDatabase(NewFolder() + "mapauthor.mdb")), "");
+            conn.Connect();
+            return conn;
+        }
+
+        // Runs action while a timer closes every modal window it opens; returns the title of the last one closed.
+        public static string CloseModals(Action action)
+        {
+            string text = null;
+            Timer t = new Timer();
+            t.Interval = 200;
+            t.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal) { text = f.Text; f.Close(); break; }
+            };
+            t.Start();
+            try { action(); }
+            finally { t.Stop(); t.Dispose(); }
+            return text;
+        }
+    }
+}
