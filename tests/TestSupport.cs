@@ -58,21 +58,21 @@ namespace MapAuthor.Tests
             return conn;
         }
 
-        // Runs action while a timer closes every modal window it opens; returns the title of the last one closed.
-        public static string CloseModals(Action action)
+        // Runs action while a timer answers every modal window it opens; returns their titles, one a line.
+        public static string CloseModals(Action action, DialogResult answer = DialogResult.Cancel)
         {
-            string text = null;
+            string titles = "";
             Timer t = new Timer();
             t.Interval = 200;
             t.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms)
-                    if (f.Modal) { text = f.Text; f.Close(); break; }
+                    if (f.Modal) { titles += f.Text + "\n"; f.DialogResult = answer; break; }
             };
             t.Start();
             try { action(); }
             finally { t.Stop(); t.Dispose(); }
-            return text;
+            return titles;
         }
     }
 }

@@ -94,6 +94,7 @@ namespace MapAuthLoader
                         sb.Append(buffer);
                     }
                 } while (byteCounter > 0);
+                response.Close();
 
                 String remoteVersion = sb.ToString();
                 if (remoteVersion.CompareTo(this.readVersion()) != 0)
@@ -119,9 +120,9 @@ namespace MapAuthLoader
                 this.progressBar1.Visible = true;
                 this.Text = "Downloading latest version...";
                 this.Refresh();
-                if (this.downloadFile("mapauthor.exe") && this.downloadFile("valneza.dll") && this.downloadFile("gscontrol.dll") && this.downloadFile("garsalix.dll") && this.downloadFile("quasavia.dll"))
+                if (this.downloadFile("MapAuthor.exe") && this.downloadFile("valneza.dll") && this.downloadFile("gsControl.dll") && this.downloadFile("GarsaLix.dll") && this.downloadFile("QuasaVia.dll"))
                 {
-                    if (this.updateFile("mapauthor.exe") && this.updateFile("valneza.dll") && this.updateFile("garsalix.dll") && this.updateFile("quasavia.dll") && this.updateFile("gscontrol.dll"))
+                    if (this.updateFile("MapAuthor.exe") && this.updateFile("valneza.dll") && this.updateFile("GarsaLix.dll") && this.updateFile("QuasaVia.dll") && this.updateFile("gsControl.dll"))
                     {
                         this.writeLatestVersion();
                         MessageBox.Show("Software successfully updated.", "Success!", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -216,6 +217,7 @@ namespace MapAuthLoader
                     }
                 } while (byteCounter > 0);
                 fs.Close();
+                response.Close();
                 return true;
             }
             catch (Exception e)
