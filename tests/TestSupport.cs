@@ -46,6 +46,26 @@ namespace MapAuthor.Tests
             return file;
         }
 
+        // A copy of tests/data/<name>.shp, .shx and .dbf in a new folder; returns the .shp path.
+        public static string CopyShapefile(string name)
+        {
+            string dir = NewFolder();
+            foreach (string ext in new[] { ".shp", ".shx", ".dbf" })
+                File.Copy(Path.Combine(RepoRoot, "tests", "data", name + ext), dir + name + ext);
+            return dir + name + ".shp";
+        }
+
+        // A shapefile map (view type 1002) of user 1 with one visible layer on shp; returns the map id.
+        public static int AddShapeMap(DBConnection conn, string shp, int theme)
+        {
+            int map = conn.NextID();
+            conn.execSQL("insert into map_view(map_view_id, map_view_name, view_type_id, sys_user_id, coord_type_id, back_theme_id) values("
+                + map + ", 'Test map', 1002, 1, 8002, 1000001)");
+            conn.execSQL("insert into layer(layer_id, map_view_id, layer_type_id, layer_visible, layer_dispord, layer_name, layer_shapefile, default_theme_id, layer_haslabels, layer_labelfield) values("
+                + conn.NextID() + ", " + map + ", 2001, 1, 1, 'Squares', '" + shp + "', " + theme + ", 0, 'NAME')");
+            return map;
+        }
+
         public static string JetString(string file)
         {
             return "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=\"" + file + "\";Mode=Share Deny None;";

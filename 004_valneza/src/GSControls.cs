@@ -249,7 +249,7 @@ namespace valneza
 
             // Only spatial layers have vector features to search.
             if (!(mapView.ActiveLayer.LayerType == AbstractGSBase.GSLayerTypes.ltSpatialTable ||
-                mapView.ActiveLayer.LayerType == AbstractGSBase.GSLayerTypes.ltSpatial))
+                mapView.ActiveLayer.LayerType == AbstractGSBase.GSLayerTypes.ltShapefile))
             {
                 return;
             }

@@ -36,3 +36,8 @@ namespace valneza
 
     }
 }
+
+// abstractAttrTable.cs names this namespace; the viewer classes above live in valneza itself.
+namespace valneza.viewer
+{
+}

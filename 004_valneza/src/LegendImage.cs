@@ -158,7 +158,7 @@ namespace valneza
             Graphic aGraphic = new Graphic(1);
             // Polygon shapefile names sit 5 pixels lower than other names to line up with the
             // filled sample rectangle.
-            if ((mapView.Layers.Items(index).LayerType == AbstractGSBase.GSLayerTypes.ltShapefile) && (mapView.Layers.Items(index).VectorSource.FeatureType() == AbstractGSBase.GSFeatureTypes.ftPolygon))
+            if ((mapView.Layers.Items(index).LayerType == AbstractGSBase.GSLayerTypes.ltShapefile) && (mapView.Layers.Items(index).VectorSource.FeatureType() == (int)Geometry.eGeometryTypes.gtPolygon))
                aGraphic.drawText(theGraphics,majorTextTheme,indent+10,y+2,mapView.Layers.Items(index).LayerName,100);
             else
                aGraphic.drawText(theGraphics,majorTextTheme,indent+10,y-3,mapView.Layers.Items(index).LayerName,100);

@@ -39,6 +39,12 @@ create table rep_field (rep_field_id INT, allow_delete INT, layer_id INT, theme_
   rep_field_minval DOUBLE, rep_field_maxval DOUBLE, rep_field_field TEXT COLLATE NOCASE, rep_field_dispord INT,
   rep_field_themetype INT, rep_field_textvalue TEXT COLLATE NOCASE);
 
+-- The value classes of a layer as valneza's Themes reads them (9003: a value class, not a default style).
+create view ml_theme as select rep_field_id as ml_theme_id, layer_id as view_layer_id, rep_field_dispord as ml_theme_dispord,
+  9003 as theme_type_id, rep_field_minval as ml_theme_min, rep_field_maxval as ml_theme_max, rep_field_label as ml_theme_label,
+  rep_field_textvalue as ml_theme_text, theme_id, rep_field_field as ml_theme_field, rep_field_themetype as ml_theme_method
+  from rep_field;
+
 create table theme (theme_id INT, theme_name TEXT COLLATE NOCASE, theme_type_id INT, theme_linecolour INT, theme_linewidth INT,
   theme_isfilledline INT, theme_linefillwidth INT, theme_linefillcolour INT, theme_lineopacity INT, theme_fillopacity INT,
   theme_fillstyle INT, theme_fillcolour INT, theme_hastextbox INT, theme_textboxcolour INT, theme_texboxwidth INT,
@@ -77,10 +83,11 @@ insert into dimension values (8002, 8000, 'Projected (X / Y)');
 insert into dimension values (11001, 11000, 'No external data');
 insert into dimension values (11002, 11000, 'External DBF file');
 
--- 1000001 is every new map's background; the others are the styles new layers and classes start from.
+-- theme_type_id 9001: a default style. 1000001 is every new map's background; the others are the styles new layers
+-- and classes start from (a label style's text is drawn with its fill).
 insert into theme values (1000001, 'Background', 9001, -16777216, 0, 0, 0, -1, 255, 255, 0, -1, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 4, 0, 0);
-insert into theme values (1000002, 'Red', 9002, -16777216, 1, 0, 0, -1, 255, 255, 0, -2354116, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
-insert into theme values (1000003, 'Green', 9002, -16777216, 1, 0, 0, -1, 255, 255, 0, -7278960, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
-insert into theme values (1000004, 'Blue', 9002, -16777216, 1, 0, 0, -1, 255, 255, 0, -12156236, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
-insert into theme values (1000005, 'Yellow', 9002, -16777216, 1, 0, 0, -1, 255, 255, 0, -256, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
-insert into theme values (1000006, 'Labels', 9002, -16777216, 1, 0, 0, -1, 255, 255, 1, 0, 0, 0, 0, 0, 'Arial', 9, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
+insert into theme values (1000002, 'Red', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -2354116, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
+insert into theme values (1000003, 'Green', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -7278960, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
+insert into theme values (1000004, 'Blue', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -12156236, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
+insert into theme values (1000005, 'Yellow', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -256, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
+insert into theme values (1000006, 'Labels', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -16777216, 0, 0, 0, 0, 'Arial', 9, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);

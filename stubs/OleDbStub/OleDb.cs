@@ -22,6 +22,7 @@ namespace System.Data.OleDb
         const string SqliteType = "Mono.Data.Sqlite.SqliteConnection, Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756";
         string connectionString = "";
         internal DbConnection Inner;
+        readonly List<OleDbDataReader> readers = new List<OleDbDataReader>();
 
         public OleDbConnection() { }
         public OleDbConnection(string connectionString) { ConnectionString = connectionString; }
@@ -48,7 +49,11 @@ namespace System.Data.OleDb
             Inner = CreateEngineConnection(connectionString);
             Inner.Open();
         }
-        public override void Close() { if (Inner != null) Inner.Close(); }
+        public override void Close()
+        {
+            lock (readers) { foreach (var r in readers.ToArray()) r.Close(); readers.Clear(); }
+            if (Inner != null) Inner.Close();
+        }
         public override void ChangeDatabase(string value) { throw new NotSupportedException("ChangeDatabase"); }
         public new OleDbTransaction BeginTransaction() { return BeginTransaction(IsolationLevel.Unspecified); }
         public new OleDbTransaction BeginTransaction(IsolationLevel isolationLevel) { return new OleDbTransaction(this, Open_().BeginTransaction(isolationLevel)); }
@@ -65,6 +70,8 @@ namespace System.Data.OleDb
             if (State != ConnectionState.Open) throw new InvalidOperationException("The connection's current state is closed; it must be open.");
             return Inner;
         }
+
+        internal void Track(OleDbDataReader r, bool add) { lock (readers) { if (add) readers.Add(r); else readers.Remove(r); } }
 
         static DbConnection CreateEngineConnection(string cs)
         {
@@ -114,8 +121,13 @@ namespace System.Data.OleDb
 
         public override int ExecuteNonQuery() { using (DbCommand c = Build()) return c.ExecuteNonQuery(); }
         public override object ExecuteScalar() { using (DbCommand c = Build()) return c.ExecuteScalar(); }
-        // Data adapters read through this: the engine's own reader, which ends the engine's command when it closes.
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return Build().ExecuteReader(behavior & ~CommandBehavior.CloseConnection); }
+        public new OleDbDataReader ExecuteReader(CommandBehavior behavior)
+        {
+            DbCommand c = Build();
+            try { return new OleDbDataReader(connection, c, c.ExecuteReader(behavior & ~CommandBehavior.CloseConnection), behavior); }
+            catch { c.Dispose(); throw; }
+        }
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return ExecuteReader(behavior); }
 
         // The engine's command: text (rewritten for SQLite), transaction and positional parameters.
         DbCommand Build()
@@ -137,8 +149,57 @@ namespace System.Data.OleDb
         }
     }
 
-    // AccessAttrTable declares a field of this type and never uses it; readers are the engine's own.
-    public sealed class OleDbDataReader { OleDbDataReader() { } }
+    public sealed class OleDbDataReader : DbDataReader
+    {
+        readonly OleDbConnection connection;
+        readonly DbCommand command;
+        readonly DbDataReader r;
+        readonly CommandBehavior behavior;
+
+        internal OleDbDataReader(OleDbConnection connection, DbCommand command, DbDataReader reader, CommandBehavior behavior)
+        {
+            this.connection = connection; this.command = command; r = reader; this.behavior = behavior;
+            connection.Track(this, true);
+        }
+        public override void Close()
+        {
+            if (r.IsClosed) return;
+            r.Close(); command.Dispose(); connection.Track(this, false);
+            if ((behavior & CommandBehavior.CloseConnection) != 0) connection.Close();
+        }
+        public override int Depth { get { return r.Depth; } }
+        public override int FieldCount { get { return r.FieldCount; } }
+        public override bool HasRows { get { return r.HasRows; } }
+        public override bool IsClosed { get { return r.IsClosed; } }
+        public override int RecordsAffected { get { return r.RecordsAffected; } }
+        public override object this[int ordinal] { get { return r[ordinal]; } }
+        public override object this[string name] { get { return r[name]; } }
+        public override bool GetBoolean(int i) { return r.GetBoolean(i); }
+        public override byte GetByte(int i) { return r.GetByte(i); }
+        public override long GetBytes(int i, long o, byte[] b, int bo, int n) { return r.GetBytes(i, o, b, bo, n); }
+        public override char GetChar(int i) { return r.GetChar(i); }
+        public override long GetChars(int i, long o, char[] b, int bo, int n) { return r.GetChars(i, o, b, bo, n); }
+        public override string GetDataTypeName(int i) { return r.GetDataTypeName(i); }
+        public override DateTime GetDateTime(int i) { return r.GetDateTime(i); }
+        public override decimal GetDecimal(int i) { return r.GetDecimal(i); }
+        public override double GetDouble(int i) { return r.GetDouble(i); }
+        public override IEnumerator GetEnumerator() { return new DbEnumerator(this, (behavior & CommandBehavior.CloseConnection) != 0); }
+        public override Type GetFieldType(int i) { return r.GetFieldType(i); }
+        public override float GetFloat(int i) { return r.GetFloat(i); }
+        public override Guid GetGuid(int i) { return r.GetGuid(i); }
+        public override short GetInt16(int i) { return r.GetInt16(i); }
+        public override int GetInt32(int i) { return r.GetInt32(i); }
+        public override long GetInt64(int i) { return r.GetInt64(i); }
+        public override string GetName(int i) { return r.GetName(i); }
+        public override int GetOrdinal(string name) { return r.GetOrdinal(name); }
+        public override DataTable GetSchemaTable() { return r.GetSchemaTable(); }
+        public override string GetString(int i) { return r.GetString(i); }
+        public override object GetValue(int i) { return r.GetValue(i); }
+        public override int GetValues(object[] values) { return r.GetValues(values); }
+        public override bool IsDBNull(int i) { return r.IsDBNull(i); }
+        public override bool NextResult() { return r.NextResult(); }
+        public override bool Read() { return r.Read(); }
+    }
 
     public sealed class OleDbDataAdapter : DbDataAdapter
     {
