@@ -93,6 +93,14 @@ namespace MapAuthor.Tests
             Assert.Equal(2, text.Split(new[] { "<Placemark>" }, System.StringSplitOptions.None).Length - 1);
             Assert.Equal(2, text.Split(new[] { "<Polygon>" }, System.StringSplitOptions.None).Length - 1);
             Assert.Contains("<Style id=\"theme1000002\">", text);
+            // KML wants lon,lat and aabbggrr colours; a point has its coordinates too
+            Assert.Contains("\n20,0\n", text);
+            Assert.Contains("<color>ff3c14dc</color>", text);
+            ShapeVectorSource towns = new ShapeVectorSource();
+            towns.OpenFile(TestSupport.CopyShapefile("towns"));
+            KMLProducer points = new KMLProducer();
+            points.writeFeature(towns.getFeature(0, true), new Theme());
+            Assert.Contains("<Point>\n<coordinates>\n18.42,-33.92\n</coordinates>\n</Point>", points.KMLString);
         }
     }
 }

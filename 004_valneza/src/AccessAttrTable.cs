@@ -49,6 +49,11 @@ namespace valneza
 					s.Append(GSConfig.nextID());
 					OleDbAdapter.Fill(dataSet, s.ToString());
 					dataTable = dataSet.Tables[0];
+					fieldDefs.Clear();
+					for (int i = 0; i < dataTable.Columns.Count; i++)
+					{
+						fieldDefs.Add(Fields(i));
+					}
 
 					OleDbCommand oleDbCommand = new OleDbCommand();
 					oleDbCommand.Connection  = OleDbConn;   
@@ -85,7 +90,7 @@ namespace valneza
 
 		public override string getFieldValue(int field)
 		{
-			return "";
+			return Convert.ToString(dataTable.Rows[this.currentRecord][field]);
 		}
 
 		public override string getFieldValue(string field)

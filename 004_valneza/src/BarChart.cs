@@ -38,7 +38,7 @@ namespace valneza
 				double lheight = (double)ChartRectangle.Height * 0.80;
 				
 				DrawLegend(g);
-				for(int i=0; i < fieldCount; i++)
+				for(int i=0; i < Fields.Count; i++)
 				{
 					if(Fields.Items(i).Selected && !(Fields.Items(i).GroupField))
 					{

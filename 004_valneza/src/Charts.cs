@@ -198,7 +198,7 @@ namespace valneza
                 if((chartTotal==0)||(chartRectangle.Width<10)||(chartRectangle.Height<10)) return false;
                 DrawLegend(g);
                 double lastFieldValue=0;
-                for(int i=0;i<fieldCount;i++)
+                for(int i=0;i<Fields.Count;i++)
                 {
                     if((Fields.Items(i).Selected)&&(!Fields.Items(i).GroupField))
                     {
@@ -232,7 +232,7 @@ namespace valneza
             double lastFieldValue=0;
             if(showLabels)
             {
-                for(int i=0;i<fieldCount;i++)
+                for(int i=0;i<Fields.Count;i++)
                 {
                     if((Fields.Items(i).Selected)&&(!Fields.Items(i).GroupField))
                     {

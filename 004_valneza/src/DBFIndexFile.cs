@@ -129,10 +129,14 @@ namespace valneza
                         return up + 1;
                     return up;
                 }
-                // Adjacent bounds end the search at the lower position.
+                // Adjacent bounds: the value goes before the first of them whose key sorts after it.
                 if (lw + 1 == up)
                 {
-                    return lw;
+                    if (lwRec.Compare(value) > 0)
+                        return lw;
+                    if (upRec.Compare(value) > 0)
+                        return up;
+                    return up + 1;
                 }
                 if (currec.Compare(value) > 0)
                     up = current;
@@ -203,7 +207,8 @@ namespace valneza
 
                 while (true)
                 {
-                    rec.Read(indexReader, currec);
+                    if (!rec.Read(indexReader, currec))
+                        return -1;
 
                     if (rec.Position == position)
                         return currec;
@@ -224,7 +229,8 @@ namespace valneza
 
         /// <summary>
         /// The count is raised on disk before the record is written, and the new record always goes
-        /// into the last slot.
+        /// into the last slot. Records at or after its position move up one, and its neighbours are
+        /// linked to it.
         /// </summary>
         public bool addIndexRecord(int rn, string value)
         {
@@ -246,22 +252,24 @@ namespace valneza
 
                 rec.setValue(value);
                 rec.Position = insertRec;
+                rec.previousRecord = this.getRecNo(insertRec - 1);
+                rec.nextRecord = this.getRecNo(insertRec);
 
-                if (insertRec == 1)
+                DBFIndexRecord other = new DBFIndexRecord(keySize);
+                for (int i = 1; i < recordcount; i++)
                 {
-                    rec.previousRecord = -1;
-                }
-                else if (insertRec == recordcount)
-                {
-                    rec.nextRecord = -1;
-                }
-                else
-                {
-                    rec.previousRecord = this.getRecNo(insertRec - 1);
-                    rec.nextRecord = this.getRecNo(insertRec + 1);
+                    other.Read(indexReader, i);
+                    if (other.Position >= insertRec)
+                        other.Position++;
+                    if (i == rec.previousRecord)
+                        other.nextRecord = recordcount;
+                    if (i == rec.nextRecord)
+                        other.previousRecord = recordcount;
+                    other.Write(indexWriter, i);
                 }
 
                 rec.Write(indexWriter, recordcount);
+                indexWriter.Flush();
 
                 return true;
             }

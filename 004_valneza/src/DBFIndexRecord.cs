@@ -6,7 +6,6 @@ namespace valneza
 {
     /// <summary>
     /// One index record on disk: position, next and previous as 4-byte ints, then the key chars.
-    /// The 8 in recordSize covers only two of those three ints.
     /// </summary>
     public class DBFIndexRecord
     {
@@ -19,7 +18,7 @@ namespace valneza
 
         public DBFIndexRecord(int size)
         {
-            recordSize = 8 + size;
+            recordSize = 12 + size;
             indexValue = new char[size];
         }
 
@@ -41,7 +40,7 @@ namespace valneza
                 Position = br.ReadInt32();
                 nextRecord = br.ReadInt32();
                 previousRecord = br.ReadInt32();
-                indexValue = br.ReadChars(recordSize - 8);
+                indexValue = br.ReadChars(recordSize - 12);
                 return true;
             }
             catch (Exception)

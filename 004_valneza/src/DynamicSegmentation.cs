@@ -153,12 +153,12 @@ namespace valneza
 		{
 			StringBuilder sb = new StringBuilder("select * from ");
 			sb.Append( "\"" + Path.GetFileName(segmentDBFFile) + "\"" );
-			sb.Append(" where road=?");
+			sb.Append(" where " + segmentLinkField + "=?");
 
 			this.odbcAdapter = new OdbcDataAdapter();
 			this.odbcAdapter.SelectCommand = new OdbcCommand(sb.ToString(), odbcConn);
-			// The lookup value is the road field with "+" appended.
-			this.odbcAdapter.SelectCommand.Parameters.AddWithValue("road", sourceDBF.getFieldValue("road") + "+");
+			// The lookup value is the source link field with "+" appended.
+			this.odbcAdapter.SelectCommand.Parameters.AddWithValue("road", sourceDBF.getFieldValue(sourceLinkField) + "+");
 			dataSet = new DataSet();
 			this.odbcAdapter.Fill(dataSet);
 			segmentTable = dataSet.Tables[0];
@@ -175,10 +175,10 @@ namespace valneza
 			// it resets to row 0 for the next search.
 			for (int i = curRow; i < segmentTable.Rows.Count; i++)
 			{
-				// Chainage here is in metres while chfrom and chto are in kilometres, hence the
-				// division by 1000.
-				if (Convert.ToDouble(segmentTable.Rows[i]["chfrom"]) <= ch/1000.0 &&
-					Convert.ToDouble(segmentTable.Rows[i]["chto"]) >= ch/1000.0)
+				// Chainage here is in metres while the from and to chainage fields are in
+				// kilometres, hence the division by 1000.
+				if (Convert.ToDouble(segmentTable.Rows[i][fromChainageField]) <= ch/1000.0 &&
+					Convert.ToDouble(segmentTable.Rows[i][toChainageField]) >= ch/1000.0)
 				{
 					curRow = i;
 					return i;
@@ -196,14 +196,14 @@ namespace valneza
 			{
 				StringBuilder sb = new StringBuilder();
 				sb.Append("\"");
-				sb.Append(segmentTable.Rows[r]["road"]);
+				sb.Append(segmentTable.Rows[r][segmentLinkField]);
 				sb.Append("\",");
 				// FROMKM and TOKM span 10 m, e.g. ch 1230 writes 1.23 and 1.24.
 				sb.Append(ch/1000.0);
 				sb.Append(",");
 				sb.Append((ch+10.0)/1000.0);
 				sb.Append(",");
-				sb.Append(segmentTable.Rows[r]["AveRough"]);
+				sb.Append(segmentTable.Rows[r][attributeField]);
 	
 				midWriter.WriteLine(sb.ToString());
 				return true;

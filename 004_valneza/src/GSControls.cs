@@ -58,6 +58,7 @@ namespace valneza
 		/// </summary>
 		private static UserControl theControl;
 		private UserGraphic  userGraphic;
+		private UserGraphics userGraphics = new UserGraphics();
 		#endregion
 
 		#region constructor
@@ -96,6 +97,14 @@ namespace valneza
 		{
 			userGraphic = new UserGraphic();
 			userGraphic.Clear();
+		}
+
+		public UserGraphics UserGraphics
+		{
+			get
+			{
+				return userGraphics;
+			}
 		}
 
 		public bool RedrawFlag
@@ -224,8 +233,8 @@ namespace valneza
 					// no text.
 					if(val.Length > 0)
 					{
-						addUserGraphic(AbstractGSBase.GSGraphicTypes.gtText);
 						userGraphic.UserText = val;
+						addUserGraphic(AbstractGSBase.GSGraphicTypes.gtText);
 					}
 					else
 					{
@@ -451,6 +460,8 @@ namespace valneza
 		internal void addUserGraphic(AbstractGSBase.GSGraphicTypes gt)
 		{
 			userGraphic.GraphicType = gt;
+			userGraphics.Add(userGraphic);
+			userGraphic = new UserGraphic();
 			commandState = eCommandState.csNone;
 			clickState = eClickState.ckNone;
 			mapView.Redraw(viewBitmaps.DeviceGraphics);

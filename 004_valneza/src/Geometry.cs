@@ -201,8 +201,9 @@ namespace valneza
                 byte[] b = new byte[n * 2 * 8];
                 b = br.ReadBytes(n * 2 * 8);
                 BytesToDoubles(b, coordList, n * 2);
-                // coordCount follows the number of points read, not the array size.
+                // coordCount and currentCoord follow the points read, not the array size.
                 coordCount = n;
+                currentCoord = n;
             }
             catch (Exception)
             {
@@ -219,10 +220,10 @@ namespace valneza
         {
             get
             {
-                // Recomputed from the array size on every read, which also overwrites coordCount;
-                // 10 doubles with dimCount 2 gives 5.
+                // coordCount is reset to the array size on every read (10 doubles with dimCount 2
+                // gives 5), but the result is the number of points added or read.
                 coordCount = coordList.Length / dimCount;
-                return coordCount;
+                return currentCoord;
             }
         }
 
@@ -445,15 +446,15 @@ namespace valneza
         }
 
         /// <summary>
-        /// Acts only when xyFlag is set. coordCount is set to zero before the loop, and
-        /// AddCoordinate stops once its count guard is met.
+        /// Acts only when xyFlag is set. The points held are added again from the start, which
+        /// leaves coordinates and counts as they were.
         /// </summary>
         private void popXYList()
         {
             if (xyFlag)
             {
-                int cc = coordCount;
-                coordCount = 0;
+                int cc = currentCoord;
+                currentCoord = 0;
                 for (int i = 0; i < cc; i++)
                 {
                     AddCoordinate(X(i), Y(i));

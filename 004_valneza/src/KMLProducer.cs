@@ -64,19 +64,19 @@ namespace valneza
 		}
 		private void writePointFeature(Feature feature, Theme theme)
 		{
-			kmlStr.Append("<Point>\n");
+			kmlStr.Append("<Point>\n<coordinates>\n");
 			writeCoordinates(feature.Geometries.Items(0));
-			kmlStr.Append("</Point>\n");
+			kmlStr.Append("</coordinates>\n</Point>\n");
 		}
 		private void writeCoordinates(Geometry geom)
 		{
-			// Each pair is written as Y, a space, then X, one pair per line. Append(double)
-			// formats numbers with the current culture.
+			// Each pair is written as KML's lon,lat: X, a comma, then Y, one pair per line.
+			// Append(double) formats numbers with the current culture.
 			for (int i = 0; i < geom.CoordinateCount; i++)
 			{
-				kmlStr.Append(geom.Coordinates(i).Y);
-				kmlStr.Append(" ");
 				kmlStr.Append(geom.Coordinates(i).X);
+				kmlStr.Append(",");
+				kmlStr.Append(geom.Coordinates(i).Y);
 				kmlStr.Append("\n");
 			}
 		}
@@ -123,16 +123,23 @@ namespace valneza
 			kmlStr.Append(theme.LineWidth);
 			kmlStr.Append("</width>\n");
 			kmlStr.Append("<color>");
-			kmlStr.Append(Theme.ColorToHexString(theme.ThemePen.Color));
+			kmlStr.Append(kmlColour(theme.ThemePen.Color));
 			kmlStr.Append("</color>\n");
 			kmlStr.Append("</LineStyle>\n");
 			kmlStr.Append("<PolyStyle>\n");
 			kmlStr.Append("<color>");
 			// ThemeBrush must be a SolidBrush, or this cast throws InvalidCastException.
 			System.Drawing.SolidBrush sb = (System.Drawing.SolidBrush)theme.ThemeBrush;
-			kmlStr.Append(Theme.ColorToHexString(sb.Color));
+			kmlStr.Append(kmlColour(sb.Color));
 			kmlStr.Append("</color>\n</PolyStyle>\n");
 			kmlStr.Append("</Style>");
+		}
+		/// <summary>
+		/// KML colours are aabbggrr, where Theme.ColorToHexString gives the RRGGBB of web pages.
+		/// </summary>
+		private static string kmlColour(System.Drawing.Color c)
+		{
+			return string.Format("{0:x2}{1:x2}{2:x2}{3:x2}", c.A, c.B, c.G, c.R);
 		}
 		public bool saveToFile(string file)
 		{

@@ -491,7 +491,7 @@ namespace valneza
 					this.Layers.Items(i).Application = theApplication; 
 					this.Layers.Items(i).drawCharts(labelColl, g, viewLayout.Transformer);
 
-					if (viewBitmaps.IsServer)
+					if (!(viewBitmaps.IsServer))
 						viewBitmaps.paintControl(g, 0, 0); 
 				}
 			}

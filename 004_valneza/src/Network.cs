@@ -712,11 +712,11 @@ namespace valneza
         {
             lastToNode = n;
             NetworkSettled s = new NetworkSettled(n);
-            settledNodes[settledCounter] = s;
+            settledNodes[settledCounter++] = s;
             if (!firstLinkFlag)
             {
-                // The counter is never increased here, so this only fires when settledCounter is
-                // 2.
+                // Fires when the second node is settled: the link joining the first two settled
+                // nodes gives the match value.
                 if (settledCounter == 2)
                 {
                     firstLinkFlag = true;

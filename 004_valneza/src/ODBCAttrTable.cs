@@ -41,6 +41,11 @@ namespace valneza
 					sb.Append(GSConfig.nextID());
 					odbcAdapter.Fill(dataSet, sb.ToString());
 					dataTable = dataSet.Tables[0];
+					fieldDefs.Clear();
+					for(int i = 0; i < dataTable.Columns.Count; i++)
+					{
+						fieldDefs.Add(Fields(i));
+					}
 					OdbcCommand dataCommand = new OdbcCommand();
 					dataCommand.Connection = odbcConn;
 					dataCommand.CommandText=("select * from " + table);
@@ -140,7 +145,7 @@ namespace valneza
 
 		public override string getFieldValue(int field)
 		{
-			return "";
+			return System.Convert.ToString(dataTable.Rows[currentRecord][field]);
 		}
 
 		public override AttributeField Fields(int index)

@@ -245,11 +245,11 @@ namespace valneza
 					DataTable mytable = dataSet.Tables[0];
 					odbcConn.Close();
 
-					// Only the first row is used. Its "vector", "recindex" and "spatindex" columns
-					// hold the .shp, .shx and .sdx bytes in memory.
-					this.shpReader = new BinaryReader(new MemoryStream((byte[])mytable.Rows[0]["vector"]));
-					this.shxReader = new BinaryReader(new MemoryStream((byte[])mytable.Rows[0]["recindex"]));
-					this.sdxReader = new BinaryReader(new MemoryStream((byte[])mytable.Rows[0]["spatindex"]));
+					// Only the first row is used. Its "shp", "shx" and "sdx" columns, as written by
+					// ShapeLoader, hold the .shp, .shx and .sdx bytes in memory.
+					this.shpReader = new BinaryReader(new MemoryStream((byte[])mytable.Rows[0]["shp"]));
+					this.shxReader = new BinaryReader(new MemoryStream((byte[])mytable.Rows[0]["shx"]));
+					this.sdxReader = new BinaryReader(new MemoryStream((byte[])mytable.Rows[0]["sdx"]));
 					shapeHeader.readFromStream(shpReader);
                     // set global box to the shapefile header box
 					globalBox.X1 = shapeHeader.x1;
@@ -274,9 +274,7 @@ namespace valneza
 				return false;
 			}
 
-			// Returns false even after a successful load, so callers cannot use this result to
-			// detect success.
-			return false;
+			return true;
 		}
 
 		private static bool isSafeTableName(string table)

@@ -33,7 +33,7 @@ namespace valneza
 		{
 			try
 			{
-				themeList.Clear();
+				Clear();
 				StringBuilder sql = new StringBuilder("select * from ml_theme where view_layer_id=");
 				sql.Append(id);
 				// Ordering by display order makes the first default-type row the one DefaultTheme

@@ -193,8 +193,7 @@ namespace valneza
             theGraphic.drawText(g, blackTheme, backTheme, pt.iX, pt.iY, UserText, 100, 0);
         }
         /// <summary>
-        /// coordList[0] is the centre. The corners are offset by Radius after the centre is already
-        /// in device units and are then transformed again.
+        /// coordList[0] is the centre; the corners of the circle's box are Radius map units from it.
         /// </summary>
         private void drawCircle(Graphics g, CoordinateTransformer ct)
         {
@@ -202,18 +201,14 @@ namespace valneza
 
             ct.CoordinateToDevice(ref ptC);
 
-            GSPoint ptU = ptC;
-            ptU.X -= this.Radius;
-            ptU.Y -= this.Radius;
+            GSPoint ptU = new GSPoint(ptC.X - this.Radius, ptC.Y - this.Radius);
 
-            GSPoint ptL = ptC;
-            ptL.X += this.Radius;
-            ptL.Y += this.Radius;
+            GSPoint ptL = new GSPoint(ptC.X + this.Radius, ptC.Y + this.Radius);
 
             ct.CoordinateToDevice(ref ptU);
             ct.CoordinateToDevice(ref ptL);
 
-            g.DrawEllipse(graphicTheme.ThemePen, ptC.iX, ptC.iY, ptL.iX - ptU.iX, ptU.iY - ptL.iY);
+            g.DrawEllipse(graphicTheme.ThemePen, ptU.iX, ptL.iY, ptL.iX - ptU.iX, ptU.iY - ptL.iY);
 
 
         }

@@ -44,6 +44,8 @@ namespace valneza
 			mapView = new MapView();
 			theChart = new PieChart();
 			scaleBar = new ScaleBar();
+			scaleBar.setupDimensions(300, 40);
+			legendImage = new LegendImage("", "");
 			theChart.showLegend = true;
 			sessionID = GSConfig.nextID();
 		}

@@ -282,7 +282,7 @@ namespace valneza
 		}
 
 		public void buildFieldDefsTable(QuasaVia.DBConnection conn, int vlid){
-			StringBuilder sql = new StringBuilder("select * from field_def where view_layer_id=");
+			StringBuilder sql = new StringBuilder("select * from field_def where layer_id=");
 			sql.Append(vlid);
 			DataTable dt=conn.openQuery(sql);
 			// Default definitions are inserted only when this view layer has none, one row per
@@ -297,7 +297,7 @@ namespace valneza
 						// literal.
 						fieldName=fieldName.Replace("'","''");
 					}
-					sql = new StringBuilder("insert into field_def(view_layer_id, field_def_field, field_def_label, field_def_show, field_def_dispord) values(");
+					sql = new StringBuilder("insert into field_def(layer_id, field_def_field, field_def_label, field_def_show, field_def_dispord) values(");
 					sql.Append(vlid);
 					sql.Append(",'");
 					sql.Append(fieldName);

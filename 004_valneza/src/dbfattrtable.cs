@@ -15,7 +15,6 @@ namespace valneza
 		private System.IO.FileStream dbfStream;
 		private System.Collections.ArrayList newFields;
 		private DBFIndexFile dbfIndex;
-		private int currentOffset=0;
 
 		public DBFAttrTable()
 		{
@@ -128,7 +127,7 @@ namespace valneza
 						dbfIndex.Create(getIndexName(indexname),fieldname,fieldlen);
 						for(int i=1;i<=RecordCount();i++)
 						{
-							gotoRecord(i);
+							gotoRecord(i-1);
 							dbfIndex.addIndexRecord(i,getFieldValue(fieldname));
 						}
 					}
@@ -203,7 +202,7 @@ namespace valneza
 			try
 			{
 				dbfHeader.recordCount++;
-				currentRecord=dbfHeader.recordCount;
+				currentRecord=dbfHeader.recordCount-1;
 				dbfHeader.saveToStream(dbfWriter);
 				dbfWriter.BaseStream.Seek(dbfHeader.headerSize + (dbfHeader.recordCount-1) * dbfHeader.recordSize,SeekOrigin.Begin);
 				for(int i=0;i<dbfHeader.recordSize;i++)
@@ -258,13 +257,8 @@ namespace valneza
 		public override bool setFieldValue(string field,string value)
 		{
 			// need to seek to the correct record. currentRecord stores this.
-			int thisRecord=dbfHeader.headerSize + (currentRecord-1) *dbfHeader.recordSize;
-			// this is a little trick to seek only if the current write pointer is not already at this point
-			if(currentOffset!=thisRecord)
-			{
-				dbfWriter.BaseStream.Seek(thisRecord,SeekOrigin.Begin);
-				currentOffset=thisRecord;
-			}
+			int thisRecord=dbfHeader.headerSize + currentRecord *dbfHeader.recordSize;
+			dbfWriter.BaseStream.Seek(thisRecord,SeekOrigin.Begin);
 			dbfWriter.Write(' ');	// write the "not deleted flag
 			for(int i=0;i<dbfHeader.fieldCount;i++)
 			{
@@ -274,6 +268,8 @@ namespace valneza
 					writeField(i);
 					return true;
 				}
+				// step over the fields before this one
+				dbfWriter.BaseStream.Seek(dbfHeader.Fields(i).fieldLength,SeekOrigin.Current);
 			}
 			return false;
 		}

@@ -1,0 +1,161 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using valneza;
+using Xunit;
+
+namespace MapAuthor.Tests
+{
+    public class ValnezaDataTests
+    {
+        static string Sqlite(string db, string sql)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("sqlite3", "\"" + db + "\" \"" + sql + "\"");
+            psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = true;
+            using (Process p = Process.Start(psi))
+            {
+                string o = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return o.Trim();
+            }
+        }
+
+        static byte[] Bytes(string file)
+        {
+            using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (BinaryReader r = new BinaryReader(fs))
+                return r.ReadBytes((int)fs.Length);
+        }
+
+        static string Row(AbstractAttrTable t, int rn, params string[] fields)
+        {
+            t.gotoRecord(rn);
+            return string.Join("|", Array.ConvertAll(fields, f => t.getFieldValue(f)));
+        }
+
+        [Fact]
+        public void DbfIsReadByRecordAndField()
+        {
+            DBFAttrTable t = new DBFAttrTable();
+            Assert.True(t.Open("", Path.ChangeExtension(TestSupport.CopyShapefile("towns"), ".dbf")));
+            Assert.Equal(3, t.RecordCount());
+            Assert.Equal("POP", t.FieldDefinitions.Items(1).FieldName);
+            Assert.Equal("Johannesburg|5600000", Row(t, 1, "name", "POP"));
+            Assert.Equal("5600000", t.getFieldValue(1));
+            Assert.Equal(3700000, t.getMinimum("pop"));
+            Assert.Equal(5600000, t.getMaximum("pop"));
+            Assert.Equal(2, t.getFeatureIndexByValue("name", "dur"));
+            t.Close();
+        }
+
+        [Fact]
+        public void DbfWrittenRowByRowReadsBack()
+        {
+            string dbf = TestSupport.NewFolder() + "points.dbf";
+            DBFAttrTable t = new DBFAttrTable();
+            Assert.True(t.Create("", dbf));
+            foreach (string f in new[] { "DESCRIP C 10 0", "X N 12 5", "Y N 12 5" })
+            {
+                string[] d = f.Split(' ');
+                t.AddField(new AttributeField { FieldName = d[0], FieldType = d[1][0], FieldSize = int.Parse(d[2]), Decimals = int.Parse(d[3]) });
+            }
+            foreach (string r in new[] { "Durban 31.03 -29.86", "Cape 18.42 -33.92" })
+            {
+                string[] v = r.Split(' ');
+                Assert.True(t.Append());
+                Assert.True(t.setFieldValue("descrip", v[0]));
+                Assert.True(t.setFieldValue("x", v[1]));
+                Assert.True(t.setFieldValue("y", v[2]));
+                Assert.True(t.Post());
+            }
+            // a record reached with gotoRecord (0-based) is changed in place
+            t.gotoRecord(0);
+            Assert.True(t.setFieldValue("x", "31"));
+            t.Close();
+
+            DBFAttrTable back = new DBFAttrTable();
+            Assert.True(back.Open("", dbf));
+            Assert.Equal(2, back.RecordCount());
+            Assert.Equal("Durban|31.00000|-29.86000", Row(back, 0, "DESCRIP", "X", "Y"));
+            Assert.Equal("Cape|18.42000|-33.92000", Row(back, 1, "DESCRIP", "X", "Y"));
+            back.Close();
+        }
+
+        [Fact]
+        public void DbfIndexHoldsTheKeysInKeyOrder()
+        {
+            string dbf = Path.ChangeExtension(TestSupport.CopyShapefile("roads"), ".dbf");
+            DBFAttrTable t = new DBFAttrTable();
+            Assert.True(t.Open("", dbf));
+            Assert.True(t.createIndex("NAME", "byname"));
+            t.Close();
+            // a count, then records of position, next and previous record number and the 10-char key
+            byte[] idx = Bytes(dbf.Replace(".dbf", "byname.idx"));
+            int n = BitConverter.ToInt32(idx, 0), c = -1;
+            Assert.Equal(5, n);
+            Array.Resize(ref idx, 4 + n * 22);   // the last key is written only as long as it is
+            Func<int, int, int> at = (rec, i) => BitConverter.ToInt32(idx, 4 + (rec - 1) * 22 + 4 * i);
+            for (int rec = 1; rec <= n; rec++)
+                if (at(rec, 2) == -1) c = rec;
+            string order = "";
+            for (int k = 0; k < n && c != -1; k++, c = at(c, 1))
+                order += at(c, 0) + Encoding.ASCII.GetString(idx, 16 + (c - 1) * 22, 10).TrimEnd('\0') + " ";
+            Assert.Equal("1ab 2ad 3bc 4bd 5dc ", order);
+            Assert.Equal(-1, c);
+        }
+
+        [Fact]
+        public void ShapefileIsArchivedAndRoundTripsThroughTheCompressedFormat()
+        {
+            string shp = TestSupport.CopyShapefile("roads"), dir = Path.GetDirectoryName(shp) + "/";
+            byte[] shpBytes = Bytes(shp), shxBytes = Bytes(dir + "roads.shx");
+            Assert.True(new Achiver().archiveFile(shp, dir + "copy.shp"));
+            Assert.Equal(shpBytes, Bytes(dir + "copy.shp"));
+
+            ShapeVectorSource vs = new ShapeVectorSource();
+            Assert.True(vs.OpenFile(shp));
+            Assert.True(vs.writeCompressed(dir + "roads.zpg"));
+            vs.Close();
+            Assert.True(new ShapeVectorSource().extractZippedShape(dir + "roads.zpg", dir + "out.shp"));
+            Assert.Equal(shpBytes, Bytes(dir + "out.shp"));
+            Assert.Equal(shxBytes, Bytes(dir + "out.shx"));
+
+            // a compressed table: size, field count, (width, name) per field, row count, values
+            using (BinaryWriter w = new BinaryWriter(File.Create(dir + "t.cmp")))
+            {
+                w.Write(0); w.Write(2);
+                foreach (object o in new object[] { 6, "NAME", 4, "CODE", 2, "ab", "1", "bc", "22" })
+                    if (o is int) w.Write((int)o); else { w.Write(((string)o).Length); w.Write(((string)o).ToCharArray()); }
+            }
+            Assert.True(new DBFAttrTable().extractCompressed(dir + "t.cmp", dir + "t.dbf"));
+            GC.Collect();   // extractCompressed leaves its table open: the finalizer writes the last value
+            GC.WaitForPendingFinalizers();
+            DBFAttrTable t = new DBFAttrTable();
+            Assert.True(t.Open("", dir + "t.dbf"));
+            Assert.Equal("ab|1 bc|22", Row(t, 0, "NAME", "CODE") + " " + Row(t, 1, "NAME", "CODE"));
+            t.Close();
+        }
+
+        [Fact]
+        public void OdbcAndAccessTablesReadRowsByNameAndIndexAndCreateIndexes()
+        {
+            string db = TestSupport.NewFolder() + "attr.db";
+            Sqlite(db, "create table towns(idfeature integer, name text); insert into towns values(2, 'Durban'), (1, 'Cape Town');");
+            ODBCAttrTable odbc = new ODBCAttrTable();
+            Assert.True(odbc.Open("Driver=SQLite3;Database=" + db, "towns"));
+            AccessAttrTable jet = new AccessAttrTable();
+            Assert.True(jet.Open(TestSupport.JetString(db), "towns"));
+            Assert.Equal(2, odbc.RecordCount());
+            // ODBC keeps the table's order, Access orders by idfeature; labels and themes read by field index
+            Assert.Equal("Durban|2", Row(odbc, 0, "name", "idfeature"));
+            Assert.Equal("Durban", odbc.getFieldValue(odbc.getFieldIndex("NAME")));
+            Assert.Equal("Cape Town|1", Row(jet, 0, "name", "idfeature"));
+            Assert.Equal("Cape Town", jet.getFieldValue(jet.getFieldIndex("NAME")));
+            Assert.True(odbc.createIndex("name", "ix_name"));
+            Assert.True(jet.createIndex("idfeature", "ix_id"));
+            Assert.Equal("ix_id ix_name", Sqlite(db, "select group_concat(name, ' ') from (select name from sqlite_master where type='index' order by name)"));
+        }
+    }
+}

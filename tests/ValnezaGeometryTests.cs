@@ -1,0 +1,183 @@
+using System.Collections;
+using System.IO;
+using System.Text;
+using valneza;
+using Xunit;
+
+namespace MapAuthor.Tests
+{
+    public class ValnezaGeometryTests
+    {
+        static Geometry Geom(int capacity, params double[] xy)
+        {
+            Geometry g = new Geometry(2, capacity);
+            for (int i = 0; i < xy.Length; i += 2)
+                g.AddCoordinate(new GSPoint(xy[i], xy[i + 1]));
+            return g;
+        }
+
+        static Geometry Square(double x, double y, double side)
+        {
+            return Geom(5, x, y, x, y + side, x + side, y + side, x + side, y, x, y);
+        }
+
+        static double[] Box(GSRectangle r)
+        {
+            return new[] { r.X1, r.Y1, r.X2, r.Y2 };
+        }
+
+        [Fact]
+        public void ShapefileIsReadThroughItsSpatialIndex()
+        {
+            string shp = TestSupport.CopyShapefile("squares");
+            ShapeVectorSource vs = new ShapeVectorSource();
+            Assert.True(vs.OpenFile(shp));
+            Assert.True(File.Exists(Path.ChangeExtension(shp, ".sdx")));
+            Assert.Equal(2, vs.TotalFeatureCount);
+            Assert.Equal(5, vs.FeatureType());
+            Assert.Equal(new[] { 0.0, 0, 30, 10 }, Box(vs.BoundingBox));
+            Feature f = vs.getFeature(1, true);
+            Assert.Equal(2, f.FeatureID);
+            Assert.Equal(5, f.PointCount);
+            Assert.Equal(new[] { 20.0, 0, 30, 10 }, Box(f.BoundingBox));
+
+            vs.setupView(new GSRectangle(22, 2, 28, 8));
+            Assert.Equal(2, vs.getNextVisibleFeature().FeatureID);
+            Assert.Null(vs.getNextVisibleFeature());
+            Assert.Equal(1, vs.getClosestFeature(25, 5));
+            Assert.Equal(0, vs.getClosestFeature(5, 5));
+            Assert.Equal(-1, vs.getClosestFeature(15, 5));
+            vs.Close();
+        }
+
+        [Fact]
+        public void WrittenShapefileReadsBack()
+        {
+            string shp = TestSupport.NewFolder() + "lines.shp";
+            ShapeVectorSource w = new ShapeVectorSource();
+            Assert.True(w.Create(shp, 3, new FileStream(shp, FileMode.Create), new FileStream(Path.ChangeExtension(shp, ".shx"), FileMode.Create)));
+            Feature one = new Feature(2), two = new Feature(2);
+            one.Geometries.Add(Geom(3, 0, 0, 10, 0, 10, 10));
+            two.Geometries.Add(Geom(2, -5, 20, 0, 20));
+            two.Geometries.Add(Geom(2, 5, 15, 5, 5));
+            Assert.True(w.appendFeature(one));
+            Assert.True(w.appendFeature(two));
+            w.Close();
+
+            ShapeVectorSource r = new ShapeVectorSource();
+            Assert.True(r.OpenFile(shp));
+            Assert.Equal(2, r.TotalFeatureCount);
+            Assert.Equal(3, r.FeatureType());
+            Assert.Equal(new[] { -5.0, 0, 10, 20 }, Box(r.BoundingBox));
+            Assert.Equal(10, r.getFeature(0, true).Y(2));
+            Feature f = r.getFeature(1, true);
+            Assert.Equal(2, f.Geometries.Count);
+            Assert.Equal(new[] { -5.0, 0, 5, 5 }, new[] { f.X(0), f.X(1), f.X(2), f.Y(3) });
+            Assert.Equal(new[] { -5.0, 5, 5, 20 }, Box(f.BoundingBox));
+            r.Close();
+        }
+
+        [Fact]
+        public void GeometryMeasuresRelatesAndBuffers()
+        {
+            Geometry sq = Square(0, 0, 10);
+            Assert.Equal(200, sq.calcArea());   // the shoelace sum of a clockwise ring, never halved
+            Assert.Equal(40, sq.calcLength());
+            GSPoint c = sq.getCentroid();
+            Assert.Equal(new[] { 5.0, 5 }, new[] { c.X, c.Y });
+            Assert.True(sq.isWithin(2, 8));
+            Assert.False(sq.isWithin(12, 8));
+            Assert.Equal(AbstractGSBase.GSRelationships.rlCovers, sq.getRelationship(Square(2, 2, 2)));
+            Assert.Equal(AbstractGSBase.GSRelationships.rlOverlaps, sq.getRelationship(Square(5, 5, 10)));
+            Assert.Equal(AbstractGSBase.GSRelationships.rlDisjoint, sq.getRelationship(Square(20, 0, 5)));
+
+            // a sketched line: room for many points, four used
+            Geometry line = Geom(65535, 0, 0, 10, 0, 20, 0, 30, 0);
+            line.geometryType = Geometry.eGeometryTypes.gtLine;
+            Assert.Equal(4, line.CoordinateCount);
+            Geometry buffer = line.createBuffer(1);
+            Assert.Equal(11, buffer.CoordinateCount);
+            Assert.Equal(new[] { -1.0, -1, 31, 1 }, Box(buffer.BoundingBox));
+        }
+
+        [Fact]
+        public void RoutesFollowTheRoadNetwork()
+        {
+            // nodes A(0,0)=0, B(10,0)=1, C(10,10)=2, D(0,10)=3; links ab, bc, ad, dc, bd (the diagonal)
+            Network net = new Network();
+            Assert.True(net.openShapefile(TestSupport.CopyShapefile("roads"), "LENGTH", "LENGTH", "NAME", "NAME"));
+            Assert.Equal(4, net.NodeCount);
+            Assert.Equal(5, net.LinkCount);
+
+            Assert.Equal(2, net.calcShortestRoute(2, 0, ""));
+            Assert.True(net.IsValidRoute);
+            Assert.Equal("bc ab", net.routeLinks[0].LinkName + " " + net.routeLinks[1].LinkName);
+            Assert.Equal(1, net.calcLeastCostRoute(1, 3));
+            Assert.Equal("bd", net.routeLinks[0].LinkName);
+
+            // matched on NAME the route may not leave bc, the first link settled: A is out of reach
+            net.calcShortestRoute(2, 0, "NAME");
+            Assert.True(net.UnMatchFlag);
+            Assert.False(net.IsValidRoute);
+        }
+
+        [Fact]
+        public void AddressesAreFoundByKeyAndByHouseNumber()
+        {
+            // one street, Main, along the road ab from (0,0) to (10,0), odd numbers 1 to 19 on the left;
+            // the record is repeated so that either record base of GeocodingTable pairs it with ab
+            string dbf = TestSupport.NewFolder() + "streets.dbf";
+            using (BinaryWriter w = new BinaryWriter(File.Create(dbf)))
+            {
+                w.Write(new byte[] { 3, 126, 1, 1, 2, 0, 0, 0, 161, 0, 19, 0 });
+                w.Write(new byte[20]);
+                foreach (string field in new[] { "NAME", "LFROM", "LTO", "LSTRUCT" })
+                {
+                    w.Write(Encoding.ASCII.GetBytes(field.PadRight(11, '\0') + "C\0\0\0\0"));
+                    w.Write(new byte[] { (byte)(field == "NAME" ? 10 : field == "LSTRUCT" ? 2 : 3) });
+                    w.Write(new byte[15]);
+                }
+                string record = " " + "Main".PadRight(10) + "  1 19 3";
+                w.Write(Encoding.ASCII.GetBytes("\r" + record + record + "\u001a"));
+            }
+            DBFAttrTable table = new DBFAttrTable();
+            Assert.True(table.Open("", dbf));
+            ShapeVectorSource roads = new ShapeVectorSource();
+            Assert.True(roads.OpenFile(TestSupport.CopyShapefile("roads")));
+            GeocodingTable streets = new GeocodingTable { AttributeTable = table, VectorSource = roads };
+            GeocodingAddress address = new GeocodingAddress { KeyField = "NAME", KeyValue = "main" };
+
+            ArrayList found = streets.getKeyLocalities(address);
+            GeocodingLocality first = (GeocodingLocality)found[0];
+            Assert.Equal("Main", first.KeyValue);
+            Assert.Equal(new[] { 0.0, 0, 10, 0 }, Box(first.LocalityRectangle));
+
+            address.LeftStreetNumberFromField = "LFROM";
+            address.LeftStreetNumberToField = "LTO";
+            address.LeftHouseNumberStructureField = "LSTRUCT";
+            address.StreetNumber = 10;
+            Assert.Null(streets.getStreetInterpolation(address));
+            address.StreetNumber = 15;
+            GSPoint p = streets.getStreetInterpolation(address).LocalityPoint;
+            Assert.Equal(10 * 14 / 18.0, p.X, 9);
+            Assert.Equal(0, p.Y);
+        }
+
+        [Fact]
+        public void ProjectionsMapPoints()
+        {
+            // spherical Albers about (30,45) with parallels 30 and 60, in degrees of arc
+            AlbersProjection albers = new AlbersProjection { MidLongitude = 30, MidLatitude = 45 };
+            GSPoint p = albers.Project(new GSPoint(40, 50));
+            Assert.Equal(6.2028126, p.X, 6);
+            Assert.Equal(5.5446907, p.Y, 6);
+            GSRectangle r = albers.ProjectRectangle(new GSRectangle(30, 45, 40, 50));
+            Assert.Equal(new[] { 0, 0, p.X, p.Y }, Box(r));
+
+            Assert.Equal(new[] { 18.42, -33.92, 31.03, -26.2 }, Box(new PlateCarreeProjection().ProjectRectangle(new GSRectangle(18.42, -33.92, 31.03, -26.2))));
+            Assert.Equal(new[] { 1.5, 2 }, new[] { new NullProjection().Unproject(new GSPoint(1.5, 2)).X, new NullProjection().Project(new GSPoint(1.5, 2)).Y });
+            Assert.Equal(111319.49, albers.Ellipsoid.longitudeToCartesianX(1, 60), 2);
+            Assert.Equal(-222638.98, albers.Ellipsoid.longitudeToCartesianY(0, -2), 2);
+        }
+    }
+}
