@@ -160,7 +160,7 @@ namespace gsControl
             {
                 Feature feat = mapView.Layers.Items(layerIndex).VectorSource.getFeature(featureID, true);
                 double wobble = 0.0;
-                if (mapView.Layout.Transformer.Projection.CoordinateType == AbstractGSBase.GSCoordinateTypes.gsctLongLat)
+                if (mapView.Layout.Transformer.Projection.CoordinateType == AbstractGSBase.GSCoordinateTypes.ctLatLong)
                     wobble = 0.0000000000;
                 // Pads the box by a quarter of its width on every side; a 100-unit-wide feature
                 // gets 25 units of margin. Height is padded with the width too.

@@ -43,7 +43,7 @@ namespace gsControl
             {
                 // Overlay layers are left out here and in retrieveLayers; both loops must skip the
                 // same layers so list position lines up with map order.
-                if (mapView.Layers.Items(n).LayerType != valneza.AbstractGSBase.GSLayerTypes.gsOverlayLayer)
+                if (mapView.Layers.Items(n).LayerType != valneza.AbstractGSBase.GSLayerTypes.ltGoogleMaps)
                 {
                     cbLayers.Items.Add(mapView.Layers.Items(n).LayerName);
                     if (mapView.Layers.Items(n).Visible)
@@ -69,7 +69,7 @@ namespace gsControl
             int layercount = 0;
             for (int n = 0; n < mapView.Layers.Count; n++)
             {
-                if (mapView.Layers.Items(n).LayerType != valneza.AbstractGSBase.GSLayerTypes.gsOverlayLayer)
+                if (mapView.Layers.Items(n).LayerType != valneza.AbstractGSBase.GSLayerTypes.ltGoogleMaps)
                 {
                     // Builds the update for one layer; visibility is written to the database only,
                     // not to the layer's Visible property.

@@ -47,7 +47,7 @@ namespace gsControl
             instanceID = conn.NextID();
             mapView = mv;
             // we're going to store using WGS84 so we have to reproject our map view
-            mapView.Layout.Transformer.Projection.CoordinateType = AbstractGSBase.GSCoordinateTypes.GCSWGS84;
+            mapView.Layout.Transformer.Projection.CoordinateType = AbstractGSBase.GSCoordinateTypes.ctLatLong;
             mapView.Layout.Transformer.CurrentView.X1 = -180.0;   mapView.Layout.Transformer.CurrentView.Y1 = -90.0;
             mapView.Layout.Transformer.CurrentView.X2 = 180.0;   mapView.Layout.Transformer.CurrentView.Y2 = 90.0;
            
@@ -637,7 +637,7 @@ namespace gsControl
                 for (int i = 0; i < mapView.Layers.Count; i++)
                 {
                     if (mapView.Layers.Items(i).Visible &&
-                        mapView.Layers.Items(i).LayerType == AbstractGSBase.GSLayerTypes.LTShape)
+                        mapView.Layers.Items(i).LayerType == AbstractGSBase.GSLayerTypes.ltShapefile)
                     {
                         Layer layer = new Layer();
                         layer.loadFromDB(dbConnection,  mapView.Layers.Items(i).DatabaseID);
@@ -650,7 +650,7 @@ namespace gsControl
                 for (int i = 0; i < mapView.Layers.Count; i++)
                 {
                     if (mapView.Layers.Items(i).Visible &&
-                        mapView.Layers.Items(i).LayerType == AbstractGSBase.GSLayerTypes.LTShape)
+                        mapView.Layers.Items(i).LayerType == AbstractGSBase.GSLayerTypes.ltShapefile)
                     {
                         createShapeLayer(i);
                     }
@@ -822,17 +822,17 @@ namespace gsControl
                     Theme theme = layer.AttributeTable.getTheme(fid, layer.Themes, 1e20);
                     switch (f.GeometryType)
                     {
-                        case Geometry.eGeometryTypes.GTPoint:
+                        case Geometry.eGeometryTypes.gtPoint:
                             // A point is always taken from geometry 0, coordinate 0, whatever z
                             // is. A feature with several point parts therefore writes several
                             // markers at that same position.
                             writePoint(id + c, theme, buildShapeFeatureTitle(layer, fid), f.Geometries.Items(0).Coordinates(0).X,
                                           f.Geometries.Items(0).Coordinates(0).Y);
                             break;
-                        case Geometry.eGeometryTypes.GTPolyline:
+                        case Geometry.eGeometryTypes.gtLine:
                             writeLine(id + c, theme, buildShapeFeatureTitle(layer, fid));
                             break;
-                        case Geometry.eGeometryTypes.GTPolygon:
+                        case Geometry.eGeometryTypes.gtPolygon:
                             writePolygon(id + c, theme, buildShapeFeatureTitle(layer, fid));
                             break;
 

@@ -983,7 +983,7 @@ namespace gsControl
                     // No buffer is added around the feature box when the projection is
                     // latitude/longitude.
                     double buffer = 1;
-                    if (Map.Layout.Transformer.Projection.CoordinateType == valneza.AbstractGSBase.GSCoordinateTypes.gsctLatLon)
+                    if (Map.Layout.Transformer.Projection.CoordinateType == valneza.AbstractGSBase.GSCoordinateTypes.ctLatLong)
                     {
                         buffer = 0;
                     }

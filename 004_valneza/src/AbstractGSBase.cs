@@ -22,6 +22,7 @@ namespace valneza
         public enum GSSymbolTypes{stCircle,stSquare,stTriangle1,stTriangle2,stCross,stDiagCross,stTrueType=1000}
         public enum GSCoordinateTypes{ctLatLong,ctXY}
         public enum GSThematicMethods{tmNumeric=1,tmText=2}
+        public enum GSUserFeatureTypes{UFTPoint=5001,UFTLine=5003,UFTPolygon=5005,UFTEllipse=5011}
         public abstract bool saveToStream(System.IO.FileStream fs);
         public abstract bool loadFromStream(System.IO.FileStream fs);
         private	static	int	mgcID;

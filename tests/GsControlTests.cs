@@ -1,0 +1,149 @@
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using gsControl;
+using QuasaVia;
+using valneza;
+using Xunit;
+
+namespace MapAuthor.Tests
+{
+    // The map control in a form under Xvfb, driven through its own mouse handlers.
+    public class GsControlTests
+    {
+        class TestMapControl : zentaZaControl
+        {
+            public void Click(int x, int y) { Press(x, y); Release(x, y); }
+            public void Press(int x, int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+            public void Drag(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+            public void Release(int x, int y) { OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+        }
+
+        // A 300 x 100 control showing the squares map: 10 pixels a map unit.
+        static TestMapControl OpenSquares(DBConnection conn, Form form)
+        {
+            TestMapControl map = new TestMapControl();
+            map.Size = new Size(300, 100);
+            form.ClientSize = map.Size;
+            form.Controls.Add(map);
+            form.Show();
+            map.TempFolder = TestSupport.NewFolder();
+            map.createObjects();
+            map.openFromDB(conn, TestSupport.AddShapeMap(conn, TestSupport.CopyShapefile("squares"), 1000002), 1);
+            return map;
+        }
+
+        static double[] View(zentaZaControl map)
+        {
+            GSRectangle r = map.Map.Layout.Transformer.CurrentView;
+            return new[] { r.X1, r.Y1, r.X2, r.Y2 };
+        }
+
+        [Fact]
+        public void ShapefileMapIsOpenedDrawnAndSaved()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            using (Form form = new Form())
+            {
+                string png = TestSupport.NewFolder() + "map.png";
+                Assert.Equal("", TestSupport.CloseModals(() =>
+                {
+                    zentaZaControl map = OpenSquares(conn, form);
+                    Assert.True(map.IsMapOpen);
+                    Assert.Equal(Color.FromArgb(-2354116).ToArgb(), map.Map.Bitmaps.PaintBitmap.GetPixel(50, 50).ToArgb());
+                    Assert.Equal(Color.White.ToArgb(), map.Map.Bitmaps.PaintBitmap.GetPixel(150, 50).ToArgb());
+                    map.saveAsPNG(png);
+                }));
+                using (Bitmap b = new Bitmap(png))
+                    Assert.Equal(Color.FromArgb(-2354116).ToArgb(), b.GetPixel(250, 50).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void MouseAndCommandsZoomAndPan()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            using (Form form = new Form())
+            {
+                Assert.Equal("", TestSupport.CloseModals(() =>
+                {
+                    TestMapControl map = OpenSquares(conn, form);
+                    map.ZoomIn();
+                    map.Press(100, 20);
+                    map.Drag(200, 80);
+                    map.Release(200, 80);
+                    Assert.Equal(new[] { 10.0, 2, 20, 8 }, View(map));
+                    map.ZoomOut();
+                    Assert.Equal(new[] { 5.0, -1, 25, 11 }, View(map));
+                    map.ZoomPrevious();
+                    Assert.Equal(new[] { 10.0, 2, 20, 8 }, View(map));
+                    map.ZoomAll();
+                    Assert.Equal(new[] { 0.0, 0, 30, 10 }, View(map));
+                    map.Pan();
+                    map.Press(150, 50);
+                    map.Release(100, 50);
+                    Assert.Equal(new[] { 5.0, 0, 35, 10 }, View(map));
+                }));
+            }
+        }
+
+        [Fact]
+        public void ClickIndicatesFeaturesAndMeasures()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            using (Form form = new Form())
+            {
+                gsEventArgs indicated = null, measured = null;
+                Assert.Equal("", TestSupport.CloseModals(() =>
+                {
+                    TestMapControl map = OpenSquares(conn, form);
+                    map.FeatureIndicatedEvent += (s, e) => indicated = e;
+                    map.LengthIndicatedEvent += (s, e) => measured = e;
+                    map.IndicateFeature();
+                    map.Click(150, 50);
+                    Assert.Null(indicated);
+                    map.Click(250, 50);
+                    map.measureLength();
+                    map.Click(260, 40);
+                }));
+                Assert.Equal(new[] { 0 }, indicated.LayerList.ToArray());
+                Assert.Equal(new[] { 1 }, indicated.IDList.ToArray());
+                Assert.Equal(new double[] { 0, 1, 260, 40 }, new double[] { measured.Layer, measured.Feature, measured.X, measured.Y });
+            }
+        }
+
+        [Fact]
+        public void GoogleMapPageAndScriptAreWrittenAndPublished()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            int mapId = conn.NextID();
+            conn.execSQL("insert into map_view(map_view_id, map_view_name, view_type_id, sys_user_id, coord_type_id, back_theme_id, map_view_xc, map_view_yc, map_view_zoom) values("
+                + mapId + ", 'Towns', 1001, 1, 8001, 1000001, 25.5, -30.25, 6)");
+            int layerId = conn.NextID();
+            conn.execSQL("insert into layer(layer_id, map_view_id, layer_type_id, layer_visible, layer_dispord, layer_name, layer_shapefile, default_theme_id) values("
+                + layerId + ", " + mapId + ", 2001, 1, 1, 'Towns', '" + TestSupport.CopyShapefile("towns") + "', 1000003)");
+            string publish = TestSupport.NewFolder() + "towns.html";
+            using (Form form = new Form())
+            {
+                zentaZaControl map = new zentaZaControl();
+                form.Controls.Add(map);
+                form.Show();
+                map.TempFolder = TestSupport.NewFolder();
+                Assert.Equal("", TestSupport.CloseModals(() =>
+                {
+                    map.createObjects();
+                    map.openFromDB(conn, mapId, 1);
+                    map.publishGoogleMap(conn, publish, mapId, 1);
+                }));
+                string js = File.ReadAllText(map.TempFolder + "gm.js");
+                Assert.Contains("new google.maps.LatLng(-30.25,25.5)", js);
+                Assert.Contains("zoom: 6", js);
+                Assert.Contains("function drawLayer" + layerId + "(mp)", js);
+                Assert.Contains("new google.maps.LatLng(-33.92,18.42)", js);
+                Assert.Contains("src=\"gm.js\"", File.ReadAllText(map.TempFolder + "gm.html"));
+            }
+            Assert.Contains("function drawLayer" + layerId + "(mp)", File.ReadAllText(publish.Replace(".html", ".js")));
+            Assert.Contains("src=\"towns.js\"", File.ReadAllText(publish));
+        }
+    }
+}
