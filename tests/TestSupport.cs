@@ -81,18 +81,34 @@ namespace MapAuthor.Tests
         // Runs action while a timer answers every modal window it opens; returns their titles, one a line.
         public static string CloseModals(Action action, DialogResult answer = DialogResult.Cancel)
         {
+            return DriveModals(action, f => f.DialogResult = answer);
+        }
+
+        // Runs action while a timer hands the innermost modal window to answer, which must close it.
+        public static string DriveModals(Action action, Action<Form> answer)
+        {
             string titles = "";
             Timer t = new Timer();
             t.Interval = 200;
             t.Tick += delegate
             {
+                Form modal = null;
                 foreach (Form f in Application.OpenForms)
-                    if (f.Modal) { titles += f.Text + "\n"; f.DialogResult = answer; break; }
+                    if (f.Modal) modal = f;
+                if (modal == null) return;
+                titles += modal.Text + "\n";
+                answer(modal);
             };
             t.Start();
             try { action(); }
             finally { t.Stop(); t.Dispose(); }
             return titles;
+        }
+
+        // The control of form named name, wherever it is.
+        public static T Find<T>(Control form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
         }
     }
 }

@@ -111,11 +111,11 @@ namespace MapAuthor.Tests
             Layer layer = again.Layers.Items(0);
             AbstractAttrTable table = layer.AttributeTable;
             table.buildFieldDefsTable(conn, layer.DatabaseID);
-            conn.execSQL("update field_def set field_def_label='Value', field_def_isinfo=1 where field_def_field='VALUE'");
+            conn.execSQL("update field_def set field_def_label='Name', field_def_isinfo=0 where field_def_field='NAME'");
             table.loadFieldDefsFromDB(conn, layer.DatabaseID);
             table.loadTooltipsFromDB(conn, layer.DatabaseID);
             Assert.Equal(2, table.LabelFields.Count);
-            Assert.Equal("Value", table.LabelFields.Items(1).FieldLabel);
+            Assert.Equal("Name", table.LabelFields.Items(0).FieldLabel);
             Assert.Equal(1, table.ToolFieldCount);
             Assert.Equal("VALUE", table.ToolFields.Items(0).FieldName);
         }

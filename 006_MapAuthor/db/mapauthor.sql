@@ -31,9 +31,10 @@ create table layer (layer_id INT, map_view_id INT, layer_type_id INT, layer_visi
   default_theme_id INT, label_theme_id INT, layer_labelfield TEXT COLLATE NOCASE, layer_haslabels INT,
   layer_minscale DOUBLE, layer_maxscale DOUBLE, layer_resolution DOUBLE);
 create table ext_data (ext_data_id INT, data_type_id INT, ext_data_file TEXT COLLATE NOCASE, ext_data_dbffile TEXT COLLATE NOCASE);
+-- A layer's fields are shown as its info fields until the user turns them off.
 create table field_def (field_def_id INT, layer_id INT, field_def_field TEXT COLLATE NOCASE, field_def_label TEXT COLLATE NOCASE,
-  field_def_isinfo INT, field_def_prefix TEXT COLLATE NOCASE, field_def_suffix TEXT COLLATE NOCASE, field_def_dispord INT,
-  field_def_format TEXT COLLATE NOCASE, field_def_show INT);
+  field_def_isinfo INT DEFAULT 1, field_def_prefix TEXT COLLATE NOCASE DEFAULT '', field_def_suffix TEXT COLLATE NOCASE DEFAULT '',
+  field_def_dispord INT, field_def_format TEXT COLLATE NOCASE DEFAULT '', field_def_show INT);
 -- rep_field_themetype 1 numeric range, 2 text value.
 create table rep_field (rep_field_id INT, allow_delete INT, layer_id INT, theme_id INT, rep_field_label TEXT COLLATE NOCASE,
   rep_field_minval DOUBLE, rep_field_maxval DOUBLE, rep_field_field TEXT COLLATE NOCASE, rep_field_dispord INT,
@@ -44,6 +45,11 @@ create view ml_theme as select rep_field_id as ml_theme_id, layer_id as view_lay
   9003 as theme_type_id, rep_field_minval as ml_theme_min, rep_field_maxval as ml_theme_max, rep_field_label as ml_theme_label,
   rep_field_textvalue as ml_theme_text, theme_id, rep_field_field as ml_theme_field, rep_field_themetype as ml_theme_method
   from rep_field;
+
+-- The features drawn on a map's user layer (feature_type_id 5001 point, 5003 line, 5005 polygon, 5011 ellipse:
+-- the centre, then a point on the edge) and their vertices (x longitude, y latitude).
+create table user_feat (user_feat_id INT, layer_id INT, feature_type_id INT, theme_id INT, user_feat_descr TEXT COLLATE NOCASE);
+create table user_coord (user_coord_id INT, user_feat_id INT, user_coord_x DOUBLE, user_coord_y DOUBLE, user_coord_dispord INT);
 
 create table theme (theme_id INT, theme_name TEXT COLLATE NOCASE, theme_type_id INT, theme_linecolour INT, theme_linewidth INT,
   theme_isfilledline INT, theme_linefillwidth INT, theme_linefillcolour INT, theme_lineopacity INT, theme_fillopacity INT,
@@ -83,11 +89,11 @@ insert into dimension values (8002, 8000, 'Projected (X / Y)');
 insert into dimension values (11001, 11000, 'No external data');
 insert into dimension values (11002, 11000, 'External DBF file');
 
--- theme_type_id 9001: a default style. 1000001 is every new map's background; the others are the styles new layers
--- and classes start from (a label style's text is drawn with its fill).
-insert into theme values (1000001, 'Background', 9001, -16777216, 0, 0, 0, -1, 255, 255, 0, -1, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 4, 0, 0);
+-- theme_type_id 9001: a style new layers and classes start from; 9002: a fixed style (1000001, every new map's
+-- background, and 1000006, the labels, whose text is drawn with its fill); 9003: a layer's or class's own copy.
+insert into theme values (1000001, 'Background', 9002, -16777216, 0, 0, 0, -1, 255, 255, 0, -1, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 4, 0, 0);
 insert into theme values (1000002, 'Red', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -2354116, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
 insert into theme values (1000003, 'Green', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -7278960, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
 insert into theme values (1000004, 'Blue', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -12156236, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
 insert into theme values (1000005, 'Yellow', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -256, 0, 0, 0, 0, 'Arial', 10, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
-insert into theme values (1000006, 'Labels', 9001, -16777216, 1, 0, 0, -1, 255, 255, 0, -16777216, 0, 0, 0, 0, 'Arial', 9, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);
+insert into theme values (1000006, 'Labels', 9002, -16777216, 1, 0, 0, -1, 255, 255, 0, -16777216, 0, 0, 0, 0, 'Arial', 9, 1, 1, 0, 0, -16777216, '', '', 0, 6, 0, 0);

@@ -51,7 +51,7 @@ namespace MapAuthor
         /// Returns 0 on Cancel, on closing from the title bar, or for an empty list. Callers cannot
         /// tell these apart from a real id of 0.
         /// </summary>
-        public static int showLookup(MAuthController ctl, System.Windows.Forms.Form parent, string query, string formcaption, string labelcaption, int helptopic)
+        public static int showLookup(MAuthController ctl, System.Windows.Forms.Form parent, string query, string formcaption, string labelcaption, int helptopic = 0)
         {
 
             FormLookup fl = new FormLookup();
