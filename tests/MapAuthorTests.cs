@@ -183,5 +183,130 @@ namespace MapAuthor.Tests
                 Assert.Equal(Color.FromArgb(-2354116).ToArgb(), PixelAt(main, 25, 5).ToArgb());
             }
         }
+
+        static int Fill(DBConnection conn, DataTable classes, int row)
+        {
+            return new DBTable(conn, "theme", conn.readInt(classes, row, "theme_id")).AsInt("theme_fillcolour");
+        }
+
+        [Fact]
+        public void DistinctValueClassesAreDrawnInTheirColours()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            int map = TestSupport.AddShapeMap(conn, TestSupport.CopyShapefile("squares"), 1000002);
+            conn.execSQL("update layer set rep_type_id=4002");
+            using (FormMain main = Start(conn))
+            {
+                main.openMap(map);
+                string titles = TestSupport.DriveModals(() => Click(main, "miEditLayer"), f => f.DialogResult = DialogResult.OK);
+                Assert.Contains("Distinct values", titles);
+                DataTable classes = conn.openQuery("select * from rep_field order by rep_field_textvalue");
+                Assert.Equal(2, classes.Rows.Count);
+                Assert.StartsWith("alpha", conn.readStr(classes, 0, "rep_field_textvalue"));
+                Assert.Equal(Fill(conn, classes, 0), PixelAt(main, 5, 5).ToArgb());
+                Assert.Equal(Fill(conn, classes, 1), PixelAt(main, 25, 5).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void NumericRangesOfEqualSizeAndEqualCount()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            int map = TestSupport.AddShapeMap(conn, TestSupport.CopyShapefile("squares"), 1000002);
+            foreach (bool count in new[] { true, false })
+            {
+                TestSupport.DriveModals(() => FormNumericThemes.showThemes(null, LayerOf(conn, map), conn), f =>
+                {
+                    TestSupport.Find<ComboBox>(f, "comboBox1").SelectedIndex = 1;
+                    TestSupport.Find<NumericUpDown>(f, "nudRanges").Value = 2;
+                    TestSupport.Find<RadioButton>(f, count ? "rbEqualCount" : "rbEqualSize").Checked = true;
+                    f.DialogResult = DialogResult.OK;
+                });
+                DataTable classes = conn.openQuery("select * from rep_field order by rep_field_dispord");
+                Assert.Equal(2, classes.Rows.Count);
+                Assert.Equal("VALUE", conn.readStr(classes, 0, "rep_field_field"));
+                Assert.Equal(count ? new[] { 5.0, 15, 15, 15 } : new[] { 5.0, 10, 10, 15 }, new[] {
+                    conn.readDbl(classes, 0, "rep_field_minval"), conn.readDbl(classes, 0, "rep_field_maxval"),
+                    conn.readDbl(classes, 1, "rep_field_minval"), conn.readDbl(classes, 1, "rep_field_maxval") });
+            }
+            using (FormMain main = Start(conn))
+            {
+                main.openMap(map);
+                DataTable classes = conn.openQuery("select * from rep_field order by rep_field_dispord");
+                Assert.Equal(Fill(conn, classes, 0), PixelAt(main, 5, 5).ToArgb());
+                Assert.Equal(Fill(conn, classes, 1), PixelAt(main, 25, 5).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void NewLayerGetsItsExternalDataRow()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            MAuthController ctl = new MAuthController(conn, TestSupport.NewFolder());
+            int id = -1;
+            TestSupport.DriveModals(() => id = FormExtData.getNewExtData("/d/roads.shp", ctl, "/d/roads.csv"), f =>
+            {
+                TestSupport.Find<ComboBox>(f, "comboBox1").SelectedIndex = 1;
+                f.DialogResult = DialogResult.OK;
+            });
+            DBTable row = new DBTable(conn, "ext_data", id);
+            Assert.Equal(11002, row.AsInt("data_type_id"));
+            Assert.Equal("/d/roads.csv", row.AsString("ext_data_file"));
+            Assert.Equal("/d/roads.dbf", row.AsString("ext_data_dbffile"));
+            TestSupport.CloseModals(() => id = FormExtData.getNewExtData("/d/roads.shp", ctl, "/d/roads.csv"));
+            Assert.Equal(0, id);
+            Assert.Equal(1, conn.openQuery("select * from ext_data").Rows.Count);
+        }
+
+        [Fact]
+        public void ThemeIsEditedThroughThemeControlAndFormTheme()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            using (Form host = new Form())
+            {
+                ThemeControl control = new ThemeControl();
+                host.Controls.Add(control);
+                host.Show();
+                control.Populate(host, conn, 1000003, "", false, true);
+                TestSupport.DriveModals(() => TestSupport.Find<Button>(control, "btnEdit").PerformClick(), f =>
+                {
+                    TestSupport.Find<NumericUpDown>(f, "nudLineWidth").Value = 3;
+                    TestSupport.Find<Button>(f, "btnFillColour").BackColor = Color.Blue;
+                    f.DialogResult = DialogResult.OK;
+                });
+            }
+            DBTable theme = new DBTable(conn, "theme", 1000003);
+            Assert.Equal(3, theme.AsInt("theme_linewidth"));
+            Assert.Equal(0, theme.AsInt("theme_fillstyle"));
+            Assert.Equal(Color.Blue.ToArgb(), theme.AsInt("theme_fillcolour"));
+        }
+
+        [Fact]
+        public void DrawnPolygonIsKeptAndWrittenIntoTheGooglePage()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            int map = TestSupport.AddShapeMap(conn, TestSupport.CopyShapefile("squares"), 1000002);
+            using (FormMain main = Start(conn))
+            {
+                main.openMap(map);
+                Click(main, "miDrawPolygon");
+                FormCoordList list = null;
+                foreach (Form f in Application.OpenForms)
+                    if (f is FormCoordList) list = (FormCoordList)f;
+                list.addCoordinate(1, 1);
+                list.addCoordinate(2, 8);
+                list.addCoordinate(8, 2);
+                TestSupport.Find<Button>(list, "btnOK").PerformClick();
+                DataTable feature = conn.openQuery("select * from user_feat");
+                Assert.Equal(5005, conn.readInt(feature, 0, "feature_type_id"));
+                int id = conn.readInt(feature, 0, "user_feat_id");
+                Assert.Equal(3, conn.openQuery("select * from user_coord where user_feat_id=" + id).Rows.Count);
+                string page = TestSupport.NewFolder() + "page.html";
+                main.MapControl.publishGoogleMap(conn, page, map, 1);
+                string js = File.ReadAllText(page.Replace(".html", ".js"));
+                Assert.Contains("var coords" + id + "=[new google.maps.LatLng(1,1),\nnew google.maps.LatLng(8,2),\nnew google.maps.LatLng(2,8)];", js);
+                Assert.Contains("new google.maps.Polygon({paths: coords" + id, js);
+            }
+        }
     }
 }

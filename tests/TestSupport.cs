@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
@@ -88,6 +89,7 @@ namespace MapAuthor.Tests
         public static string DriveModals(Action action, Action<Form> answer)
         {
             string titles = "";
+            List<Form> answered = new List<Form>();
             Timer t = new Timer();
             t.Interval = 200;
             t.Tick += delegate
@@ -95,9 +97,11 @@ namespace MapAuthor.Tests
                 Form modal = null;
                 foreach (Form f in Application.OpenForms)
                     if (f.Modal) modal = f;
-                if (modal == null) return;
+                if (modal == null || answered.Contains(modal)) return;
+                answered.Add(modal);
                 titles += modal.Text + "\n";
-                answer(modal);
+                // answered outside the tick, so a window that the answer opens is answered too
+                modal.BeginInvoke((MethodInvoker)delegate { answer(modal); });
             };
             t.Start();
             try { action(); }

@@ -53,7 +53,10 @@ namespace gsControl
         {
             if (points.Count == 0)
                 return;
-            mapControl.featureAccepted(new gsEventArgs(points[0].X, points[0].Y));
+            gsEventArgs feature = new gsEventArgs(points[0].X, points[0].Y);
+            feature.FeatureType = featureType;
+            feature.Points.AddRange(points);
+            mapControl.featureAccepted(feature);
             this.Close();
         }
 

@@ -24,6 +24,12 @@ namespace gsControl
         public double GeocodedX = 0;
         public double GeocodedY = 0;
         public int GeocodingAddressCount = 0;
+        /// <summary>
+        /// A drawn feature: its type (5001 point, 5003 line, 5005 polygon, 5010 rectangle, 5011
+        /// ellipse) and its vertices in map coordinates.
+        /// </summary>
+        public int FeatureType = 0;
+        public List<valneza.GSPoint> Points = new List<valneza.GSPoint>();
 
         public gsEventArgs()
         {

@@ -127,6 +127,8 @@ namespace valneza
 				ThemeMax=tblMLTheme.AsDouble("ml_theme_max");
 				ThemeLabel=tblMLTheme.AsString("ml_theme_label");
 				ThemeText=tblMLTheme.AsString("ml_theme_text");
+				ThemeField=tblMLTheme.AsString("ml_theme_field");
+				ThematicMethod=(AbstractGSBase.GSThematicMethods)tblMLTheme.AsInt("ml_theme_method");
 				loadFromDB(conn,tblMLTheme.AsInt("theme_id"));
 				tblMLTheme.Close();
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using gsControl;
+using QuasaVia;
 using valneza;
 
 namespace MapAuthor
@@ -199,6 +200,38 @@ namespace MapAuthor
             labStatus.Text = "Addresses geocoded: " + e.GeocodingAddressCount;
         }
 
+        /// <summary>
+        /// Keeps a drawn feature and its vertices on the map's user layer (made when the map has
+        /// none), where the Google page reads them.
+        /// </summary>
+        private void mapControl_FeatureCreatedEvent(object sender, gsEventArgs e)
+        {
+            if (e.Points.Count == 0 || mauthController.CurrentMapID <= 0)
+                return;
+            DBConnection conn = mauthController.Connection;
+            int layer = new MapModel(conn, mauthController.CurrentMapID).getUserLayerID();
+            if (layer == 0)
+                layer = new LayerModel(conn).appendGoogleLayerForNewMap(mauthController.CurrentMapID);
+            int feature = conn.NextID();
+            conn.StartCommand("insert into user_feat(user_feat_id, layer_id, feature_type_id, theme_id, user_feat_descr) values(?, ?, ?, ?, ?)");
+            conn.AddParameter("id", feature);
+            conn.AddParameter("layer", layer);
+            conn.AddParameter("type", e.FeatureType);
+            conn.AddParameter("theme", new ThemeModel(conn).getRandomTheme());
+            conn.AddParameter("descr", "");
+            conn.CommitCommand("user_feat", "FormMain.mapControl_FeatureCreatedEvent", 0);
+            for (int i = 0; i < e.Points.Count; i++)
+            {
+                conn.StartCommand("insert into user_coord(user_coord_id, user_feat_id, user_coord_x, user_coord_y, user_coord_dispord) values(?, ?, ?, ?, ?)");
+                conn.AddParameter("id", conn.NextID());
+                conn.AddParameter("feature", feature);
+                conn.AddParameter("x", e.Points[i].X);
+                conn.AddParameter("y", e.Points[i].Y);
+                conn.AddParameter("dispord", i);
+                conn.CommitCommand("user_coord", "FormMain.mapControl_FeatureCreatedEvent", 0);
+            }
+        }
+
         private void FormMain_Shown(object sender, EventArgs e)
         {
             mapControl.createObjects();
@@ -240,6 +273,7 @@ namespace MapAuthor
             this.mapControl.LengthIndicatedEvent += new gsEventHandler(this.mapControl_LengthIndicatedEvent);
             this.mapControl.GeneralIndicatedEvent += new gsEventHandler(this.mapControl_GeneralIndicatedEvent);
             this.mapControl.GeocodedEvent += new gsEventHandler(this.mapControl_GeocodedEvent);
+            this.mapControl.FeatureCreatedEvent += new gsEventHandler(this.mapControl_FeatureCreatedEvent);
             // 
             // menuStrip1
             // 
