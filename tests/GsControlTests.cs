@@ -83,6 +83,8 @@ namespace MapAuthor.Tests
                     map.Press(150, 50);
                     map.Release(100, 50);
                     Assert.Equal(new[] { 5.0, 0, 35, 10 }, View(map));
+                    Assert.True(map.zoomToFeature(0, "NAME", "alpha"));
+                    Assert.Equal(new[] { -1.0, -1, 11, 11 }, View(map));
                 }));
             }
         }
@@ -102,13 +104,14 @@ namespace MapAuthor.Tests
                     map.IndicateFeature();
                     map.Click(150, 50);
                     Assert.Null(indicated);
-                    map.Click(250, 50);
+                    map.Click(50, 50);
                     map.measureLength();
-                    map.Click(260, 40);
+                    map.Click(60, 40);
                 }));
+                // the first feature (index 0) counts as found
                 Assert.Equal(new[] { 0 }, indicated.LayerList.ToArray());
-                Assert.Equal(new[] { 1 }, indicated.IDList.ToArray());
-                Assert.Equal(new double[] { 0, 1, 260, 40 }, new double[] { measured.Layer, measured.Feature, measured.X, measured.Y });
+                Assert.Equal(new[] { 0 }, indicated.IDList.ToArray());
+                Assert.Equal(new double[] { 0, 0, 60, 40 }, new double[] { measured.Layer, measured.Feature, measured.X, measured.Y });
             }
         }
 
@@ -140,10 +143,84 @@ namespace MapAuthor.Tests
                 Assert.Contains("zoom: 6", js);
                 Assert.Contains("function drawLayer" + layerId + "(mp)", js);
                 Assert.Contains("new google.maps.LatLng(-33.92,18.42)", js);
-                Assert.Contains("src=\"gm.js\"", File.ReadAllText(map.TempFolder + "gm.html"));
+                string html = File.ReadAllText(map.TempFolder + "gm.html");
+                Assert.Contains("src=\"gm.js\"", html);
+                Assert.Contains("mapscripts.js\"></script>", html);
+                Assert.Contains("type=\"text/javascript\" src=\"http://maps.google.com", html);
+                // a view saved since the map was opened (as the page's setView does) is kept by a redraw
+                conn.execSQL("update map_view set map_view_zoom=9 where map_view_id=" + mapId);
+                map.Redraw();
+                Assert.Contains("zoom: 9", File.ReadAllText(map.TempFolder + "gm.js"));
+                map.showGoogleFind(form);
+                bool shown = false;
+                foreach (Form f in Application.OpenForms)
+                    shown |= f is FormGoogleFind && f.Visible;
+                Assert.True(shown);
             }
             Assert.Contains("function drawLayer" + layerId + "(mp)", File.ReadAllText(publish.Replace(".html", ".js")));
             Assert.Contains("src=\"towns.js\"", File.ReadAllText(publish));
+        }
+
+        [Fact]
+        public void GeocodedAddressesAreWrittenToTheShapefile()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            string shp = TestSupport.NewFolder() + "places.shp";
+            using (Form form = new Form())
+            {
+                zentaZaControl map = new zentaZaControl();
+                form.Controls.Add(map);
+                form.Show();
+                map.TempFolder = TestSupport.NewFolder();
+                map.createObjects();
+                map.openForGeocoding(shp, conn);
+                // the page hands each result to the producer it was given as window.external
+                GoogleMapProducer page = (GoogleMapProducer)((WebBrowser)map.Controls["webBrowser1"]).ObjectForScripting;
+                page.setGeocoded("Home", "1 Main Rd", "-33.9", "18.4");
+                page.setGeocoded("Work", "2 Long St", "-33.8", "18.5");
+                map.completeGeocoding();
+            }
+            ShapeVectorSource points = new ShapeVectorSource();
+            Assert.True(points.OpenFile(shp));
+            Assert.Equal(2, points.TotalFeatureCount);
+            Assert.Equal(18.4, points.getFeature(0, true).Geometries.Items(0).X(0), 6);
+            DBFAttrTable rows = new DBFAttrTable();
+            Assert.True(rows.Open("", shp.Replace(".shp", ".dbf")));
+            Assert.Equal(2, rows.RecordCount());
+            rows.gotoRecord(0);
+            Assert.Equal("Home", rows.getFieldValue("DESCRIP").Trim());
+            Assert.Equal(-33.9, double.Parse(rows.getFieldValue("Y")), 6);
+        }
+
+        [Fact]
+        public void FindWorksOnTheLayersShownInTheLegend()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            int map = TestSupport.AddShapeMap(conn, TestSupport.CopyShapefile("roads"), 1000002);
+            conn.execSQL("insert into layer(layer_id, map_view_id, layer_type_id, layer_visible, layer_dispord, layer_name, layer_shapefile, default_theme_id) values("
+                + conn.NextID() + ", " + map + ", 2001, 1, 0, 'Towns', '" + TestSupport.CopyShapefile("towns") + "', 1000003)");
+            using (Form form = new Form())
+            {
+                TestMapControl control = new TestMapControl();
+                control.Size = new Size(300, 100);
+                form.Controls.Add(control);
+                form.Show();
+                control.TempFolder = TestSupport.NewFolder();
+                control.createObjects();
+                control.openFromDB(conn, map, 1);
+                control.Map.Layers.Items(0).ShowInLegend = false;
+                control.showFindFeatureForm(form);
+                FormFind find = null;
+                foreach (Form f in Application.OpenForms)
+                    if (f is FormFind && f.Visible) find = (FormFind)f;
+                Assert.Equal("Squares", TestSupport.Find<ComboBox>(find, "cbLayer").Text);
+                TestSupport.Find<TextBox>(find, "txtValue").Text = "bc";
+                typeof(FormFind).GetMethod("findValue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(find, null);
+                TestSupport.Find<Button>(find, "btnZoomToFeature").PerformClick();
+                // road bc runs from (10,0) to (10,10): padded by a quarter of its height above and below
+                Assert.Equal(new[] { 10.0, -2.5, 10, 12.5 }, View(control));
+                find.Close();
+            }
         }
     }
 }

@@ -147,9 +147,13 @@ namespace MapAuthor.Tests
                 TestSupport.DriveModals(() => Click(main, "miProperties"), f =>
                 {
                     TestSupport.Find<TextBox>(f, "map_view_name").Text = "Renamed";
+                    // the coordinate type sits in a group box
+                    TestSupport.Find<ComboBox>(TestSupport.Find<LookupCombo>(f, "coord_type_id"), "comboBox1").SelectedIndex = 0;
                     f.DialogResult = DialogResult.OK;
                 });
-                Assert.Equal("Renamed", conn.readStr(conn.openQuery("select * from map_view where map_view_id=" + map), 0, "map_view_name"));
+                DataTable row = conn.openQuery("select * from map_view where map_view_id=" + map);
+                Assert.Equal("Renamed", conn.readStr(row, 0, "map_view_name"));
+                Assert.Equal(8001, conn.readInt(row, 0, "coord_type_id"));
                 Assert.Equal("MapAuthor - Renamed", main.Text);
             }
         }
@@ -307,6 +311,31 @@ namespace MapAuthor.Tests
                 Assert.Contains("var coords" + id + "=[new google.maps.LatLng(1,1),\nnew google.maps.LatLng(8,2),\nnew google.maps.LatLng(2,8)];", js);
                 Assert.Contains("new google.maps.Polygon({paths: coords" + id, js);
             }
+        }
+
+        [Fact]
+        public void NewGoogleMapBecomesTheCurrentMap()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            MAuthController ctl = new MAuthController(conn, TestSupport.NewFolder());
+            int id = 0;
+            TestSupport.CloseModals(() => id = FormMap.appendMap(null, ctl, 1001), DialogResult.OK);
+            Assert.True(id > 0);
+            Assert.Equal(id, ctl.CurrentMapID);
+        }
+
+        [Fact]
+        public void LayerForAGoogleMapMustBeInLatitudeAndLongitude()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            MAuthController ctl = new MAuthController(conn, TestSupport.NewFolder());
+            TestSupport.CloseModals(() => ctl.CurrentMapID = FormMap.appendMap(null, ctl, 1001), DialogResult.OK);
+            int result = 0;
+            string titles = TestSupport.DriveModals(() => result = FormShapeLayer.addMapLayer(null, ctl),
+                f => Answer(f, TestSupport.CopyShapefile("blocks"), "Single theme"));
+            Assert.Equal("Open\nRepresentation\nIncorrect coordinate type\n", titles);
+            Assert.Equal(-1, result);
+            Assert.Equal(1, conn.openQuery("select * from layer").Rows.Count);
         }
     }
 }

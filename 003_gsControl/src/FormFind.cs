@@ -17,6 +17,8 @@ namespace gsControl
         public zentaZaControl gsControl;
 
         private int layerIndex = -1;
+        // the map layer index of each layer in cbLayer
+        private System.Collections.Generic.List<int> layerIndexes = new System.Collections.Generic.List<int>();
         private int featureID = -1;
 
         private Button btnClose;
@@ -62,17 +64,18 @@ namespace gsControl
         private void populateLayers()
         {
             cbLayer.Items.Clear();
+            layerIndexes.Clear();
             for (int n = 0; n < mapView.Layers.Count; n++)
             {
                 if (mapView.Layers.Items(n).ShowInLegend)
                 {
                     cbLayer.Items.Add(mapView.Layers.Items(n).LayerName);
+                    layerIndexes.Add(n);
                     if (n == mapView.ActiveLayerIndex)
                     {
-                        // SelectedIndex is the map layer index n, but combo items are only added
-                        // for layers shown in the legend, so the two indexes match only when no
-                        // earlier layer was skipped.
-                        cbLayer.SelectedIndex = n;
+                        // Combo items are only added for layers shown in the legend, so the combo
+                        // index is looked up in layerIndexes to find the map layer.
+                        cbLayer.SelectedIndex = cbLayer.Items.Count - 1;
                     }
                 }
             }
@@ -96,9 +99,9 @@ namespace gsControl
             cbField.Items.Clear();
             // Field names come from the layer's LabelFields, so only label fields are searchable;
             // combo index equals LabelFields index.
-            for (int n = 0; n < mapView.Layers.Items(cbLayer.SelectedIndex).AttributeTable.LabelFields.Count; n++)
+            for (int n = 0; n < mapView.Layers.Items(layerIndexes[cbLayer.SelectedIndex]).AttributeTable.LabelFields.Count; n++)
             {
-                cbField.Items.Add(mapView.Layers.Items(cbLayer.SelectedIndex).AttributeTable.LabelFields.Items(n).FieldLabel);
+                cbField.Items.Add(mapView.Layers.Items(layerIndexes[cbLayer.SelectedIndex]).AttributeTable.LabelFields.Items(n).FieldLabel);
             }
             if (cbField.Items.Count > 0)
             {
@@ -119,7 +122,7 @@ namespace gsControl
         /// </summary>
         private void findValue()
         {
-            AbstractAttrTable tbl = mapView.Layers.Items(cbLayer.SelectedIndex).AttributeTable;
+            AbstractAttrTable tbl = mapView.Layers.Items(layerIndexes[cbLayer.SelectedIndex]).AttributeTable;
             for (int rowno = 0; rowno < tbl.RecordCount(); rowno++)
             {
                 tbl.gotoRecord(rowno);
@@ -129,7 +132,7 @@ namespace gsControl
                 if (val.Length > 0 && val.Length >= txtValue.Text.Length && val.Substring(0, txtValue.Text.Length).ToLower().CompareTo(txtValue.Text.ToLower()) == 0)
                 {
                     labFound.Text = val;
-                    layerIndex = cbLayer.SelectedIndex;
+                    layerIndex = layerIndexes[cbLayer.SelectedIndex];
                     featureID = rowno;
                     break;
                 }
@@ -162,10 +165,11 @@ namespace gsControl
                 double wobble = 0.0;
                 if (mapView.Layout.Transformer.Projection.CoordinateType == AbstractGSBase.GSCoordinateTypes.ctLatLong)
                     wobble = 0.0000000000;
-                // Pads the box by a quarter of its width on every side; a 100-unit-wide feature
-                // gets 25 units of margin. Height is padded with the width too.
+                // Pads the box by a quarter of its width on the left and right and a quarter of its
+                // height above and below; a 100-unit-wide feature gets 25 units of side margin.
                 double deltax = (feat.BoundingBox.X2 - feat.BoundingBox.X1) / 4;
-                mapView.Layout.Transformer.zoomBox(feat.BoundingBox.X1 - deltax, feat.BoundingBox.Y1 - deltax, feat.BoundingBox.X2 + deltax, feat.BoundingBox.Y2 + deltax, wobble);
+                double deltay = (feat.BoundingBox.Y2 - feat.BoundingBox.Y1) / 4;
+                mapView.Layout.Transformer.zoomBox(feat.BoundingBox.X1 - deltax, feat.BoundingBox.Y1 - deltay, feat.BoundingBox.X2 + deltax, feat.BoundingBox.Y2 + deltay, wobble);
                 // Redraw before highlighting so the red outline is painted over the new view
                 // rather than erased by it.
                 gsControl.Redraw();

@@ -112,9 +112,9 @@ namespace gsControl
                 tw.WriteLine("<head>");
                 tw.WriteLine("<meta name=\"viewport\" content=\"initial-scale=1.0, user-scalable=no\" />");
                 tw.Write("<script type=\"text/javascript\" src=\"http://www.mapscripts.example/mapscripts.js\"");
-                tw.WriteLine("\"></script>");
+                tw.WriteLine("></script>");
                 tw.Write("<script type=\"text/javascript\"");
-                tw.Write( "src=\"http://maps.google.com/maps/api/js?sensor=false\">");
+                tw.Write( " src=\"http://maps.google.com/maps/api/js?sensor=false\">");
                 tw.WriteLine("</script>");
                 tw.Write("<script type=\"text/javascript\" src=\"");
                 tw.Write(jsfile);

@@ -391,22 +391,18 @@ namespace gsControl
                 // coordinate list instead of rows in the geocoding shapefile.
                 if (!this.newFeatureFlag)
                 {
-                    // The first geocoded result after openForGeocoding is only counted and never
-                    // written. Every later one appends a point feature and a DBF row with the
-                    // description, address and coordinates.
-                    if (geocodeCounter > 0)
-                    {
-                        Feature theFeature = new Feature(2);
-                        Geometry theGeometry = new Geometry(2, 1);
-                        theGeometry.AddCoordinate(e.GeocodedX, e.GeocodedY);
-                        theFeature.Geometries.Add(theGeometry);
-                        geocodingShape.appendFeature(theFeature);
-                        geocodingDBF.Append();
-                        geocodingDBF.setFieldValue("descrip", e.AddressDescr);
-                        geocodingDBF.setFieldValue("address", e.Address);
-                        geocodingDBF.setFieldValue("x", Convert.ToString(e.GeocodedX));
-                        geocodingDBF.setFieldValue("y", Convert.ToString(e.GeocodedY));
-                    }
+                    // Every geocoded result after openForGeocoding appends a point feature and a DBF
+                    // row with the description, address and coordinates.
+                    Feature theFeature = new Feature(2);
+                    Geometry theGeometry = new Geometry(2, 1);
+                    theGeometry.AddCoordinate(e.GeocodedX, e.GeocodedY);
+                    theFeature.Geometries.Add(theGeometry);
+                    geocodingShape.appendFeature(theFeature);
+                    geocodingDBF.Append();
+                    geocodingDBF.setFieldValue("descrip", e.AddressDescr);
+                    geocodingDBF.setFieldValue("address", e.Address);
+                    geocodingDBF.setFieldValue("x", Convert.ToString(e.GeocodedX));
+                    geocodingDBF.setFieldValue("y", Convert.ToString(e.GeocodedY));
                     geocodeCounter++;
                     gsEventArgs ee = new gsEventArgs();
                     // Subscribers get the number of addresses sent so far through geocodeAddress,
@@ -528,8 +524,9 @@ namespace gsControl
         private void writeInitialGoogleMap()
         {
             // The fixed names gm.js and gm.html are overwritten on every call. Redraw calls this
-            // for browser views, so each redraw rebuilds the page from the centre and zoom read
-            // from the map_view row.
+            // for browser views, so each redraw rebuilds the page from the centre and zoom saved
+            // in the map_view row.
+            this.mapViewTable = new DBTable(dbConnection, "map_view", mapViewID);
             StringBuilder jsFile = new StringBuilder(TempFolder);
             jsFile.Append("gm.js");
             lastGoogleJS = jsFile.ToString();
@@ -854,8 +851,8 @@ namespace gsControl
                     // The search uses map coordinates, while the events below report the device
                     // position.
                     int iFeature = this.Map.Layers.Items(i).VectorSource.getClosestFeature(interactionManager.LeftDownPoint.X, interactionManager.LeftDownPoint.Y);
-                    // A result of zero or less means no feature was found in this layer.
-                    if (iFeature > 0)
+                    // Feature indexes start at 0; -1 means no feature was found in this layer.
+                    if (iFeature >= 0)
                     {
                         // Build indicated Feature event
                         if (interactionManager.CommandState == InteractionManager.gsCommandStates.csIndicate)
@@ -969,15 +966,17 @@ namespace gsControl
         public void showGoogleFind(Form parent)
         {
             FormGoogleFind frmGoogleFind = new FormGoogleFind();
+            frmGoogleFind.gsControl = this;
+            frmGoogleFind.Show(parent);
         }
         public bool zoomToFeature(int layer, string fieldname, string value)
         {
             if (this.AllowOperation)
             {
                 int featureIndex = Map.Layers.Items(layer).AttributeTable.getFeatureIndexByValue(fieldname, value);
-                // Only an index above zero counts as found. Otherwise false is returned and the
-                // view is unchanged.
-                if (featureIndex > 0)
+                // Indexes start at 0; -1 means not found, and false is returned with the view
+                // unchanged.
+                if (featureIndex >= 0)
                 {
                     valneza.Feature theFeature = Map.Layers.Items(layer).VectorSource.getFeature(featureIndex, true);
                     // No buffer is added around the feature box when the projection is

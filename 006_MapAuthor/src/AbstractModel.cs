@@ -367,8 +367,8 @@ namespace MapAuthor
             }
         }
         /// <summary>
-        /// Unlike populateChildControls this does not recurse, so only direct children of each tab
-        /// page are read back. NumericUpDown is written as a double although it is populated as an
+        /// Like populateChildControls this visits the children too, so controls inside group boxes
+        /// are read back. NumericUpDown is written as a double although it is populated as an
         /// integer.
         /// </summary>
         private void retrieveControl(Control ctl)
@@ -407,6 +407,10 @@ namespace MapAuthor
                         metaTable.Fields.FieldByName(ctl.Name).AsInteger = 0;
                 }
 
+            }
+            for (int i = 0; i < ctl.Controls.Count; i++)
+            {
+                this.retrieveControl(ctl.Controls[i]);
             }
         }
         /// <summary>

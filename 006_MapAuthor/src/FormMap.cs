@@ -85,6 +85,7 @@ namespace MapAuthor {
                 {
                     LayerModel layerModel = new LayerModel(ctl.Connection);
                     layerModel.appendGoogleLayerForNewMap(f.mapModel.EditingID);
+                    ctl.CurrentMapID = f.mapModel.EditingID;
                 }
             }
             return f.mapModel.EditingID;

@@ -558,6 +558,7 @@ namespace MapAuthor
                            MessageBoxIcon.Exclamation);
                         return -1;
                     }
+                    aLayer.layerModel.Metatable.Fields.FieldByName("map_view_id").AsInteger = ctl.CurrentMapID;
                     if (aLayer.checkShapeType(aLayer.openFileDialog1.FileName) == false)
                     {
                         return -1;
