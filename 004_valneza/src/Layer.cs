@@ -186,14 +186,23 @@ namespace valneza
 				return false;
 			if (!attrTable.shouldDrawSQL(SQL, f.FeatureID))
 				return true;
+			fitGraphic(f);
+			Theme t = attrTable.getTheme(f.FeatureID, themes, drawScale);
+			f.Draw(drawBitmaps.getGraphics(), t, drawTransformer, theGraphic, drawTransformer.CurrentViewPercentage);
+			return true;
+		}
+
+		/// <summary>
+		/// theGraphic must hold all of a feature's points on screen, or Geometry.popGraphic never
+		/// finishes.
+		/// </summary>
+		private void fitGraphic(Feature f)
+		{
 			if (f.PointCount > graphicSize)
 			{
 				graphicSize = f.PointCount;
 				theGraphic = new Graphic(graphicSize);
 			}
-			Theme t = attrTable.getTheme(f.FeatureID, themes, drawScale);
-			f.Draw(drawBitmaps.getGraphics(), t, drawTransformer, theGraphic, drawTransformer.CurrentViewPercentage);
-			return true;
 		}
 
 		public bool drawLabels(Labels labels, Graphics g, CoordinateTransformer ct)
@@ -232,11 +241,7 @@ namespace valneza
 			if (drawTransformer == null || LayerType != GSLayerTypes.ltShapefile)
 				return;
 			Feature f = vectorSource.getFeature(fid, true);
-			if (f.PointCount > graphicSize)
-			{
-				graphicSize = f.PointCount;
-				theGraphic = new Graphic(graphicSize);
-			}
+			fitGraphic(f);
 			f.Draw(g, theme, drawTransformer, theGraphic, drawTransformer.CurrentViewPercentage);
 			GSRectangle b = f.BoundingBox;
 			double[] xs = { b.X1, (b.X1 + b.X2) / 2, b.X2 };
