@@ -24,6 +24,8 @@ namespace MapAuthor.Tests
                 Assert.Equal(id, GARLERAUtilities.decryptID(s));
             }
             Assert.Equal(-1, GARLERAUtilities.decryptID("ab"));
+            string letters = "Hello World, Mapping ABCDEFGHIJKLMNOPQRSTUVWXYZ abcdefghijklmnopqrstuvwxyz";
+            Assert.Equal(letters, GARLERAUtilities.decryptString(GARLERAUtilities.encryptString(letters)));
         }
 
         [Fact]
@@ -55,6 +57,9 @@ namespace MapAuthor.Tests
             GARLERALogger l = new GARLERALogger();
             l.MaxLogSize = 100;
             l.CreateLog(log, "first");
+            // the 24-hour clock, in the entry and in the rolled-over name
+            string hour = DateTime.Now.ToString("yyyy/MM/dd;HH");
+            Assert.StartsWith(hour, File.ReadAllText(log));
             l.CreateLog(log, "second");
             Assert.Contains("first", File.ReadAllText(log));
             Assert.Contains("second", File.ReadAllText(log));
@@ -62,6 +67,7 @@ namespace MapAuthor.Tests
             l.CreateLog(log, new string('x', 60));
             l.CreateLog(log, "third");
             Assert.Equal(2, Directory.GetFiles(dir).Length);
+            Assert.Single(Directory.GetFiles(dir, "err.log." + hour.Replace('/', '.').Replace(';', '.') + ".*"));
             Assert.DoesNotContain("first", File.ReadAllText(log));
             Assert.Contains("third", File.ReadAllText(log));
             Directory.Delete(dir, true);

@@ -56,7 +56,7 @@ namespace MapAuthor.Tests
             string dbf = TestSupport.NewFolder() + "points.dbf";
             DBFAttrTable t = new DBFAttrTable();
             Assert.True(t.Create("", dbf));
-            foreach (string f in new[] { "DESCRIP C 10 0", "X N 12 5", "Y N 12 5" })
+            foreach (string f in new[] { "DESCRIP C 10 0", "X N 12 5", "Y N 12 5", "DAY D 8 0" })
             {
                 string[] d = f.Split(' ');
                 t.AddField(new AttributeField { FieldName = d[0], FieldType = d[1][0], FieldSize = int.Parse(d[2]), Decimals = int.Parse(d[3]) });
@@ -65,6 +65,7 @@ namespace MapAuthor.Tests
             {
                 string[] v = r.Split(' ');
                 Assert.True(t.Append());
+                Assert.True(t.setFieldValue("day", "20000229"));   // out of the file's order
                 Assert.True(t.setFieldValue("descrip", v[0]));
                 Assert.True(t.setFieldValue("x", v[1]));
                 Assert.True(t.setFieldValue("y", v[2]));
@@ -74,12 +75,16 @@ namespace MapAuthor.Tests
             t.gotoRecord(0);
             Assert.True(t.setFieldValue("x", "31"));
             t.Close();
+            // the end-of-file byte follows the last record
+            byte[] b = Bytes(dbf);
+            Assert.Equal(BitConverter.ToUInt16(b, 8) + 2 * BitConverter.ToUInt16(b, 10) + 1, b.Length);
+            Assert.Equal(0x1a, b[b.Length - 1]);
 
             DBFAttrTable back = new DBFAttrTable();
             Assert.True(back.Open("", dbf));
             Assert.Equal(2, back.RecordCount());
-            Assert.Equal("Durban|31.00000|-29.86000", Row(back, 0, "DESCRIP", "X", "Y"));
-            Assert.Equal("Cape|18.42000|-33.92000", Row(back, 1, "DESCRIP", "X", "Y"));
+            Assert.Equal("Durban|31.00000|-29.86000|20000229", Row(back, 0, "DESCRIP", "X", "Y", "DAY"));
+            Assert.Equal("Cape|18.42000|-33.92000|20000229", Row(back, 1, "DESCRIP", "X", "Y", "DAY"));
             back.Close();
         }
 
@@ -136,6 +141,33 @@ namespace MapAuthor.Tests
             Assert.True(t.Open("", dir + "t.dbf"));
             Assert.Equal("ab|1 bc|22", Row(t, 0, "NAME", "CODE") + " " + Row(t, 1, "NAME", "CODE"));
             t.Close();
+        }
+
+        [Fact]
+        public void RoadIsCutIntoTenMetrePiecesLabelledWithTheirChainages()
+        {
+            // road N1, 40 m from 1.000 km to 1.040 km; its tables are read through the ODBC data source gs_dbf
+            string dir = TestSupport.NewFolder(), shp = dir + "lines.shp";
+            ShapeVectorSource w = new ShapeVectorSource();
+            Assert.True(w.Create(shp, 3, new FileStream(shp, FileMode.Create), new FileStream(dir + "lines.shx", FileMode.Create)));
+            Feature road = new Feature(2);
+            Geometry g = new Geometry(2, 2);
+            g.AddCoordinate(new GSPoint(0, 0));
+            g.AddCoordinate(new GSPoint(40, 0));
+            road.Geometries.Add(g);
+            Assert.True(w.appendFeature(road));
+            w.Close();
+            Sqlite(dir + "gs.db", "create table 'lines.dbf'(road text, fromkm real, tokm real); insert into 'lines.dbf' values('N1', 1, 1.04);"
+                + " create table 'iri.dbf'(road text, fromkm real, tokm real, iri real); insert into 'iri.dbf' values('N1+', 1, 1.04, 2.5);");
+            File.WriteAllText(dir + "odbc.ini", "[gs_dbf]\nDriver=SQLite3\nDatabase=" + dir + "gs.db\n");
+            string ini = Environment.GetEnvironmentVariable("ODBCINI");
+            Environment.SetEnvironmentVariable("ODBCINI", dir + "odbc.ini");
+            try { new DynamicSegmentation(shp, "road", dir + "iri.dbf", "road", "fromkm", "tokm", "iri", dir + "iri.mif"); }
+            finally { Environment.SetEnvironmentVariable("ODBCINI", ini); }
+            Assert.Equal(new[] { "\"N1+\",1,1.01,2.5", "\"N1+\",1.01,1.02,2.5", "\"N1+\",1.02,1.03,2.5", "\"N1+\",1.03,1.04,2.5" },
+                File.ReadAllLines(dir + "iri.mid"));
+            string mif = File.ReadAllText(dir + "iri.mif");
+            Assert.EndsWith("PLINE 2\n0 0\n10 0\nPLINE 2\n10 0\n20 0\nPLINE 2\n20 0\n30 0\nPLINE 2\n30 0\n40 0\n", mif);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.IO;
 using System.Text;
@@ -81,7 +82,8 @@ namespace MapAuthor.Tests
         public void GeometryMeasuresRelatesAndBuffers()
         {
             Geometry sq = Square(0, 0, 10);
-            Assert.Equal(200, sq.calcArea());   // the shoelace sum of a clockwise ring, never halved
+            Assert.Equal(100, sq.calcArea());   // positive for a clockwise ring, negative for an anticlockwise one
+            Assert.Equal(-100, Geom(5, 0, 0, 10, 0, 10, 10, 0, 10, 0, 0).calcArea());
             Assert.Equal(40, sq.calcLength());
             GSPoint c = sq.getCentroid();
             Assert.Equal(new[] { 5.0, 5 }, new[] { c.X, c.Y });
@@ -98,6 +100,18 @@ namespace MapAuthor.Tests
             Geometry buffer = line.createBuffer(1);
             Assert.Equal(11, buffer.CoordinateCount);
             Assert.Equal(new[] { -1.0, -1, 31, 1 }, Box(buffer.BoundingBox));
+            // the buffer of a 2- or 3-point line is its closed outline
+            Func<Geometry, string> outline = l =>
+            {
+                l.geometryType = Geometry.eGeometryTypes.gtLine;
+                Geometry b = l.createBuffer(1);
+                string o = "";
+                for (int i = 0; i < b.CoordinateCount; i++)
+                    o += Math.Round(b.X(i), 9) + "," + Math.Round(b.Y(i), 9) + " ";
+                return o;
+            };
+            Assert.Equal("-1,0 0,1 10,1 11,0 10,-1 0,-1 -1,0 ", outline(Geom(2, 0, 0, 10, 0)));
+            Assert.Equal("-1,0 0,1 10,1 20,1 21,0 20,-1 10,-1 0,-1 -1,0 ", outline(Geom(3, 0, 0, 10, 0, 20, 0)));
         }
 
         [Fact]
@@ -114,6 +128,10 @@ namespace MapAuthor.Tests
             Assert.Equal("bc ab", net.routeLinks[0].LinkName + " " + net.routeLinks[1].LinkName);
             Assert.Equal(1, net.calcLeastCostRoute(1, 3));
             Assert.Equal("bd", net.routeLinks[0].LinkName);
+            // (6,6) is nearest the diagonal bd, and snaps to its foot on it
+            double xp = -1, yp = -1;
+            Assert.Equal(4, net.snapToLink(6, 6, ref xp, ref yp));
+            Assert.Equal(new[] { 5.0, 5 }, new[] { xp, yp });
 
             // matched on NAME the route may not leave bc, the first link settled: A is out of reach
             net.calcShortestRoute(2, 0, "NAME");
@@ -124,33 +142,38 @@ namespace MapAuthor.Tests
         [Fact]
         public void AddressesAreFoundByKeyAndByHouseNumber()
         {
-            // one street, Main, along the road ab from (0,0) to (10,0), odd numbers 1 to 19 on the left;
-            // the record is repeated so that either record base of GeocodingTable pairs it with ab
+            // a street on each road of roads.shp (ab, bc, ad, dc, bd): odd numbers 1 to 19 on the left, even 2 to 20 on the right
             string dbf = TestSupport.NewFolder() + "streets.dbf";
             using (BinaryWriter w = new BinaryWriter(File.Create(dbf)))
             {
-                w.Write(new byte[] { 3, 126, 1, 1, 2, 0, 0, 0, 161, 0, 19, 0 });
+                w.Write(new byte[] { 3, 126, 1, 1, 5, 0, 0, 0, 1, 1, 27, 0 });
                 w.Write(new byte[20]);
-                foreach (string field in new[] { "NAME", "LFROM", "LTO", "LSTRUCT" })
+                foreach (string field in new[] { "NAME", "LFROM", "LTO", "LSTRUCT", "RFROM", "RTO", "RSTRUCT" })
                 {
                     w.Write(Encoding.ASCII.GetBytes(field.PadRight(11, '\0') + "C\0\0\0\0"));
-                    w.Write(new byte[] { (byte)(field == "NAME" ? 10 : field == "LSTRUCT" ? 2 : 3) });
+                    w.Write(new byte[] { (byte)(field == "NAME" ? 10 : field.EndsWith("STRUCT") ? 2 : 3) });
                     w.Write(new byte[15]);
                 }
-                string record = " " + "Main".PadRight(10) + "  1 19 3";
-                w.Write(Encoding.ASCII.GetBytes("\r" + record + record + "\u001a"));
+                w.Write(Encoding.ASCII.GetBytes("\r"));
+                foreach (string name in new[] { "Main", "High", "Low", "Park", "Long" })
+                    w.Write(Encoding.ASCII.GetBytes(" " + name.PadRight(10) + "  1 19 3  2 20 2"));
+                w.Write((byte)0x1a);
             }
             DBFAttrTable table = new DBFAttrTable();
             Assert.True(table.Open("", dbf));
             ShapeVectorSource roads = new ShapeVectorSource();
             Assert.True(roads.OpenFile(TestSupport.CopyShapefile("roads")));
             GeocodingTable streets = new GeocodingTable { AttributeTable = table, VectorSource = roads };
-            GeocodingAddress address = new GeocodingAddress { KeyField = "NAME", KeyValue = "main" };
+            GeocodingAddress address = new GeocodingAddress { KeyField = "NAME", KeyValue = "high" };
 
+            // each record is paired with the road at its own position
             ArrayList found = streets.getKeyLocalities(address);
-            GeocodingLocality first = (GeocodingLocality)found[0];
-            Assert.Equal("Main", first.KeyValue);
-            Assert.Equal(new[] { 0.0, 0, 10, 0 }, Box(first.LocalityRectangle));
+            Assert.Single(found);
+            Assert.Equal("High", ((GeocodingLocality)found[0]).KeyValue);
+            Assert.Equal(new[] { 10.0, 0, 10, 10 }, Box(((GeocodingLocality)found[0]).LocalityRectangle));
+            address.KeyValue = "main";
+            found = streets.getKeyLocalities(address);
+            Assert.Equal(new[] { 0.0, 0, 10, 0 }, Box(((GeocodingLocality)found[0]).LocalityRectangle));
 
             address.LeftStreetNumberFromField = "LFROM";
             address.LeftStreetNumberToField = "LTO";
@@ -161,6 +184,16 @@ namespace MapAuthor.Tests
             GSPoint p = streets.getStreetInterpolation(address).LocalityPoint;
             Assert.Equal(10 * 14 / 18.0, p.X, 9);
             Assert.Equal(0, p.Y);
+
+            // with both sides numbered, a number fits either side
+            address.RightStreetNumberFromField = "RFROM";
+            address.RightStreetNumberToField = "RTO";
+            address.RightHouseNumberStructureField = "RSTRUCT";
+            Assert.Equal(10 * 14 / 18.0, streets.getStreetInterpolation(address).LocalityPoint.X, 9);
+            address.StreetNumber = 10;
+            Assert.Equal(10 * 8 / 18.0, streets.getStreetInterpolation(address).LocalityPoint.X, 9);
+            address.StreetNumber = 21;
+            Assert.Null(streets.getStreetInterpolation(address));
         }
 
         [Fact]

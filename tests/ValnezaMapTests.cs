@@ -36,6 +36,7 @@ namespace MapAuthor.Tests
                 view.Layout.Transformer.CoordinateToDevice(ref between);
                 Assert.Equal(Red.ToArgb(), b.GetPixel(inside.iX, inside.iY).ToArgb());
                 Assert.Equal(0, b.GetPixel(between.iX, between.iY).A);   // the white background is saved transparent
+                Assert.Equal(Color.White.ToArgb(), view.Bitmaps.PaintBitmap.GetPixel(between.iX, between.iY).ToArgb());   // and stays on the map
             }
         }
 

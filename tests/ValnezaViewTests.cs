@@ -162,7 +162,16 @@ namespace MapAuthor.Tests
                 using (Graphics g = Graphics.FromImage(b))
                     trackers.DrawTrackers(g, Device(100, 100));
                 Assert.Equal(Color.Blue.ToArgb(), b.GetPixel(50, 50).ToArgb());
-                Assert.True(Count(b, c => c.ToArgb() == Color.Lime.ToArgb()) > 0);
+                // the symbol stands at the newest position, (90,50), not at the oldest
+                Func<int, bool> limeNear = x0 =>
+                {
+                    for (int x = x0 - 9; x <= x0 + 9; x++)
+                        for (int y = 41; y <= 59; y++)
+                            if (b.GetPixel(x, y).ToArgb() == Color.Lime.ToArgb()) return true;
+                    return false;
+                };
+                Assert.True(limeNear(90));
+                Assert.False(limeNear(10));
                 Assert.True(Count(b, c => c.A > 0 && c.R + c.G + c.B == 0) > 0);   // the black "Speed: 40"
             }
         }
@@ -295,10 +304,11 @@ namespace MapAuthor.Tests
                 mouse.handleLeftDown(Mouse(10, 10), g);
                 mouse.handleMouseMoved(Mouse(30, 40), g);
                 mouse.handleLeftUp(Mouse(30, 40), g);
-                // a circle of radius 20 about (60,40), device (60,60)
-                UserGraphic circle = new UserGraphic { Radius = 20, GraphicType = AbstractGSBase.GSGraphicTypes.gtCircle };
-                circle.addCoordinate(new GSPoint(60, 40));
-                mouse.UserGraphics.Add(circle);
+                // a circle of radius 20 about (60,40), device (60,60), centre pressed and edge released
+                mouse.CommandState = MouseKeyHandler.eCommandState.csDrawCircle;
+                mouse.handleLeftDown(Mouse(60, 60), g);
+                mouse.handleMouseMoved(Mouse(80, 60), g);
+                mouse.handleLeftUp(Mouse(80, 60), g);
                 using (Bitmap b = new Bitmap(100, 100))
                 {
                     using (Graphics gb = Graphics.FromImage(b))
@@ -348,32 +358,41 @@ namespace MapAuthor.Tests
         [Fact]
         public void DownloadsFromALoopbackServer()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/";
             byte[] image = { 137, 80, 78, 71, 13, 10, 26, 10, 0, 255 };
             byte[] payload = new byte[1500];
             for (int i = 0; i < payload.Length; i++) payload[i] = (byte)(i % 251);
-            HttpListener server = new HttpListener();
-            server.Prefixes.Add(url);
-            server.Start();
+            byte[] product = new byte[4 + payload.Length];
+            BitConverter.GetBytes(product.Length).CopyTo(product, 0);   // the length counts itself
+            payload.CopyTo(product, 4);
+            // a keep-alive HTTP server: the WMS path and POSTs get the image, the other paths the product
             Thread serve = new Thread(() =>
             {
                 try
                 {
-                    for (int i = 0; i < 2; i++)
+                    while (true)
                     {
-                        HttpListenerContext c = server.GetContext();
-                        Stream o = c.Response.OutputStream;
-                        if (c.Request.Url.AbsolutePath == "/wms")
-                            o.Write(image, 0, image.Length);
-                        else
+                        TcpClient client = server.AcceptTcpClient();
+                        new Thread(() =>
                         {
-                            o.Write(BitConverter.GetBytes(payload.Length + 4), 0, 4);   // the length counts itself
-                            o.Write(payload, 0, payload.Length);
-                        }
-                        c.Response.Close();
+                            try
+                            {
+                                Stream o = client.GetStream();
+                                StreamReader r = new StreamReader(o);
+                                for (string line; (line = r.ReadLine()) != null; )
+                                {
+                                    string[] request = line.Split(' ');
+                                    while (r.ReadLine().Length > 0) { }
+                                    byte[] body = request[0] == "POST" || request[1].StartsWith("/wms") ? image : product;
+                                    byte[] head = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n");
+                                    o.Write(head, 0, head.Length);
+                                    o.Write(body, 0, body.Length);
+                                }
+                            }
+                            catch (Exception) { }
+                        }) { IsBackground = true }.Start();
                     }
                 }
                 catch (Exception) { }
@@ -388,10 +407,22 @@ namespace MapAuthor.Tests
                 Assert.Equal(image, File.ReadAllBytes(dir + "map.png"));
                 Assert.True(d.downloadURL(url + "product", dir + "map.jpeg"));
                 Assert.Equal(payload, File.ReadAllBytes(dir + "map.jpeg"));
+                // each response is closed, so a host's later requests get a connection
+                bool done = false;
+                Thread more = new Thread(() =>
+                {
+                    done = d.downloadURL(url + "product", dir + "again.jpeg");
+                    for (int i = 0; i < 3; i++)
+                        done &= d.postURL(url + "post", dir + "post.png");
+                });
+                more.IsBackground = true;
+                more.Start();
+                Assert.True(more.Join(20000) && done);
+                Assert.Equal(image, File.ReadAllBytes(dir + "post.png"));
             }
             finally
             {
-                server.Close();
+                server.Stop();
             }
         }
 
@@ -430,13 +461,14 @@ namespace MapAuthor.Tests
                 "renrilio-odbc", "local-access", "dv-connection", "dv-dataconnection", "dv-shapepath" })
                 xml += "<" + n + " value=\"" + dir + "\"/>";
             File.WriteAllText(cfg, xml + "<logerrorstofile value=\"1\"/><errorlogfile value=\"" + dir + "err.log\"/></config>");
-            // LoadConfig extracts mgctemp.mdb to the temp folder unless it is there; the template is not shipped
+            // LoadConfig extracts valneza's template database to the temp folder when it is not there
             string mdb = Path.GetTempPath() + "mgctemp.mdb";
-            bool made = !File.Exists(mdb);
-            if (made) File.WriteAllBytes(mdb, new byte[0]);
+            File.Delete(mdb);
             try
             {
                 Assert.True(GSConfig.LoadConfig(cfg));
+                using (System.Data.OleDb.OleDbConnection c = new System.Data.OleDb.OleDbConnection(TestSupport.JetString(mdb)))
+                    c.Open();
                 Assert.Equal(dir + "err.log", GSConfig.errorLogFile);
                 Assert.True(GSConfig.saveConfig());
                 GSConfig.viewListFile = "";
@@ -445,7 +477,7 @@ namespace MapAuthor.Tests
             }
             finally
             {
-                if (made) File.Delete(mdb);
+                File.Delete(mdb);
                 File.Delete(Path.GetTempPath() + "GSConfig.xml");
             }
             int id = GSConfig.nextID();

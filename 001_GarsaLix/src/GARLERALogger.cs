@@ -112,7 +112,7 @@ namespace GarsaLix
                         logStream.Close();
                         StringBuilder b = new StringBuilder(logFile);
                         b.Append(".");
-                        b.Append(DateTime.Now.ToString("yyyy.MM.dd.hh.mm.ss"));
+                        b.Append(DateTime.Now.ToString("yyyy.MM.dd.HH.mm.ss"));
                         File.Copy(logFile, b.ToString());
                         File.Delete(logFile);
                         logStream = new FileStream(logFile,
@@ -134,7 +134,7 @@ namespace GarsaLix
                     FileAccess.Write, FileShare.ReadWrite);
                 logStream.Seek(0, SeekOrigin.End);
                 TextWriter log = new StreamWriter(logStream);
-                log.Write(DateTime.Now.ToString("yyyy/MM/dd;hh:mm:ss;"));
+                log.Write(DateTime.Now.ToString("yyyy/MM/dd;HH:mm:ss;"));
                 log.WriteLine(entry);
                 log.Close();
                 logStream.Close();

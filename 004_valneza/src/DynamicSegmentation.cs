@@ -237,27 +237,20 @@ namespace valneza
 
 			writePolyline(p1, p2, frmchainage);
 
-			// Walks in 10 m steps, each new piece starting where the last ended, until the end
-			// chainage or a point past the line's length.
-			while (ch <= tochainage && p1 != null && p2 != null)
+			// Walks in 10 m steps, each new piece starting where the last ended and labelled with
+			// its start chainage, until the end chainage or a point past the line's length; the
+			// last piece ends at the end chainage.
+			while (ch < tochainage && p1 != null && p2 != null)
 			{
 				p1.X = p2.X;
 				p1.Y = p2.Y;
-				p2 = getCoordinateAtChainage(feature, frmchainage, ch);
+				p2 = getCoordinateAtChainage(feature, frmchainage, Math.Min(ch + 10.0, tochainage));
 				if (p2 != null && p1 != null)
 				{
 					writePolyline(p1, p2, ch);
 				}
 				ch += 10.0;
 			}
-			if (p2 != null)
-			{
-				p1.X = p2.X;
-				p1.Y = p2.Y;
-			}
-			// A last piece closes the gap from the final step to the exact end chainage.
-			p2 = getCoordinateAtChainage(feature, frmchainage, tochainage);
-			writePolyline(p1, p2, tochainage);
 			
 			segmentTable.Dispose();
 			dataSet.Dispose();

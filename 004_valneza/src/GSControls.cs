@@ -315,6 +315,7 @@ namespace valneza
 
 				case eCommandState.csDrawCircle:
 					userGraphic.addCoordinate(upCoord);
+					userGraphic.Radius = CoGo.calcJoin(leftCoord.X, leftCoord.Y, upCoord.X, upCoord.Y);
 					addUserGraphic(AbstractGSBase.GSGraphicTypes.gtCircle);
 					break;
 			}

@@ -150,14 +150,14 @@ namespace valneza
             if (LeftHouseNumberStructureField.Length > 0)
             {
                 left_hnstruct = Convert.ToInt32(table.getDoubleValue(LeftHouseNumberStructureField));
-                if (isInNumbers(lnf, lnt, left_hnstruct) == 0)
+                if (isInNumbers(lnf, lnt, left_hnstruct) == 0 && RightHouseNumberStructureField.Length == 0)
                     return false;
             }
 
             if (RightHouseNumberStructureField.Length > 0)
             {
                 right_hnstruct = Convert.ToInt32(table.getDoubleValue(RightHouseNumberStructureField));
-                if (isInNumbers(rnf, rnt, right_hnstruct) == 0)
+                if (isInNumbers(rnf, rnt, right_hnstruct) == 0 && LeftHouseNumberStructureField.Length == 0)
                     return false;
             }
 

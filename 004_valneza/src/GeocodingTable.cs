@@ -106,9 +106,7 @@ namespace valneza
 					{
 						vectorSource.Reopen();
 					}
-					// Attribute records are numbered from 1 and vector features from 0, hence i-1
-					// below.
-					for (int i = 1; i <= attrTable.RecordCount(); i++)
+					for (int i = 0; i < attrTable.RecordCount(); i++)
 					{
 						attrTable.gotoRecord(i);
 						if (address.isKeyMatch(attrTable.getFieldValue(address.KeyField)))
@@ -118,8 +116,8 @@ namespace valneza
 							loc.KeyValue = attrTable.getFieldValue(address.KeyField);
 							if (vectorSource != null && address.PopulateCoordinates)
 							{
-								loc.LocalityRectangle = vectorSource.getFeature(i-1, true).BoundingBox;
-								loc.LocalityPoint = vectorSource.getFeature(i - 1, true).LargestPartCentroid;
+								loc.LocalityRectangle = vectorSource.getFeature(i, true).BoundingBox;
+								loc.LocalityPoint = vectorSource.getFeature(i, true).LargestPartCentroid;
 							}
 							childLocalities.Add(loc);
 						}
@@ -140,7 +138,7 @@ namespace valneza
 				keyLocalities.Clear();
 				if (address.KeyField.Length > 0 && attrTable != null)
 				{
-					for (int i = 1; i <= attrTable.RecordCount(); i++)
+					for (int i = 0; i < attrTable.RecordCount(); i++)
 					{
 						attrTable.gotoRecord(i);
 						string s = attrTable.getFieldValue(address.KeyField);
@@ -151,8 +149,8 @@ namespace valneza
 							loc.KeyValue = attrTable.getFieldValue(address.KeyField);
 							if (vectorSource != null && address.PopulateCoordinates)
 							{
-								loc.LocalityRectangle = vectorSource.getFeature(i-1, true).BoundingBox;
-								loc.LocalityPoint = vectorSource.getFeature(i - 1, true).LargestPartCentroid;
+								loc.LocalityRectangle = vectorSource.getFeature(i, true).BoundingBox;
+								loc.LocalityPoint = vectorSource.getFeature(i, true).LargestPartCentroid;
 							}
 							keyLocalities.Add(loc);
 						}
@@ -175,7 +173,7 @@ namespace valneza
 		{
 			try
 			{
-				for (int i = 1; i <= attrTable.RecordCount(); i++)
+				for (int i = 0; i < attrTable.RecordCount(); i++)
 				{
 					attrTable.gotoRecord(i);
 					if (address.isStreetNumberMatch(attrTable))
@@ -185,8 +183,8 @@ namespace valneza
 						loc.KeyValue = attrTable.getFieldValue(address.KeyField);
 						if (vectorSource != null && address.PopulateCoordinates)
 						{
-							loc.LocalityRectangle = vectorSource.getFeature(i-1, true).BoundingBox;
-							loc.LocalityPoint = vectorSource.getFeature(i-1, true).Geometries.Items(0).getDynamicSegmentCoordinate(address.getStreetNumberLengthFraction(attrTable) * vectorSource.getFeature(i-1, true).Geometries.Items(0).calcLength());
+							loc.LocalityRectangle = vectorSource.getFeature(i, true).BoundingBox;
+							loc.LocalityPoint = vectorSource.getFeature(i, true).Geometries.Items(0).getDynamicSegmentCoordinate(address.getStreetNumberLengthFraction(attrTable) * vectorSource.getFeature(i, true).Geometries.Items(0).calcLength());
 						}
 						return loc;
 					}

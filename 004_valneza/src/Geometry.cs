@@ -499,7 +499,7 @@ namespace valneza
                 GSPoint p2 = Coordinates(i + 1);
                 area += p2.X * p1.Y - p1.X * p2.Y;
             }
-            return area;
+            return area / 2;
         }
 
         /// <summary>
@@ -1123,7 +1123,8 @@ namespace valneza
         private Geometry createLineBuffer(double distance)
         {
             popXYList();
-            Geometry geo = new Geometry(dimCount, coordCount);
+            // the outline: a start cap, both sides of every point, an end cap and the closing point
+            Geometry geo = new Geometry(dimCount, 2 * CoordinateCount + 3);
             GSPoint save = new GSPoint();
             for (int i = 0; i < CoordinateCount - 1; i++)
             {
@@ -1137,13 +1138,18 @@ namespace valneza
                     p = CoGo.joinCoord(angle, distance, X(0), Y(0));
                     geo.AddCoordinate(p);
                 }
-                else if (i == CoordinateCount - 2)
+                if (i == CoordinateCount - 2)
                 {
-                    double angle = (CoGo.joinAngle(X(i - 1), Y(i - 1), X(i), Y(i)) +
-                    CoGo.joinAngle(X(i), Y(i), X(i + 1), Y(i + 1))) / 2.0;
-                    angle += Math.PI / 2;
-                    GSPoint p = CoGo.joinCoord(angle, distance, X(i), Y(i));
-                    geo.AddCoordinate(p);
+                    double angle;
+                    GSPoint p;
+                    if (i > 0)
+                    {
+                        angle = (CoGo.joinAngle(X(i - 1), Y(i - 1), X(i), Y(i)) +
+                        CoGo.joinAngle(X(i), Y(i), X(i + 1), Y(i + 1))) / 2.0;
+                        angle += Math.PI / 2;
+                        p = CoGo.joinCoord(angle, distance, X(i), Y(i));
+                        geo.AddCoordinate(p);
+                    }
                     angle = CoGo.joinAngle(X(i), Y(i), X(i + 1), Y(i + 1)) + Math.PI / 2;
                     p = CoGo.joinCoord(angle, distance, X(i + 1), Y(i + 1));
                     geo.AddCoordinate(p);
@@ -1154,7 +1160,7 @@ namespace valneza
                     p1 = CoGo.joinCoord(angle, distance, X(i + 1), Y(i + 1));
                     geo.AddCoordinate(p1);
                 }
-                else
+                else if (i > 0)
                 {
                     GSPoint p = CoGo.calcOffset(distance, X(i - 1), Y(i - 1), X(i), Y(i), X(i + 1), Y(i + 1), 0);
                     geo.AddCoordinate(p);
@@ -1162,23 +1168,12 @@ namespace valneza
             }
             for (int i = CoordinateCount - 2; i > 0; i--)
             {
-                if (i == CoordinateCount - 2)
+                if (i == CoordinateCount - 2 || i == 1)
                 {
                     double angle = (CoGo.joinAngle(X(i - 1), Y(i - 1), X(i), Y(i)) +
                     CoGo.joinAngle(X(i), Y(i), X(i + 1), Y(i + 1))) / 2.0;
                     angle -= Math.PI / 2;
                     GSPoint p = CoGo.joinCoord(angle, distance, X(i), Y(i));
-                    geo.AddCoordinate(p);
-                }
-                else if (i == 1)
-                {
-                    double angle = (CoGo.joinAngle(X(0), Y(0), X(1), Y(1)) +
-                        CoGo.joinAngle(X(1), Y(1), X(2), Y(2))) / 2.0;
-                    angle -= Math.PI / 2;
-                    GSPoint p = CoGo.joinCoord(angle, distance, X(1), Y(1));
-                    geo.AddCoordinate(p);
-                    angle = CoGo.joinAngle(X(0), Y(0), X(1), Y(1)) - Math.PI / 2;
-                    p = CoGo.joinCoord(angle, distance, X(0), Y(0));
                     geo.AddCoordinate(p);
                 }
                 else
@@ -1187,6 +1182,8 @@ namespace valneza
                     geo.AddCoordinate(p);
                 }
             }
+            double startangle = CoGo.joinAngle(X(0), Y(0), X(1), Y(1)) - Math.PI / 2;
+            geo.AddCoordinate(CoGo.joinCoord(startangle, distance, X(0), Y(0)));
             geo.AddCoordinate(save);
 
             return geo;

@@ -405,7 +405,7 @@ namespace valneza
             int shapeid = -1;
 
             int featid = shapeSource.getClosestFeature(x, y);
-            Feature f = shapeSource.getFeature(featid, false);
+            Feature f = shapeSource.getFeature(featid, true);
             for (int i = 0; i < f.Geometries.Count; i++)
             {
                 double tx = 0, ty = 0;

@@ -136,7 +136,7 @@ namespace valneza
         }
 
         /// <summary>
-        /// Draws the symbol at the first stored coordinate, then one label per data field, then the
+        /// Draws the symbol at the newest stored coordinate, then one label per data field, then the
         /// trail if asked. The time window is kept in fields because drawHistory reads it from
         /// there. Any failure is logged and the drawing is left partly done.
         /// </summary>
@@ -153,9 +153,8 @@ namespace valneza
                 {
                     return;
                 }
-                // Coordinate(0) is the oldest position. The parameterless Coordinate() returns the
-                // newest one.
-                GSPoint c = Coordinate(0);
+                // the newest position
+                GSPoint c = Coordinate();
                 ct.CoordinateToDevice(ref c);
 
                 // draw symbol at coordinate

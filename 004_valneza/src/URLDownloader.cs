@@ -102,6 +102,7 @@ namespace valneza
 				bw.Flush();
 				outStream.Flush();
 				outStream.Close();
+				httpResponse.Close();
 				return true;
 			}
 			catch(Exception ex)
@@ -141,6 +142,7 @@ namespace valneza
 				bw.Flush();
 				outStream.Flush();
 				outStream.Close();
+				httpResponse.Close();
 				return true;
 			}
 			catch(Exception ex)

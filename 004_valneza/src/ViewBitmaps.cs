@@ -293,8 +293,12 @@ namespace valneza
         {
             try
             {
-                paintBMP.MakeTransparent(transparentColour);
-                paintBMP.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                // a copy is made transparent: the map is still painted from paintBMP
+                using (Bitmap copy = new Bitmap(paintBMP))
+                {
+                    copy.MakeTransparent(transparentColour);
+                    copy.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                }
             }
             catch (Exception ex)
             {

@@ -222,6 +222,7 @@ namespace valneza
 		public override bool Post()
 		{
 			byte eofile=0x1a;
+			dbfWriter.BaseStream.Seek(dbfHeader.headerSize + dbfHeader.recordCount * dbfHeader.recordSize,SeekOrigin.Begin);
 			dbfWriter.Write(eofile);
 			return true;
 		}

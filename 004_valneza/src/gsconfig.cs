@@ -126,8 +126,6 @@ namespace valneza
       }
       else {
         Assembly a = Assembly.GetExecutingAssembly();
-        // Throws if the resource name does not match; the error is caught and logged by
-        // LoadConfig.
         Stream s = a.GetManifestResourceStream("RENRILIOLib.template.mdb");
         byte[] b = new byte[s.Length];
         s.Read(b, 0, (int)s.Length);
