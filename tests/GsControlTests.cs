@@ -17,6 +17,7 @@ namespace MapAuthor.Tests
             public void Press(int x, int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
             public void Drag(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
             public void Release(int x, int y) { OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+            public void RightClick(int x, int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, x, y, 0)); }
         }
 
         // A 300 x 100 control showing the squares map: 10 pixels a map unit.
@@ -116,6 +117,52 @@ namespace MapAuthor.Tests
         }
 
         [Fact]
+        public void RightClickFinishesTheDrawnFeatureWithItsVertices()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            using (Form form = new Form())
+            {
+                gsEventArgs created = null;
+                TestMapControl map = OpenSquares(conn, form);
+                map.FeatureCreatedEvent += (s, e) => created = e;
+                map.startDrawFeature((int)AbstractGSBase.GSUserFeatureTypes.UFTPolygon);
+                map.Click(10, 90);
+                map.Click(20, 20);
+                map.Click(80, 90);
+                map.RightClick(80, 90);
+                Assert.Equal(5005, created.FeatureType);
+                Assert.Equal(new[] { 1.0, 1, 2, 8, 8, 1 }, new[] { created.Points[0].X, created.Points[0].Y, created.Points[1].X, created.Points[1].Y, created.Points[2].X, created.Points[2].Y });
+                foreach (Form f in Application.OpenForms)
+                    Assert.False(f is FormCoordList);
+            }
+        }
+
+        [Fact]
+        public void AnimatedThemesCycleThroughTheClassFields()
+        {
+            DBConnection conn = TestSupport.OpenDatabase();
+            using (Form form = new Form())
+            {
+                TestMapControl map = OpenSquares(conn, form);
+                // classes on NAME (alpha green, beta blue) and on VALUE (5 blue, 15 green)
+                int layer = conn.readInt(conn.openQuery("select * from layer"), 0, "layer_id");
+                foreach (string row in new[] { "1, 1000003, 0, 0, 'NAME', 0, 2, 'alpha'", "2, 1000004, 0, 0, 'NAME', 1, 2, 'beta'",
+                    "3, 1000004, 0, 10, 'VALUE', 2, 1, ''", "4, 1000003, 10, 20, 'VALUE', 3, 1, ''" })
+                    conn.execSQL("insert into rep_field(rep_field_id, theme_id, rep_field_minval, rep_field_maxval, rep_field_field, rep_field_dispord, rep_field_themetype, rep_field_textvalue, layer_id) values("
+                        + row + ", " + layer + ")");
+                map.openFromDB(conn, conn.readInt(conn.openQuery("select * from map_view"), 0, "map_view_id"), 1);
+                int green = -7278960, blue = -12156236;
+                System.Reflection.MethodInfo tick = typeof(zentaZaControl).GetMethod("themeTimer_Tick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                foreach (int[] colours in new[] { new[] { green, blue }, new[] { blue, green }, new[] { green, blue } })
+                {
+                    Assert.Equal(colours, new[] { map.Map.Bitmaps.PaintBitmap.GetPixel(50, 50).ToArgb(), map.Map.Bitmaps.PaintBitmap.GetPixel(250, 50).ToArgb() });
+                    tick.Invoke(map, new object[] { null, System.EventArgs.Empty });
+                }
+                Assert.Equal("VALUE", map.Map.ViewDescription);
+            }
+        }
+
+        [Fact]
         public void GoogleMapPageAndScriptAreWrittenAndPublished()
         {
             DBConnection conn = TestSupport.OpenDatabase();
@@ -151,6 +198,12 @@ namespace MapAuthor.Tests
                 conn.execSQL("update map_view set map_view_zoom=9 where map_view_id=" + mapId);
                 map.Redraw();
                 Assert.Contains("zoom: 9", File.ReadAllText(map.TempFolder + "gm.js"));
+                // an address found with no geocoding shapefile open is only reported
+                gsEventArgs found = null;
+                map.GeocodedEvent += (s, e) => found = e;
+                GoogleMapProducer page = (GoogleMapProducer)((WebBrowser)map.Controls["webBrowser1"]).ObjectForScripting;
+                Assert.Equal("", TestSupport.CloseModals(() => page.setGeocoded("Home", "1 Main Rd", "-33.9", "18.4")));
+                Assert.NotNull(found);
                 map.showGoogleFind(form);
                 bool shown = false;
                 foreach (Form f in Application.OpenForms)

@@ -1,4 +1,5 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -33,11 +34,15 @@ namespace MapAuthor.Tests
             if (server != null) server.Kill();
         }
 
-        // A program that marks its own start, standing for MapAuthor.exe.
+        // A program standing for MapAuthor.exe: like it, it looks for its files in the folder it runs
+        // from, and it writes that folder into MapAuthor.exe.started there.
         static void WriteStarter(string file)
         {
-            File.WriteAllText(file, "#!/bin/sh\necho started > \"$0.started\"\n");
-            Process.Start("chmod", "+x \"" + file + "\"").WaitForExit();
+            CompilerResults built = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters { GenerateExecutable = true, OutputAssembly = file },
+                "class Starter { static void Main() { string d = System.AppDomain.CurrentDomain.BaseDirectory;"
+                + " System.IO.File.WriteAllText(d + \"MapAuthor.exe.started\", d); } }");
+            Assert.Empty(built.Errors);
         }
 
         void Serve(string version)
@@ -62,7 +67,7 @@ namespace MapAuthor.Tests
         bool Started()
         {
             for (int i = 0; i < 100 && !File.Exists(app + "MapAuthor.exe.started"); i++) Thread.Sleep(50);
-            return File.Exists(app + "MapAuthor.exe.started");
+            return File.Exists(app + "MapAuthor.exe.started") && File.ReadAllText(app + "MapAuthor.exe.started") == app;
         }
 
         [Fact]

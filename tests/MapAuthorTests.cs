@@ -86,6 +86,7 @@ namespace MapAuthor.Tests
                 Assert.Equal(30, conn.readDbl(view, 0, "user_view_x2"));
                 DataTable fields = conn.openQuery("select * from field_def where field_def_isinfo=1 and layer_id=" + conn.readInt(layer, 0, "layer_id"));
                 Assert.Equal(2, fields.Rows.Count);
+                Assert.Equal(2, conn.openQuery("select distinct field_def_id from field_def where field_def_id is not null").Rows.Count);
                 // the new map is open, drawn in the layer's own style
                 Assert.Equal(1, main.MapControl.Map.Layers.Count);
                 Assert.NotEqual(Color.White.ToArgb(), PixelAt(main, 5, 5).ToArgb());
@@ -146,15 +147,24 @@ namespace MapAuthor.Tests
                 main.openMap(map);
                 TestSupport.DriveModals(() => Click(main, "miProperties"), f =>
                 {
-                    TestSupport.Find<TextBox>(f, "map_view_name").Text = "Renamed";
-                    // the coordinate type sits in a group box
-                    TestSupport.Find<ComboBox>(TestSupport.Find<LookupCombo>(f, "coord_type_id"), "comboBox1").SelectedIndex = 0;
+                    if (f is FormMap)
+                    {
+                        TestSupport.Find<TextBox>(f, "map_view_name").Text = "Renamed";
+                        // the coordinate type sits in a group box
+                        TestSupport.Find<ComboBox>(TestSupport.Find<LookupCombo>(f, "coord_type_id"), "comboBox1").SelectedIndex = 0;
+                        // the background, shared by every new map, is edited as the map's own copy
+                        TestSupport.Find<Button>(TestSupport.Find<ThemeControl>(f, "bgTheme"), "btnEdit").PerformClick();
+                    }
+                    else
+                        TestSupport.Find<Button>(f, "btnFillColour").BackColor = Color.Yellow;
                     f.DialogResult = DialogResult.OK;
                 });
                 DataTable row = conn.openQuery("select * from map_view where map_view_id=" + map);
                 Assert.Equal("Renamed", conn.readStr(row, 0, "map_view_name"));
                 Assert.Equal(8001, conn.readInt(row, 0, "coord_type_id"));
                 Assert.Equal("MapAuthor - Renamed", main.Text);
+                Assert.Equal(Color.Yellow.ToArgb(), new DBTable(conn, "theme", conn.readInt(row, 0, "back_theme_id")).AsInt("theme_fillcolour"));
+                Assert.Equal(-1, new DBTable(conn, "theme", 1000001).AsInt("theme_fillcolour"));
             }
         }
 
@@ -229,7 +239,7 @@ namespace MapAuthor.Tests
                 DataTable classes = conn.openQuery("select * from rep_field order by rep_field_dispord");
                 Assert.Equal(2, classes.Rows.Count);
                 Assert.Equal("VALUE", conn.readStr(classes, 0, "rep_field_field"));
-                Assert.Equal(count ? new[] { 5.0, 15, 15, 15 } : new[] { 5.0, 10, 10, 15 }, new[] {
+                Assert.Equal(count ? new[] { 5.0, 5, 15, 15 } : new[] { 5.0, 10, 10, 15 }, new[] {
                     conn.readDbl(classes, 0, "rep_field_minval"), conn.readDbl(classes, 0, "rep_field_maxval"),
                     conn.readDbl(classes, 1, "rep_field_minval"), conn.readDbl(classes, 1, "rep_field_maxval") });
             }
@@ -271,27 +281,38 @@ namespace MapAuthor.Tests
                 ThemeControl control = new ThemeControl();
                 host.Controls.Add(control);
                 host.Show();
+                // the shared style Green is copied before it is edited; the copy is edited in place
                 control.Populate(host, conn, 1000003, "", false, true);
-                TestSupport.DriveModals(() => TestSupport.Find<Button>(control, "btnEdit").PerformClick(), f =>
+                int copy = 0;
+                foreach (int width in new[] { 3, 4 })
                 {
-                    TestSupport.Find<NumericUpDown>(f, "nudLineWidth").Value = 3;
-                    TestSupport.Find<Button>(f, "btnFillColour").BackColor = Color.Blue;
-                    f.DialogResult = DialogResult.OK;
-                });
+                    TestSupport.DriveModals(() => TestSupport.Find<Button>(control, "btnEdit").PerformClick(), f =>
+                    {
+                        TestSupport.Find<NumericUpDown>(f, "nudLineWidth").Value = width;
+                        TestSupport.Find<Button>(f, "btnFillColour").BackColor = Color.Blue;
+                        f.DialogResult = DialogResult.OK;
+                    });
+                    Assert.NotEqual(1000003, control.SelectedThemeID);
+                    Assert.True(copy == 0 || copy == control.SelectedThemeID);
+                    copy = control.SelectedThemeID;
+                }
+                DBTable theme = new DBTable(conn, "theme", copy);
+                Assert.Equal("Green", theme.AsString("theme_name"));
+                Assert.Equal(4, theme.AsInt("theme_linewidth"));
+                Assert.Equal(0, theme.AsInt("theme_fillstyle"));
+                Assert.Equal(Color.Blue.ToArgb(), theme.AsInt("theme_fillcolour"));
             }
-            DBTable theme = new DBTable(conn, "theme", 1000003);
-            Assert.Equal(3, theme.AsInt("theme_linewidth"));
-            Assert.Equal(0, theme.AsInt("theme_fillstyle"));
-            Assert.Equal(Color.Blue.ToArgb(), theme.AsInt("theme_fillcolour"));
+            Assert.Equal(1, new DBTable(conn, "theme", 1000003).AsInt("theme_linewidth"));
         }
 
         [Fact]
-        public void DrawnPolygonIsKeptAndWrittenIntoTheGooglePage()
+        public void DrawnFeaturesAreKeptOnAGoogleMapAndWrittenIntoItsPage()
         {
             DBConnection conn = TestSupport.OpenDatabase();
             int map = TestSupport.AddShapeMap(conn, TestSupport.CopyShapefile("squares"), 1000002);
             using (FormMain main = Start(conn))
             {
+                // a shapefile map has no user layer: nothing is kept, and none is made
                 main.openMap(map);
                 Click(main, "miDrawPolygon");
                 FormCoordList list = null;
@@ -301,15 +322,31 @@ namespace MapAuthor.Tests
                 list.addCoordinate(2, 8);
                 list.addCoordinate(8, 2);
                 TestSupport.Find<Button>(list, "btnOK").PerformClick();
-                DataTable feature = conn.openQuery("select * from user_feat");
+                Assert.Equal(0, conn.openQuery("select * from user_feat").Rows.Count);
+                Assert.Equal(1, conn.openQuery("select * from layer where map_view_id=" + map).Rows.Count);
+
+                // a Google map keeps them on its user layer; the page that previews them has no engine
+                // here, so the features are handed over as the coordinate list's OK hands them
+                TestSupport.DriveModals(() => Click(main, "miNewGoogle"), f => f.DialogResult = DialogResult.OK);
+                int google = conn.readInt(conn.openQuery("select * from map_view where view_type_id=1001"), 0, "map_view_id");
+                foreach (double[] xy in new[] { new double[] { 5005, 1, 1, 2, 8, 8, 2 }, new double[] { 5010, 30, -20, 25, -25 } })
+                {
+                    gsEventArgs e = new gsEventArgs(xy[1], xy[2]) { FeatureType = (int)xy[0] };
+                    for (int i = 1; i < xy.Length; i += 2)
+                        e.Points.Add(new GSPoint(xy[i], xy[i + 1]));
+                    main.MapControl.featureAccepted(e);
+                }
+                DataTable feature = conn.openQuery("select * from user_feat order by feature_type_id");
                 Assert.Equal(5005, conn.readInt(feature, 0, "feature_type_id"));
-                int id = conn.readInt(feature, 0, "user_feat_id");
+                Assert.Equal(5010, conn.readInt(feature, 1, "feature_type_id"));
+                int id = conn.readInt(feature, 0, "user_feat_id"), rect = conn.readInt(feature, 1, "user_feat_id");
                 Assert.Equal(3, conn.openQuery("select * from user_coord where user_feat_id=" + id).Rows.Count);
                 string page = TestSupport.NewFolder() + "page.html";
-                main.MapControl.publishGoogleMap(conn, page, map, 1);
+                main.MapControl.publishGoogleMap(conn, page, google, 1);
                 string js = File.ReadAllText(page.Replace(".html", ".js"));
                 Assert.Contains("var coords" + id + "=[new google.maps.LatLng(1,1),\nnew google.maps.LatLng(8,2),\nnew google.maps.LatLng(2,8)];", js);
                 Assert.Contains("new google.maps.Polygon({paths: coords" + id, js);
+                Assert.Contains("var rect" + rect + "=new google.maps.Rectangle({bounds: new google.maps.LatLngBounds(new google.maps.LatLng(-25,25), new google.maps.LatLng(-20,30))", js);
             }
         }
 

@@ -51,6 +51,14 @@ namespace gsControl
 
         private void btnOK_Click(object sender, EventArgs e)
         {
+            acceptFeature();
+        }
+
+        /// <summary>
+        /// Hands the feature with the listed points to the map control and closes.
+        /// </summary>
+        public void acceptFeature()
+        {
             if (points.Count == 0)
                 return;
             gsEventArgs feature = new gsEventArgs(points[0].X, points[0].Y);

@@ -375,6 +375,9 @@ namespace gsControl
                     case (int)AbstractGSBase.GSUserFeatureTypes.UFTEllipse:
                         createEllipse(tbl, n);
                         break;
+                    case 5010:
+                        createRectangle(tbl, n);
+                        break;
                 }
                 coordTable.Dispose();
             }
@@ -470,9 +473,26 @@ namespace gsControl
             }
             jsString.Append("];\n"); 
         }
+        private void createRectangle(DataTable tbl, int n)
+        {
+            Theme theme = new Theme();
+            theme.loadFromDB(dbConnection, System.Convert.ToInt32(tbl.Rows[n]["theme_id"]));
+            writeRectangle(Convert.ToInt32(tbl.Rows[n]["user_feat_id"]), theme,
+                Convert.ToString(tbl.Rows[n]["user_feat_descr"]));
+        }
+        // The rectangle spans its two corners, rows 0 and 1 of coordTable.
         private void writeRectangle( int id, Theme theme,  string descr)
         {
-            
+            double x1 = Convert.ToDouble(coordTable.Rows[0]["user_coord_x"]), y1 = Convert.ToDouble(coordTable.Rows[0]["user_coord_y"]);
+            double x2 = Convert.ToDouble(coordTable.Rows[1]["user_coord_x"]), y2 = Convert.ToDouble(coordTable.Rows[1]["user_coord_y"]);
+            jsString.Append("var rect"); jsString.Append(id);
+            jsString.Append("=new google.maps.Rectangle({bounds: new google.maps.LatLngBounds(new google.maps.LatLng(");
+            jsString.Append(Math.Min(y1, y2)); jsString.Append(","); jsString.Append(Math.Min(x1, x2));
+            jsString.Append("), new google.maps.LatLng(");
+            jsString.Append(Math.Max(y1, y2)); jsString.Append(","); jsString.Append(Math.Max(x1, x2));
+            jsString.Append(")),title: \""); jsString.Append(jsStringContent(descr));
+            writeFillStyle(theme);
+            jsString.Append("\",\nmap: mp\n});\n");
         }
         private void writeEllipse(int id, Theme theme,  string descr,  double x,  double y,  double r)
         {
@@ -528,6 +548,16 @@ namespace gsControl
             jsString.Append("var path"); jsString.Append(id);
             jsString.Append("=new google.maps.Polygon({paths: coords" );            
             jsString.Append(id);jsString.Append(",title: \""); jsString.Append(jsStringContent(descr));
+            writeFillStyle(theme);
+            jsString.Append("\"\n});\n");
+            jsString.Append("path");
+            jsString.Append(id);
+            jsString.Append(".setMap(mp);\n");
+        }
+
+        // The outline and fill of a polygon or rectangle, up to the fill colour's closing quote.
+        private void writeFillStyle(Theme theme)
+        {
             jsString.Append("\",strokeColor: \"#"); 
             jsString.Append(Theme.ColorToHexString(theme.ThemePen.Color));
             jsString.Append("\",\n  strokeOpacity: ");
@@ -540,10 +570,6 @@ namespace gsControl
             // This assumes the theme brush is a SolidBrush; any other brush type throws at this
             // cast.
             jsString.Append(Theme.ColorToHexString(((System.Drawing.SolidBrush)theme.ThemeBrush).Color));
-            jsString.Append("\"\n});\n");
-            jsString.Append("path");
-            jsString.Append(id);
-            jsString.Append(".setMap(mp);\n");
         }
 
         private void createPolygonFeature(DataTable tbl, int n)

@@ -391,19 +391,22 @@ namespace gsControl
                 // coordinate list instead of rows in the geocoding shapefile.
                 if (!this.newFeatureFlag)
                 {
-                    // Every geocoded result after openForGeocoding appends a point feature and a DBF
-                    // row with the description, address and coordinates.
-                    Feature theFeature = new Feature(2);
-                    Geometry theGeometry = new Geometry(2, 1);
-                    theGeometry.AddCoordinate(e.GeocodedX, e.GeocodedY);
-                    theFeature.Geometries.Add(theGeometry);
-                    geocodingShape.appendFeature(theFeature);
-                    geocodingDBF.Append();
-                    geocodingDBF.setFieldValue("descrip", e.AddressDescr);
-                    geocodingDBF.setFieldValue("address", e.Address);
-                    geocodingDBF.setFieldValue("x", Convert.ToString(e.GeocodedX));
-                    geocodingDBF.setFieldValue("y", Convert.ToString(e.GeocodedY));
-                    geocodeCounter++;
+                    // Every geocoded result between openForGeocoding and completeGeocoding appends
+                    // a point feature and a DBF row with the description, address and coordinates.
+                    if (geocodingShape != null)
+                    {
+                        Feature theFeature = new Feature(2);
+                        Geometry theGeometry = new Geometry(2, 1);
+                        theGeometry.AddCoordinate(e.GeocodedX, e.GeocodedY);
+                        theFeature.Geometries.Add(theGeometry);
+                        geocodingShape.appendFeature(theFeature);
+                        geocodingDBF.Append();
+                        geocodingDBF.setFieldValue("descrip", e.AddressDescr);
+                        geocodingDBF.setFieldValue("address", e.Address);
+                        geocodingDBF.setFieldValue("x", Convert.ToString(e.GeocodedX));
+                        geocodingDBF.setFieldValue("y", Convert.ToString(e.GeocodedY));
+                        geocodeCounter++;
+                    }
                     gsEventArgs ee = new gsEventArgs();
                     // Subscribers get the number of addresses sent so far through geocodeAddress,
                     // not the number written.
@@ -428,6 +431,7 @@ namespace gsControl
             {
                 geocodingDBF.Close();
                 geocodingShape.Close();
+                geocodingShape = null;
             }
             catch (Exception ex)
             {
@@ -825,12 +829,11 @@ namespace gsControl
                     }
                     else if (e.Button == MouseButtons.Right)
                     {
-                        // A right click raises FeatureCreated only once the interaction manager
-                        // reports the new feature complete.
+                        // A right click finishes the feature, as the coordinate list's OK does, once
+                        // the interaction manager reports it complete.
                         if (interactionManager.NewFeatureComplete)
                         {
-                            this.OnFeatureCreatedEvent(new gsEventArgs(e.X, e.Y));
-
+                            formCoordList.acceptFeature();
                         }
                     }
                 }

@@ -121,6 +121,22 @@ namespace valneza
 
 				themes.Clear();
 				themes.loadFromDB(conn, id);
+				// one theme field for each field that the value classes are on, with its method
+				for (int i = 0; i < themes.ValueThemeCount; i++)
+				{
+					bool known = false;
+					for (int j = 0; j < attrTable.ThemeFields.Count; j++)
+						known |= attrTable.ThemeFields.Items(j).Field.FieldName == themes.ValueItems(i).ThemeField;
+					if (!known)
+					{
+						ThemeField tf = new ThemeField();
+						tf.Field.FieldName = themes.ValueItems(i).ThemeField;
+						tf.Field.FieldLabel = themes.ValueItems(i).ThemeField;
+						tf.ThematicMethod = themes.ValueItems(i).ThematicMethod;
+						attrTable.ThemeFields.Add(tf);
+					}
+				}
+				attrTable.ThemeFields.CurrentItem = 0;
 				Theme t = new Theme();
 				t.loadFromDB(conn, tbl.AsInt("default_theme_id"));
 				t.DatabaseID = tbl.AsInt("default_theme_id");

@@ -488,9 +488,11 @@ namespace valneza
 				if(themes.ValueThemeCount == 0){
 					return themes.getThemeByScale(scale);
 				}
+				// the classes of the current theme field, where the table has theme fields
+				ThemeField current = themeFields.Count > 0 ? themeFields.CurrentField : null;
 				//pre-load the theme field index
 				if(themeFieldIndex==-1 && themes.ValueThemeCount>0){
-					themeFieldIndex= getFieldIndex(themes.ValueItems(0).ThemeField);
+					themeFieldIndex= getFieldIndex(current != null ? current.Field.FieldName : themes.ValueItems(0).ThemeField);
 				}
 				// As with labels, the 1-based feature ID is reduced by one before moving to the
 				// record.
@@ -498,7 +500,7 @@ namespace valneza
 				string val= getFieldValue(themeFieldIndex).ToLower();
 				double dval=0.0;
 				//set this up for only numeric themes
-				if(themes.ValueItems(0).ThematicMethod==GSThematicMethods.tmNumeric){
+				if((current != null ? current.ThematicMethod : themes.ValueItems(0).ThematicMethod)==GSThematicMethods.tmNumeric){
 					try{
 						dval = Convert.ToDouble(val);
 					}
@@ -508,6 +510,9 @@ namespace valneza
 				}
 				for(int i=0;i< themes.ValueThemeCount;i++){
 					//now for each theme check only the current fields value
+					if(current != null && themes.ValueItems(i).ThemeField != current.Field.FieldName){
+						continue;
+					}
 					if(themes.ValueItems(i).ThematicMethod==GSThematicMethods.tmNumeric){
 						// Numeric ranges are inclusive at both ends, and the first matching theme
 						// wins when ranges overlap.

@@ -38,7 +38,7 @@ namespace MapAuthLoader
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
-                sb.Append("\\mapauthor\\");
+                sb.Append(Path.DirectorySeparatorChar + "mapauthor" + Path.DirectorySeparatorChar);
                 return sb.ToString();
             }
         }

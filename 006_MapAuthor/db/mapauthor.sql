@@ -31,8 +31,9 @@ create table layer (layer_id INT, map_view_id INT, layer_type_id INT, layer_visi
   default_theme_id INT, label_theme_id INT, layer_labelfield TEXT COLLATE NOCASE, layer_haslabels INT,
   layer_minscale DOUBLE, layer_maxscale DOUBLE, layer_resolution DOUBLE);
 create table ext_data (ext_data_id INT, data_type_id INT, ext_data_file TEXT COLLATE NOCASE, ext_data_dbffile TEXT COLLATE NOCASE);
--- A layer's fields are shown as its info fields until the user turns them off.
-create table field_def (field_def_id INT, layer_id INT, field_def_field TEXT COLLATE NOCASE, field_def_label TEXT COLLATE NOCASE,
+-- A layer's fields are shown as its info fields until the user turns them off. field_def_id numbers
+-- itself, as an AutoNumber does: valneza's buildFieldDefsTable leaves it out of its insert.
+create table field_def (field_def_id INTEGER PRIMARY KEY, layer_id INT, field_def_field TEXT COLLATE NOCASE, field_def_label TEXT COLLATE NOCASE,
   field_def_isinfo INT DEFAULT 1, field_def_prefix TEXT COLLATE NOCASE DEFAULT '', field_def_suffix TEXT COLLATE NOCASE DEFAULT '',
   field_def_dispord INT, field_def_format TEXT COLLATE NOCASE DEFAULT '', field_def_show INT);
 -- rep_field_themetype 1 numeric range, 2 text value.

@@ -201,8 +201,8 @@ namespace MapAuthor
         }
 
         /// <summary>
-        /// Keeps a drawn feature and its vertices on the map's user layer (made when the map has
-        /// none), where the Google page reads them.
+        /// Keeps a drawn feature and its vertices on the map's user layer, where the Google page
+        /// reads them; a map without one (a shapefile map) keeps nothing.
         /// </summary>
         private void mapControl_FeatureCreatedEvent(object sender, gsEventArgs e)
         {
@@ -211,7 +211,7 @@ namespace MapAuthor
             DBConnection conn = mauthController.Connection;
             int layer = new MapModel(conn, mauthController.CurrentMapID).getUserLayerID();
             if (layer == 0)
-                layer = new LayerModel(conn).appendGoogleLayerForNewMap(mauthController.CurrentMapID);
+                return;
             int feature = conn.NextID();
             conn.StartCommand("insert into user_feat(user_feat_id, layer_id, feature_type_id, theme_id, user_feat_descr) values(?, ?, ?, ?, ?)");
             conn.AddParameter("id", feature);
@@ -306,7 +306,6 @@ namespace MapAuthor
                 item("miIdentify", "I&dentify", delegate { mapControl.IndicateFeature(); }),
                 item("miIndicate", "Indicate", delegate { mapControl.IndicateGeneral(); }),
                 item("miMeasure", "&Measure", delegate { mapControl.measureLength(); }),
-                item("miAnimate", "Animate &themes", delegate { mapControl.EnableThemeTimer = !mapControl.EnableThemeTimer; }),
                 item("miCancel", "&Cancel tool", delegate { mapControl.Cancel(); }) });
             ToolStripMenuItem miDraw = new ToolStripMenuItem("&Draw");
             miDraw.DropDownItems.AddRange(new ToolStripItem[] {

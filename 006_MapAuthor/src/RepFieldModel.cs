@@ -168,15 +168,15 @@ namespace MapAuthor
                     for (int i = 0; i < nranges; i++)
                     {
                         double rmin = items[i*incr];
-                        int rmaxindex = (i + 1)*incr;
+                        int rmaxindex = (i + 1)*incr - 1;
                         if (rmaxindex >= items.Length)
                         {
                             rmaxindex = items.Length - 1;
                         }
-                        // Once fewer than incr records remain after this bound, the class runs to
-                        // the last record, so leftover items join the final class. With 10 items
-                        // and incr 3, the third class ends at index 9 instead of 9.
-                        if ((rmaxindex + incr) > items.Length)
+                        // Once fewer than incr records remain after this class, it runs to the
+                        // last record, so leftover items join the final class. With 10 items and
+                        // incr 3, the third class ends at index 9 instead of 8.
+                        if ((rmaxindex + incr) >= items.Length)
                         {
                             rmaxindex = items.Length - 1;
                         }

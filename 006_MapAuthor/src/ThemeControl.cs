@@ -7,7 +7,8 @@ namespace MapAuthor
 {
     /// <summary>
     /// One line showing the name of a theme row (a layer's or label's style, a map's background),
-    /// with a button that edits the row through gsControl's FormTheme.
+    /// with a button that edits the row through gsControl's FormTheme. A shared style (one not made
+    /// by Theme.CloneDB) is copied first, and the copy becomes the selected theme.
     /// </summary>
     public class ThemeControl : UserControl
     {
@@ -52,7 +53,11 @@ namespace MapAuthor
             gsControl.FormTheme formTheme = new gsControl.FormTheme();
             formTheme.showTheme(theme);
             if (formTheme.DialogResult == DialogResult.OK)
+            {
+                if (new ThemeModel(dbConnection).AsInt(themeID, "theme_type_id") != 9003)
+                    themeID = theme.CloneDB(dbConnection, themeID, txtTheme.Text);
                 new ThemeModel(dbConnection).saveTheme(themeID, theme);
+            }
         }
     }
 }
