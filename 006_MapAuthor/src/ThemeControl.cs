@@ -54,9 +54,10 @@ namespace MapAuthor
             formTheme.showTheme(theme);
             if (formTheme.DialogResult == DialogResult.OK)
             {
-                if (new ThemeModel(dbConnection).AsInt(themeID, "theme_type_id") != 9003)
+                ThemeModel themeModel = new ThemeModel(dbConnection);
+                if (themeModel.AsInt(themeID, "theme_type_id") != 9003)
                     themeID = theme.CloneDB(dbConnection, themeID, txtTheme.Text);
-                new ThemeModel(dbConnection).saveTheme(themeID, theme);
+                themeModel.saveTheme(themeID, theme);
             }
         }
     }
