@@ -225,9 +225,10 @@ namespace MapAuthor.Tests
         [Fact]
         public void NumericRangesOfEqualSizeAndEqualCount()
         {
+            // three towns in two classes: the count's last class takes the one left over
             DBConnection conn = TestSupport.OpenDatabase();
-            int map = TestSupport.AddShapeMap(conn, TestSupport.CopyShapefile("squares"), 1000002);
-            foreach (bool count in new[] { true, false })
+            int map = TestSupport.AddShapeMap(conn, TestSupport.CopyShapefile("towns"), 1000003);
+            foreach (bool count in new[] { false, true })
             {
                 TestSupport.DriveModals(() => FormNumericThemes.showThemes(null, LayerOf(conn, map), conn), f =>
                 {
@@ -238,17 +239,19 @@ namespace MapAuthor.Tests
                 });
                 DataTable classes = conn.openQuery("select * from rep_field order by rep_field_dispord");
                 Assert.Equal(2, classes.Rows.Count);
-                Assert.Equal("VALUE", conn.readStr(classes, 0, "rep_field_field"));
-                Assert.Equal(count ? new[] { 5.0, 5, 15, 15 } : new[] { 5.0, 10, 10, 15 }, new[] {
+                Assert.Equal("POP", conn.readStr(classes, 0, "rep_field_field"));
+                Assert.Equal(count ? new[] { 3.7e6, 3.7e6, 4.6e6, 5.6e6 } : new[] { 3.7e6, 4.65e6, 4.65e6, 5.6e6 }, new[] {
                     conn.readDbl(classes, 0, "rep_field_minval"), conn.readDbl(classes, 0, "rep_field_maxval"),
                     conn.readDbl(classes, 1, "rep_field_minval"), conn.readDbl(classes, 1, "rep_field_maxval") });
             }
             using (FormMain main = Start(conn))
             {
                 main.openMap(map);
-                DataTable classes = conn.openQuery("select * from rep_field order by rep_field_dispord");
-                Assert.Equal(Fill(conn, classes, 0), PixelAt(main, 5, 5).ToArgb());
-                Assert.Equal(Fill(conn, classes, 1), PixelAt(main, 25, 5).ToArgb());
+                Click(main, "miZoomOut");
+                // the towns' symbols are a pixel wide: Johannesburg is drawn as Cape Town, its class
+                Color johannesburg = PixelAt(main, 28.05, -26.2);
+                Assert.NotEqual(Color.White.ToArgb(), johannesburg.ToArgb());
+                Assert.Equal(PixelAt(main, 18.42, -33.92), johannesburg);
             }
         }
 

@@ -483,6 +483,7 @@ namespace MapAuthor.Tests
             int id = GSConfig.nextID();
             Assert.Equal(id + 1, GSConfig.nextID());
             AbstractGSBase.handleError("Test.call", new Exception("boom"), "extra");
+            Assert.StartsWith(DateTime.Now.ToString("yyyy/MM/dd HH"), File.ReadAllText(dir + "err.log"));
             Assert.EndsWith(";Test.call;boom;extra\n", File.ReadAllText(dir + "err.log"));
         }
     }

@@ -74,8 +74,7 @@ namespace valneza
         }
         /// <summary>
         /// Either or both outputs can be on, as set by GSConfig. The log line is
-        /// semicolon-separated: time;caller;message;extra. The hour uses a 12-hour clock with no
-        /// AM/PM marker.
+        /// semicolon-separated: time;caller;message;extra, the hour on a 24-hour clock.
         /// </summary>
         public static void handleError(string callproc,Exception e,string extra)
         {
@@ -98,7 +97,7 @@ namespace valneza
                 System.IO.FileStream fs=new System.IO.FileStream(GSConfig.errorLogFile,System.IO.FileMode.Append,System.IO.FileAccess.Write,System.IO.FileShare.ReadWrite);
                 System.IO.StreamWriter sw=new System.IO.StreamWriter(fs);
                 strb=new StringBuilder();
-                strb.Append(System.DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss"));
+                strb.Append(System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
                 strb.Append(";");
                 strb.Append(callproc);
                 strb.Append(";");

@@ -173,10 +173,9 @@ namespace MapAuthor
                         {
                             rmaxindex = items.Length - 1;
                         }
-                        // Once fewer than incr records remain after this class, it runs to the
-                        // last record, so leftover items join the final class. With 10 items and
-                        // incr 3, the third class ends at index 9 instead of 8.
-                        if ((rmaxindex + incr) >= items.Length)
+                        // The last class runs to the last record, so leftover items join it.
+                        // With 10 items and incr 3, the third class ends at index 9 instead of 8.
+                        if (i == nranges - 1)
                         {
                             rmaxindex = items.Length - 1;
                         }
