@@ -169,10 +169,6 @@ namespace MapAuthor
                     {
                         double rmin = items[i*incr];
                         int rmaxindex = (i + 1)*incr - 1;
-                        if (rmaxindex >= items.Length)
-                        {
-                            rmaxindex = items.Length - 1;
-                        }
                         // The last class runs to the last record, so leftover items join it.
                         // With 10 items and incr 3, the third class ends at index 9 instead of 8.
                         if (i == nranges - 1)
