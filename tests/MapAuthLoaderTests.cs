@@ -81,10 +81,12 @@ namespace MapAuthor.Tests
             Assert.Equal("2.0", File.ReadAllLines(app + "mauthversion.txt")[0]);
         }
 
-        [Fact]
-        public void SameVersionDownloadsNothingAndStartsMapAuthor()
+        [Theory]
+        [InlineData("1.0")]
+        [InlineData("1.0\n")]
+        public void SameVersionDownloadsNothingAndStartsMapAuthor(string page)
         {
-            Serve("1.0");
+            Serve(page);
             Assert.Equal("", RunLoader(DialogResult.Yes));
             Assert.Equal("old GarsaLix.dll", File.ReadAllText(app + "GarsaLix.dll"));
             Assert.Empty(Directory.GetFiles(app, "*_"));

@@ -68,7 +68,7 @@ namespace MapAuthLoader
         private Boolean checkVersion()
         {
             HttpWebRequest request;
-            HttpWebResponse response;
+            HttpWebResponse response = null;
             Stream stream;
             String buffer;
             StringBuilder sb;
@@ -96,7 +96,7 @@ namespace MapAuthLoader
                 } while (byteCounter > 0);
                 response.Close();
 
-                String remoteVersion = sb.ToString();
+                String remoteVersion = sb.ToString().Trim();
                 if (remoteVersion.CompareTo(this.readVersion()) != 0)
                 {
                     this.newVersion = remoteVersion;
@@ -106,6 +106,7 @@ namespace MapAuthLoader
             }
             catch (Exception e)
             {
+                if (response != null) response.Close();
                 return false;
             }
         }
@@ -177,11 +178,11 @@ namespace MapAuthLoader
         private Boolean downloadFile(String remotefile)
         {
             HttpWebRequest request;
-            HttpWebResponse response;
+            HttpWebResponse response = null;
             Stream stream;
             byte[] byteBuffer;
             int byteCounter;
-            FileStream fs;
+            FileStream fs = null;
             StringBuilder sbUrl = new StringBuilder("http://downloads.example/");
             sbUrl.Append(remotefile);
 
@@ -222,6 +223,8 @@ namespace MapAuthLoader
             }
             catch (Exception e)
             {
+                if (fs != null) fs.Close();
+                if (response != null) response.Close();
                 MessageBox.Show(e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return false;
             }
