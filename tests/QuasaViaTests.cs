@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using QuasaVia;
 using Xunit;
@@ -22,6 +25,19 @@ namespace MapAuthor.Tests
             int id = conn.NextID();
             Assert.Equal(2000001, id);
             Assert.Equal(id + 1, conn.NextID());
+
+            // four sessions on the same database draw ids at the same time
+            List<int> ids = new List<int>();
+            List<Thread> sessions = new List<Thread>();
+            for (int n = 0; n < 4; n++)
+            {
+                DBConnection other = new DBConnection(TestSupport.JetString(conn.Connection.DataSource), "");
+                other.Connect();
+                sessions.Add(new Thread(() => { for (int i = 0; i < 50; i++) { int next = other.NextID(); lock (ids) ids.Add(next); } }));
+            }
+            sessions.ForEach(s => s.Start());
+            sessions.ForEach(s => s.Join());
+            Assert.Equal(200, ids.Distinct().Count());
         }
 
         [Fact]
@@ -69,6 +85,27 @@ namespace MapAuthor.Tests
             Assert.Equal("Lakes", new DBTable(conn, "map_view", id).AsString("map_view_name"));
             Assert.False(r.Retrieve(12345, conn));
             Assert.Throws<Exception>(() => new MetaTable(999, conn));
+
+            MetaTableCollection tables = new MetaTableCollection(conn);
+            tables.Add("Map_View");
+            Assert.Equal(m.Fields.Count, tables.Table("Map_View").Fields.Count);
+
+            // a date and a decimal number written on a day-first, decimal-comma machine
+            Assert.True(conn.execSQL("create table visit (visit_id INT, visit_dt DATETIME, visit_km DOUBLE)"));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                MetaTable v = new MetaTable("visit", conn);
+                v.Append(conn);
+                v.Fields.FieldByName("visit_dt").AsDateTime = new DateTime(2024, 2, 1);
+                v.Fields.FieldByName("visit_km").AsDouble = 7.5;
+                Assert.Equal("", TestSupport.CloseModals(() => conn.execSQL(v.getInsertCommand())));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            DataTable t = conn.openQuery("select * from visit");
+            Assert.Equal(new DateTime(2024, 2, 1), t.Rows[0]["visit_dt"]);
+            Assert.Equal(7.5, conn.readDbl(t, 0, "visit_km"));
         }
 
         [Fact]
@@ -82,6 +119,9 @@ namespace MapAuthor.Tests
             Assert.Equal("", theme.AsString("no_such_column"));
             Assert.Equal(5, new DBTable(conn, "dimension", "dim_grp_id", 4000).Table.Rows.Count);
             Assert.Equal(4003, new DBTable(conn, "dimension", "dimension_descr", "numeric RANGES").AsInt("dimension_id"));
+            DBTable dims = new DBTable(conn, "dimension");
+            Assert.Equal("", TestSupport.CloseModals(() => dims.openParent("dim_grp_id", 4000)));
+            Assert.Equal(5, dims.Table.Rows.Count);
         }
 
         class DimensionLinks : AbstractModelBase
@@ -120,7 +160,7 @@ namespace MapAuthor.Tests
             ConnectionPool.returnConnection(conn);
             Assert.Equal(0, conn.InUse);
             Assert.Equal(ConnectionState.Closed, conn.ConnState);
-            conn = ConnectionPool.getConnection(3, "");
+            Assert.Same(conn, ConnectionPool.getConnection(3, ""));
             Assert.NotNull(ConnectionPool.getAppConnection(1, "").openQuery("select * from id_control"));
 
             new ThreadSQL("update id_control set next_id=5").ExecSQL();
@@ -140,6 +180,12 @@ namespace MapAuthor.Tests
             Assert.StartsWith("Exception", box);
             Assert.Contains("DBConnection.openQuery;", File.ReadAllText(GarsaLix.GARLERALogger.ErrorLogFileName));
             Assert.NotNull(conn.openQuery("select * from id_control"));
+
+            // the database goes away: the failure is still reported
+            File.Delete(conn.Connection.DataSource);
+            box = TestSupport.CloseModals(() => t = conn.openQuery("select * from no_such_table"));
+            Assert.Null(t);
+            Assert.StartsWith("Exception", box);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Collections.Generic;
 using System.Text;
+using System.Runtime.CompilerServices;
 
 namespace QuasaVia
 {
@@ -30,6 +31,7 @@ namespace QuasaVia
 			}
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static DBConnection getConnection(int sessid, string webconfig)
 		{
 			try
@@ -56,7 +58,7 @@ namespace QuasaVia
 					else if (
 						(connDict[i] != null)  && 
 						  (connDict[i].InUse == 0) &&
-						  (connDict[i].ConnState  == ConnectionState.Open)	&&
+						  connDict[i].Connect()	&&
 						  connDict[i].checkConn("select * from id_control"))
 					{
 						connDict[i].InUse = sessid;
@@ -83,6 +85,7 @@ namespace QuasaVia
 
 
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static DBConnection getAppConnection(int sessid, string webconfig)
 		{
 			try
@@ -109,7 +112,7 @@ namespace QuasaVia
 					else if (
 						(appConnDict[i] != null)  && 
 						(appConnDict[i].InUse == 0) &&
-						(appConnDict[i].ConnState  == ConnectionState.Open)	&&
+						appConnDict[i].Connect()	&&
 						appConnDict[i].checkConn("select * from id_control"))
 					{
 						appConnDict[i].InUse = sessid;
@@ -133,6 +136,7 @@ namespace QuasaVia
 			}
 		}
 		 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void returnConnection(DBConnection conn)
 		{
 			conn.InUse = 0;

@@ -224,7 +224,7 @@ namespace QuasaVia
 		{
 
 				StringBuilder sb = new StringBuilder("insert into mesg(mesg_dt, mesg_callfunc, mesg_body) values('#");
-				sb.Append(DateTime.Now );
+				sb.Append(DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
 				sb.Append("#', '");
 				sb.Append(callfunc == null ? callfunc : callfunc.Replace("'", "''"));
 				sb.Append("','");
@@ -307,12 +307,16 @@ namespace QuasaVia
 			}
 			catch(Exception e)
 			{
-				oleDbConnection.Close();
-				oleDbConnection.Dispose();
-				oleDbConnection=null;
-				oleDbConnection = new
-					OleDbConnection(connString );
-				oleDbConnection.Open();
+				try
+				{
+					oleDbConnection.Close();
+					oleDbConnection.Dispose();
+					oleDbConnection=null;
+					oleDbConnection = new
+						OleDbConnection(connString );
+					oleDbConnection.Open();
+				}
+				catch (Exception ) {}
 
 				GARLERALogger.LogError("DBConnection.openQuery", e, Version+sql);
 			}
@@ -375,25 +379,35 @@ namespace QuasaVia
 		}  
 	 	
  
+		static object nextIDLock = new object();
+
 		public int NextID( )
 		{
 			try
 			{
-				DataTable dt = openQuery("select * from id_control");				
-				int nextID = Convert.ToInt32(dt.Rows[0]["next_id"])+1;
-				StringBuilder sb = new StringBuilder("update id_control set next_id=");
-				sb.Append(nextID );
-				this.execSQL(sb );
-				dt.Dispose();
-				return nextID;
+				lock (nextIDLock)
+				{
+					DataTable dt = openQuery("select * from id_control");				
+					int nextID = Convert.ToInt32(dt.Rows[0]["next_id"])+1;
+					StringBuilder sb = new StringBuilder("update id_control set next_id=");
+					sb.Append(nextID );
+					if (!this.execSQL(sb ))
+						throw new Exception("id_control not updated");
+					dt.Dispose();
+					return nextID;
+				}
 			}
 			catch(Exception e)
 			{
 				GARLERALogger.LogError("DBConnection.NextID", e, "");
-				oleDbConnection.Dispose();
-				oleDbConnection = new
-					OleDbConnection(connString );
-				oleDbConnection.Open();
+				try
+				{
+					oleDbConnection.Dispose();
+					oleDbConnection = new
+						OleDbConnection(connString );
+					oleDbConnection.Open();
+				}
+				catch (Exception ) {}
 
 				Random r = new Random(DateTime.Now.Millisecond);
 				return r.Next(3000000) + 50000000;
@@ -457,7 +471,7 @@ namespace QuasaVia
 		{
 			try
 			{ 
-				updateCommand.Parameters.Add(param,         OleDbType.VarBinary ).Value  = value ;
+				updateCommand.Parameters.Add(param,         OleDbType.VarChar ).Value  = value ;
 				return true;
 			}
 			catch(Exception e)

@@ -97,6 +97,7 @@ namespace QuasaVia
 			sb.Append(tableName);
 			sb.Append(" where " );
 			sb.Append(parentfield);
+			sb.Append("=");
 			sb.Append(parentid);
 			dataTable = dbConn.openQuery( sb) ;
 		}

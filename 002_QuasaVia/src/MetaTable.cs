@@ -213,8 +213,8 @@ namespace QuasaVia
 		{
 			if(field.DataType==MetaField.EDataTypes.dtDate)
 			{
-				// Dates are wrapped in # delimiters using the current culture's date text.
-				return "#"+Convert.ToString(Convert.ToDateTime(field.AsString))+"#";
+				// Dates are wrapped in # delimiters as invariant month/day/year text, the order Jet reads.
+				return "#"+Convert.ToString(Convert.ToDateTime(field.AsString),System.Globalization.CultureInfo.InvariantCulture)+"#";
 			}
 			if(field.AsString.Length==0)
 			{
@@ -228,9 +228,9 @@ namespace QuasaVia
 			}
 			if(field.DataType==MetaField.EDataTypes.dtCurrency)
 			{
-				return Convert.ToString(Convert.ToDecimal(field.AsString));
+				return Convert.ToString(Convert.ToDecimal(field.AsString),System.Globalization.CultureInfo.InvariantCulture);
 			}
-			return Convert.ToString(Convert.ToDouble(field.AsString));
+			return Convert.ToString(Convert.ToDouble(field.AsString),System.Globalization.CultureInfo.InvariantCulture);
 		}
 		protected string cleanString(string s)
 		{

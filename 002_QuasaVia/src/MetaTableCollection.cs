@@ -78,7 +78,7 @@ namespace QuasaVia
 
 		public MetaTable Table(string table)
 		{
-			return metaTableDict[table];
+			return metaTableDict[table.ToLower()];
 		}
 	}
 }

@@ -46,6 +46,7 @@ namespace QuasaVia
 				DataSet dataSet = new DataSet();
 
 				oleDbDataAdapter.Fill(dataSet);
+				odbcConn.Close();
 				err = "";
 				dataTable = (DataTable)dataSet.Tables[0];
 				return dataTable;
@@ -53,6 +54,8 @@ namespace QuasaVia
 			catch(Exception e)
 			{
 				err = e.Message;
+				if (odbcConn != null)
+					odbcConn.Close();
 				GARLERALogger.LogError("ODBCConn.openDBF", e,"");
 				return null;
 			}
