@@ -1,5 +1,7 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using gsControl;
 using QuasaVia;
@@ -170,8 +172,9 @@ namespace MapAuthor.Tests
             conn.execSQL("insert into map_view(map_view_id, map_view_name, view_type_id, sys_user_id, coord_type_id, back_theme_id, map_view_xc, map_view_yc, map_view_zoom) values("
                 + mapId + ", 'Towns', 1001, 1, 8001, 1000001, 25.5, -30.25, 6)");
             int layerId = conn.NextID();
+            string towns = TestSupport.CopyShapefile("towns");
             conn.execSQL("insert into layer(layer_id, map_view_id, layer_type_id, layer_visible, layer_dispord, layer_name, layer_shapefile, default_theme_id) values("
-                + layerId + ", " + mapId + ", 2001, 1, 1, 'Towns', '" + TestSupport.CopyShapefile("towns") + "', 1000003)");
+                + layerId + ", " + mapId + ", 2001, 1, 1, 'Towns', '" + towns + "', 1000003)");
             string publish = TestSupport.NewFolder() + "towns.html";
             using (Form form = new Form())
             {
@@ -194,16 +197,36 @@ namespace MapAuthor.Tests
                 Assert.Contains("src=\"gm.js\"", html);
                 Assert.Contains("mapscripts.js\"></script>", html);
                 Assert.Contains("type=\"text/javascript\" src=\"http://maps.google.com", html);
-                // a view saved since the map was opened (as the page's setView does) is kept by a redraw
+                // a view saved since the map was opened (as the page's setView does) is kept by a redraw;
+                // under a decimal-comma locale the page still writes, and reads back, dot decimals
                 conn.execSQL("update map_view set map_view_zoom=9 where map_view_id=" + mapId);
-                map.Redraw();
-                Assert.Contains("zoom: 9", File.ReadAllText(map.TempFolder + "gm.js"));
-                // an address found with no geocoding shapefile open is only reported
-                gsEventArgs found = null;
+                gsEventArgs found = null, geocoded = null;
                 map.GeocodedEvent += (s, e) => found = e;
                 GoogleMapProducer page = (GoogleMapProducer)((WebBrowser)map.Controls["webBrowser1"]).ObjectForScripting;
-                Assert.Equal("", TestSupport.CloseModals(() => page.setGeocoded("Home", "1 Main Rd", "-33.9", "18.4")));
-                Assert.NotNull(found);
+                page.GeocodedEvent += (s, e) => geocoded = e;
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    map.Redraw();
+                    js = File.ReadAllText(map.TempFolder + "gm.js");
+                    Assert.Contains("zoom: 9", js);
+                    Assert.Contains("new google.maps.LatLng(-30.25,25.5)", js);
+                    Assert.Contains("new google.maps.LatLng(-33.92,18.42)", js);
+                    // an address found with no geocoding shapefile open is only reported
+                    Assert.Equal("", TestSupport.CloseModals(() => page.setGeocoded("Home", "1 Main Rd", "-33.9", "18.4")));
+                    Assert.NotNull(found);
+                    Assert.Equal(new[] { 18.4, -33.9 }, new[] { geocoded.GeocodedX, geocoded.GeocodedY });
+                    Assert.Equal("", TestSupport.CloseModals(() => page.setView("roadmap", "-33.9", "18.4", "9", "-34.5", "18.5", "-33.5", "19.5")));
+                    Assert.Equal(new[] { 18.5, -34.5, 19.5, -33.5 }, View(map));
+                }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
+                // a feature that cannot be read ends its layer's function, which the page still calls
+                using (FileStream shp = new FileStream(towns, FileMode.Open)) shp.SetLength(100);
+                Assert.NotEqual("", TestSupport.CloseModals(() => map.Redraw()));
+                js = File.ReadAllText(map.TempFolder + "gm.js");
+                Assert.Contains("drawLayer" + layerId + "(mp);", js);
+                Assert.Equal(js.Split('{').Length, js.Split('}').Length);
                 map.showGoogleFind(form);
                 bool shown = false;
                 foreach (Form f in Application.OpenForms)

@@ -228,20 +228,20 @@ namespace gsControl
         public void setupJS( double xc,  double yc,  double zoom)
         {
             // This builds initializeMap with the saved centre and zoom, then appends the
-            // shape-layer and user-graphics functions that it calls. Numbers are added in the
-            // current culture, so a decimal-comma locale writes invalid coordinates.
+            // shape-layer and user-graphics functions that it calls. Numbers are written with the
+            // invariant culture, so a decimal-comma locale still writes 51.5 and not 51,5.
             jsString = new StringBuilder("var geocoder");
             jsString.Append(instanceID);
             jsString.Append("=new google.maps.Geocoder();\n");
             jsString.Append("function initializeMap() {\n");
             jsString.Append("var latlng = new google.maps.LatLng(");
-            jsString.Append( yc );
+            jsString.Append( yc.ToString(CultureInfo.InvariantCulture) );
             jsString.Append(",");
-            jsString.Append(xc );
+            jsString.Append(xc.ToString(CultureInfo.InvariantCulture) );
             jsString.Append(");\n");
             jsString.Append("var maOptions = {\n");
             jsString.Append("zoom: ");
-            jsString.Append(zoom);
+            jsString.Append(zoom.ToString(CultureInfo.InvariantCulture));
             jsString.Append(",\n");
             jsString.Append("center: latlng,\n");
             jsString.Append("mapTypeId: google.maps.MapTypeId.ROADMAP\n };\n");
@@ -288,9 +288,10 @@ namespace gsControl
                 geocodeEvent.AddressDescr = descr;
                 // The arguments are crossed: x from the script becomes GeocodedY and y becomes
                 // GeocodedX. The script is expected to pass latitude first, and this swap puts
-                // longitude in X. Conversion uses the current culture.
-                geocodeEvent.GeocodedX = System.Convert.ToDouble(y);
-                geocodeEvent.GeocodedY = System.Convert.ToDouble( x);
+                // longitude in X. The script writes dot decimals, so conversion uses the invariant
+                // culture.
+                geocodeEvent.GeocodedX = System.Convert.ToDouble(y, CultureInfo.InvariantCulture);
+                geocodeEvent.GeocodedY = System.Convert.ToDouble( x, CultureInfo.InvariantCulture);
 
                 OnGeocodedEvent(geocodeEvent);  // generate a Geocoded event
             }
@@ -306,8 +307,8 @@ namespace gsControl
         {
             try
             {
-                 double xc = System.Convert.ToDouble(x);
-                 double yc = System.Convert.ToDouble(y);
+                 double xc = System.Convert.ToDouble(x, CultureInfo.InvariantCulture);
+                 double yc = System.Convert.ToDouble(y, CultureInfo.InvariantCulture);
 
                 OnMapClickedEvent(new gsEventArgs(xc, yc));
             }
@@ -437,8 +438,8 @@ namespace gsControl
                 jsString.Append(jsStringContent(Path.GetFileName(theme.SymbolImageFile)));               
                 jsString.Append("';\n");
                 jsString.Append("var ll"); jsString.Append(id);  jsString.Append("= new google.maps.LatLng(");
-                jsString.Append(y  );           jsString.Append(",");
-                jsString.Append(x  ); jsString.Append(");\n");
+                jsString.Append(y.ToString(CultureInfo.InvariantCulture)  );           jsString.Append(",");
+                jsString.Append(x.ToString(CultureInfo.InvariantCulture)  ); jsString.Append(");\n");
                 jsString.Append("var marker" ); jsString.Append(id);
                 jsString.Append("= new google.maps.Marker({");
                 jsString.Append("title: \"");
@@ -466,9 +467,9 @@ namespace gsControl
             {
                 if (c > 0) jsString.Append(",\n");
                 jsString.Append("new google.maps.LatLng(");
-                jsString.Append(coordTable.Rows[c]["user_coord_y"]);
+                jsString.Append(Convert.ToString(coordTable.Rows[c]["user_coord_y"], CultureInfo.InvariantCulture));
                 jsString.Append(",");
-                jsString.Append(coordTable.Rows[c]["user_coord_x"]);
+                jsString.Append(Convert.ToString(coordTable.Rows[c]["user_coord_x"], CultureInfo.InvariantCulture));
                 jsString.Append(")");                                
             }
             jsString.Append("];\n"); 
@@ -487,9 +488,9 @@ namespace gsControl
             double x2 = Convert.ToDouble(coordTable.Rows[1]["user_coord_x"]), y2 = Convert.ToDouble(coordTable.Rows[1]["user_coord_y"]);
             jsString.Append("var rect"); jsString.Append(id);
             jsString.Append("=new google.maps.Rectangle({bounds: new google.maps.LatLngBounds(new google.maps.LatLng(");
-            jsString.Append(Math.Min(y1, y2)); jsString.Append(","); jsString.Append(Math.Min(x1, x2));
+            jsString.Append(Math.Min(y1, y2).ToString(CultureInfo.InvariantCulture)); jsString.Append(","); jsString.Append(Math.Min(x1, x2).ToString(CultureInfo.InvariantCulture));
             jsString.Append("), new google.maps.LatLng(");
-            jsString.Append(Math.Max(y1, y2)); jsString.Append(","); jsString.Append(Math.Max(x1, x2));
+            jsString.Append(Math.Max(y1, y2).ToString(CultureInfo.InvariantCulture)); jsString.Append(","); jsString.Append(Math.Max(x1, x2).ToString(CultureInfo.InvariantCulture));
             jsString.Append(")),title: \""); jsString.Append(jsStringContent(descr));
             writeFillStyle(theme);
             jsString.Append("\",\nmap: mp\n});\n");
@@ -497,19 +498,19 @@ namespace gsControl
         private void writeEllipse(int id, Theme theme,  string descr,  double x,  double y,  double r)
         {
                 jsString.Append("var cll" );jsString.Append(id);  jsString.Append("=new google.maps.LatLng(");
-                jsString.Append(y); jsString.Append(","); jsString.Append(x); jsString.Append(");\n");                           
+                jsString.Append(y.ToString(CultureInfo.InvariantCulture)); jsString.Append(","); jsString.Append(x.ToString(CultureInfo.InvariantCulture)); jsString.Append(");\n");                           
                 jsString.Append("var copt"); jsString.Append(id);  jsString.Append("={");
                 jsString.Append("strokeColor: \"#"); 
                 jsString.Append(Theme.ColorToHexString(theme.ThemePen.Color));
                 jsString.Append("\",     strokeOpacity: ");
-                jsString.Append(theme.LineOpacity);
+                jsString.Append(theme.LineOpacity.ToString(CultureInfo.InvariantCulture));
                 jsString.Append(",  strokeWeight: ");
                 jsString.Append(theme.LineWidth);
                 jsString.Append(",\nmap: mp,\n");
                 jsString.Append("center: cll");
                 jsString.Append(id);
                 jsString.Append(",\nradius: ");
-                jsString.Append(r); jsString.Append("\n};\n");
+                jsString.Append(r.ToString(CultureInfo.InvariantCulture)); jsString.Append("\n};\n");
                 jsString.Append("var circ"); jsString.Append(id);
                 jsString.Append("=new google.maps.Circle(copt");
                 jsString.Append(id);  jsString.Append(");\n");
@@ -524,7 +525,7 @@ namespace gsControl
             jsString.Append("\",strokeColor: \"#");
             jsString.Append(Theme.ColorToHexString(theme.ThemePen.Color));
             jsString.Append("\",     strokeOpacity: ");
-            jsString.Append(theme.LineOpacity);
+            jsString.Append(theme.LineOpacity.ToString(CultureInfo.InvariantCulture));
             jsString.Append(",  strokeWeight: ");
             // Lines are drawn one unit wider than the theme width, unlike polygons and circles.
             jsString.Append(theme.LineWidth+1);
@@ -561,11 +562,11 @@ namespace gsControl
             jsString.Append("\",strokeColor: \"#"); 
             jsString.Append(Theme.ColorToHexString(theme.ThemePen.Color));
             jsString.Append("\",\n  strokeOpacity: ");
-            jsString.Append(theme.LineOpacity);
+            jsString.Append(theme.LineOpacity.ToString(CultureInfo.InvariantCulture));
             jsString.Append(",\n  strokeWeight: ");
             jsString.Append(theme.LineWidth);
             jsString.Append(",\nfillOpacity: ");
-            jsString.Append(theme.FillOpacity);
+            jsString.Append(theme.FillOpacity.ToString(CultureInfo.InvariantCulture));
             jsString.Append(",\nfillColor: \"#");
             // This assumes the theme brush is a SolidBrush; any other brush type throws at this
             // cast.
@@ -590,9 +591,9 @@ namespace gsControl
             for (int c = 0; c < points.Count; c++)
             {
                 if (c > 0) tw.Append(",\n");
-                tw.Append(" new google.maps.LatLng("); tw.Append(points[c].Y);
+                tw.Append(" new google.maps.LatLng("); tw.Append(points[c].Y.ToString(CultureInfo.InvariantCulture));
                 tw.Append(",");
-                tw.Append(points[c].X);
+                tw.Append(points[c].X.ToString(CultureInfo.InvariantCulture));
                 tw.Append(")");                
             }
 
@@ -634,10 +635,10 @@ namespace gsControl
                     // set the xforms
                     GSRectangle vrect = new GSRectangle();
                     // The corner values are swapped the same way, so x holds longitude in the
-                    // stored view. These conversions use the current culture, unlike the SQL
+                    // stored view. These conversions use the invariant culture too, like the SQL
                     // above.
-                    vrect.X1 = Convert.ToDouble(y1); vrect.Y1 = Convert.ToDouble(x1);
-                    vrect.X2 = Convert.ToDouble(y2); vrect.Y2 = Convert.ToDouble(x2);
+                    vrect.X1 = Convert.ToDouble(y1, CultureInfo.InvariantCulture); vrect.Y1 = Convert.ToDouble(x1, CultureInfo.InvariantCulture);
+                    vrect.X2 = Convert.ToDouble(y2, CultureInfo.InvariantCulture); vrect.Y2 = Convert.ToDouble(x2, CultureInfo.InvariantCulture);
                     mapView.Layout.Transformer.CurrentView.Assign(vrect);
                     mapView.updateCurrentView(dbConnection);
                 }
@@ -730,6 +731,8 @@ namespace gsControl
                 catch (Exception e)
                 {
                     GARLERALogger.LogError("GoogleMapProducer.createShapeLayer",  e,  "");
+                    // closes the drawLayer function opened above, which createShapeLayers calls
+                    jsString.Append("}\n");
                 }
            
 
@@ -786,9 +789,9 @@ namespace gsControl
                     if (c > 0) jsString.Append(",\n");
 
                     jsString.Append("new google.maps.LatLng(");
-                    jsString.Append(g.Coordinates(c).Y);
+                    jsString.Append(g.Coordinates(c).Y.ToString(CultureInfo.InvariantCulture));
                     jsString.Append(",");
-                    jsString.Append(g.Coordinates(c).X);
+                    jsString.Append(g.Coordinates(c).X.ToString(CultureInfo.InvariantCulture));
                     jsString.Append(")");
                 }
             }

@@ -630,7 +630,7 @@ namespace gsControl
                 if (this.AllowOperation)
                 {
                     // While drawFlag is set, AllowOperation is false, so mouse handlers and
-                    // commands are ignored. Only a completed draw or Cancel clears it.
+                    // commands are ignored. A completed or failed draw, or Cancel, clears it.
                     drawFlag = true;
                     mapView.setupDeviceDims(this.Width, this.Height, 0, 0, 0);
                     this.theGraphics = this.CreateGraphics();
@@ -691,6 +691,7 @@ namespace gsControl
             }
             catch (Exception ex)
             {
+                drawFlag = false;
                 GARLERALogger.LogError("zentaZaControl.Redraw", ex, "");
             }
         }

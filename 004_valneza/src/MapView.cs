@@ -116,13 +116,13 @@ namespace valneza
 			checkHasCurrentView(conn, userID); 
 			System.Text.StringBuilder mysql = new System.Text.StringBuilder("update user_view set "); 
 			mysql.Append("user_view_x1="); 
-			mysql.Append(this.Layout.Transformer.CurrentView.X1); 
+			mysql.Append(this.Layout.Transformer.CurrentView.X1.ToString(System.Globalization.CultureInfo.InvariantCulture)); 
 			mysql.Append(", user_view_y1="); 
-			mysql.Append(this.Layout.Transformer.CurrentView.Y1); 
+			mysql.Append(this.Layout.Transformer.CurrentView.Y1.ToString(System.Globalization.CultureInfo.InvariantCulture)); 
 			mysql.Append(", user_view_x2="); 
-			mysql.Append(this.Layout.Transformer.CurrentView.X2); 
+			mysql.Append(this.Layout.Transformer.CurrentView.X2.ToString(System.Globalization.CultureInfo.InvariantCulture)); 
 			mysql.Append(", user_view_y2="); 
-			mysql.Append(this.Layout.Transformer.CurrentView.Y2); 
+			mysql.Append(this.Layout.Transformer.CurrentView.Y2.ToString(System.Globalization.CultureInfo.InvariantCulture)); 
 			mysql.Append(" where sys_user_id="); 
 			mysql.Append(userID); 
 			mysql.Append(" and map_view_id="); 
