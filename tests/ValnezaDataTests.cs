@@ -116,6 +116,13 @@ namespace MapAuthor.Tests
         {
             string shp = TestSupport.CopyShapefile("roads"), dir = Path.GetDirectoryName(shp) + "/";
             byte[] shpBytes = Bytes(shp), shxBytes = Bytes(dir + "roads.shx");
+            // record 2's header, at the offset in 16-bit words that the index gives it
+            Func<byte[], int, int> big = (b, i) => b[i] << 24 | b[i + 1] << 16 | b[i + 2] << 8 | b[i + 3];
+            BinaryReader hr = new BinaryReader(new MemoryStream(shpBytes));
+            hr.BaseStream.Seek(2 * big(shxBytes, 108), SeekOrigin.Begin);
+            ShapeRecordHeader head = new ShapeRecordHeader();
+            Assert.True(head.readFromStream(hr));
+            Assert.Equal(2, head.recordNo);
             Assert.True(new Achiver().archiveFile(shp, dir + "copy.shp"));
             Assert.Equal(shpBytes, Bytes(dir + "copy.shp"));
 
@@ -141,6 +148,17 @@ namespace MapAuthor.Tests
             Assert.True(t.Open("", dir + "t.dbf"));
             Assert.Equal("ab|1 bc|22", Row(t, 0, "NAME", "CODE") + " " + Row(t, 1, "NAME", "CODE"));
             t.Close();
+        }
+
+        [Fact]
+        public void ShapefileIsLoadedIntoADatabaseRow()
+        {
+            string shp = TestSupport.CopyShapefile("roads"), db = Path.GetDirectoryName(shp) + "/gs.db";
+            // a viewer holds the files open and lets others only read them, as read-only media would
+            using (new FileStream(shp, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (new FileStream(Path.ChangeExtension(shp, ".shx"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal("", TestSupport.CloseModals(() => Assert.True(new ShapeLoader().LoadShapefile(shp, "Driver=SQLite3;Database=" + db, "roads"))));
+            Assert.Equal("1", Sqlite(db, "select count(*) from roads where shp not null and shx not null and sdx not null"));
         }
 
         [Fact]

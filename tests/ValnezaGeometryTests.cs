@@ -92,6 +92,12 @@ namespace MapAuthor.Tests
             Assert.Equal(AbstractGSBase.GSRelationships.rlCovers, sq.getRelationship(Square(2, 2, 2)));
             Assert.Equal(AbstractGSBase.GSRelationships.rlOverlaps, sq.getRelationship(Square(5, 5, 10)));
             Assert.Equal(AbstractGSBase.GSRelationships.rlDisjoint, sq.getRelationship(Square(20, 0, 5)));
+            // a two-value point copied into a default point goes into a three-dimension geometry
+            GSPoint copy = new GSPoint();
+            copy.Assign(new GSPoint(3, 4));
+            Geometry g3 = new Geometry(3, 1);
+            g3.AddCoordinate(copy);
+            Assert.Equal(new[] { 3.0, 4, 0 }, new[] { g3.X(0), g3.Y(0), g3.Coordinates(0).Z });
 
             // a sketched line: room for many points, four used
             Geometry line = Geom(65535, 0, 0, 10, 0, 20, 0, 30, 0);
@@ -137,6 +143,8 @@ namespace MapAuthor.Tests
             net.calcShortestRoute(2, 0, "NAME");
             Assert.True(net.UnMatchFlag);
             Assert.False(net.IsValidRoute);
+            // a link whose name cannot be written fails its save instead of leaving a short record
+            Assert.ThrowsAny<Exception>(() => new NetworkLink { LinkName = null }.saveToStream(new BinaryWriter(new MemoryStream())));
         }
 
         [Fact]

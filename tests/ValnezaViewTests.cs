@@ -220,6 +220,21 @@ namespace MapAuthor.Tests
             // the layer's name on the row at y 50, the class swatch on the next row
             using (Bitmap b = new Bitmap(png))
                 Assert.Equal(Color.Blue.ToArgb(), b.GetPixel(63, 88).ToArgb());
+            // painted again, the caption is still centred on the legend's width
+            using (Bitmap b = new Bitmap(200, 120))
+            {
+                using (Graphics g = Graphics.FromImage(b))
+                    legend.PaintControl(g);
+                Func<int, int, bool> inkAt = (x1, x2) =>
+                {
+                    for (int x = x1; x <= x2; x++)
+                        for (int y = 0; y < 25; y++)
+                            if (b.GetPixel(x, y).A > 0) return true;
+                    return false;
+                };
+                Assert.True(inkAt(105, 120));
+                Assert.False(inkAt(0, 60));
+            }
         }
 
         [Fact]
@@ -267,6 +282,10 @@ namespace MapAuthor.Tests
                 Assert.InRange(b.GetPixel(50, 5).R, 0, 60);
                 Assert.InRange(b.GetPixel(150, 5).R, 200, 255);
             }
+            // the next draw releases the bitmaps of the last one
+            Bitmap first = session.Map.Bitmaps.PaintBitmap;
+            session.drawMap();
+            Assert.Throws<ArgumentException>(() => first.Width);
 
             session.zoomIn(150, 50);
             Assert.Equal(new[] { 7.5, 2.5, 22.5, 7.5 }, Box(session.Map.Layout.Transformer.CurrentView));
@@ -275,12 +294,19 @@ namespace MapAuthor.Tests
             Assert.Equal(new[] { 7.5, 2.5, 22.5, 7.5 }, Box(session.Map.Layout.Transformer.CurrentView));
 
             string xml = TestSupport.NewFolder() + "views.xml";
-            File.WriteAllText(xml, "<?xml version=\"1.0\"?>\n<views>\n<view name=\"Towns\" url=\"http://a/\"/>\n"
+            File.WriteAllText(xml, "<?xml version=\"1.0\"?>\n<views scale=\"2.5\">\n<view name=\"Towns\" url=\"http://a/\"/>\n"
                 + "<view name=\"Roads\" description=\"Main roads\" xml-file=\"roads.xml\" url=\"http://b/\"/>\n</views>\n");
             ViewList list = new ViewList();
             Assert.True(list.loadFromXML(xml));
             Assert.Equal(2, list.ViewCount);
             Assert.Equal("roads.xml", list.Views("roads").ViewXMLFile);
+            // a number in the XML reads the same where the decimal separator is a comma
+            XMLUtilities xu = new XMLUtilities();
+            Assert.True(xu.LoadXMLFile(xml));
+            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Assert.Equal(2.5, xu.getNodeAttrDouble(xu.XmlDoc.DocumentElement, "scale")); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         static MouseEventArgs Mouse(int x, int y)
@@ -353,6 +379,13 @@ namespace MapAuthor.Tests
                 Assert.Equal(Color.Lime.ToArgb(), b.GetPixel(75, 50).ToArgb());
                 Assert.Equal(0, b.GetPixel(150, 50).A);
             }
+            // the image's corners give a map's extent
+            MapView view = new MapView();
+            Layer image = new Layer { LayerType = AbstractGSBase.GSLayerTypes.ltImage };
+            image.Image.ImagePoint1 = new GSPoint(20, 30);
+            image.Image.ImagePoint2 = new GSPoint(80, 90);
+            view.Layers.Add(image);
+            Assert.Equal(new[] { 20.0, 30, 80, 90 }, Box(view.calcBoundingBox()));
         }
 
         [Fact]
@@ -388,7 +421,9 @@ namespace MapAuthor.Tests
                                     byte[] body = request[0] == "POST" || request[1].StartsWith("/wms") ? image : product;
                                     byte[] head = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n");
                                     o.Write(head, 0, head.Length);
-                                    o.Write(body, 0, body.Length);
+                                    bool cut = request[1] == "/short";   // the connection drops halfway through the body
+                                    o.Write(body, 0, cut ? body.Length / 2 : body.Length);
+                                    if (cut) { client.Close(); break; }
                                 }
                             }
                             catch (Exception) { }
@@ -419,6 +454,11 @@ namespace MapAuthor.Tests
                 more.Start();
                 Assert.True(more.Join(20000) && done);
                 Assert.Equal(image, File.ReadAllBytes(dir + "post.png"));
+                // a product cut short of its length is a failed download
+                GarsaLix.GARLERALogger.ErrorLogFileName = dir + "error.log";
+                done = true;
+                Assert.Equal("Exception\n", TestSupport.CloseModals(() => done = d.downloadURL(url + "short", dir + "short.jpeg")));
+                Assert.False(done);
             }
             finally
             {

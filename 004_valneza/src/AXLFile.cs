@@ -53,11 +53,12 @@ namespace valneza
 				StreamReader sr = new StreamReader(fs);
 				try
 				{
-					// There is no exit test. At end of file ReadLine returns null, IndexOf throws,
-					// and the catch below ends the loop.
+					// At end of file ReadLine returns null, which ends the loop.
 					while(true)
 					{
 						string line = sr.ReadLine();
+						if(line == null)
+							break;
 						if(line.IndexOf("<LAYER") >= 0)
 						{
 							n++;
@@ -72,14 +73,14 @@ namespace valneza
 						sAXL.Append("\n");
 					}
 				}
-				catch(System.Exception)
+				finally
 				{
-					// EOF
+					// Both streams must be closed before doSave reopens the same file with
+					// FileMode.Create, which truncates it. An error reading the file or building
+					// the layer goes on to the catch below, which leaves the file as it was.
+					sr.Close();
+					fs.Close();
 				}
-				// Both streams must be closed before doSave reopens the same file with
-				// FileMode.Create, which truncates it.
-				sr.Close();
-				fs.Close();
 				return doSave(file);
 			}
             catch (System.Exception err)

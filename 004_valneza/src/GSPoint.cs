@@ -43,6 +43,7 @@ namespace valneza
 
 		public void Assign(GSPoint p)
 		{
+			nDims = p.Dimensions;
 			aP = new double[p.Dimensions]; 
 			for (int i=0; i < p.Dimensions; i++)
 			{

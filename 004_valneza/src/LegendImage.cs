@@ -67,6 +67,7 @@ namespace valneza
       {
          if ((w>0) && (h>0))
          {
+            if (paintBMP != null) { paintGraphics.Dispose(); paintBMP.Dispose(); }
             paintBMP = new Bitmap(w,h);
             lWidth = w;
             lHeight = h;
@@ -257,9 +258,8 @@ namespace valneza
          captionTextTheme.ThemeBrush = Brushes.Black;
 
          Graphic aGraphic = new Graphic(1);
-         // Centre of the current graphicRect, which still holds whatever rectangle the last
-         // drawThemeGraphic call left.
-         int mapCenter = (graphicRect.Right - graphicRect.Left)/2 + graphicRect.Left;
+         // Centre of the legend's width, whatever rectangle the last drawThemeGraphic call left.
+         int mapCenter = lWidth/2;
          captionTextTheme.StringFormat.Alignment = StringAlignment.Center;
          aGraphic.drawText(theGraphics,captionTextTheme,mapCenter,topOffset/2,MainCaption,100);
 

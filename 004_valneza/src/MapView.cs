@@ -648,6 +648,8 @@ namespace valneza
 				{
 					if (nx1 > this.Layers.Items(i).Image.ImagePoint1.X)
 						nx1 = this.Layers.Items(i).Image.ImagePoint1.X; 
+					if (ny1 > this.Layers.Items(i).Image.ImagePoint1.Y)
+						ny1 = this.Layers.Items(i).Image.ImagePoint1.Y; 
 					if (nx2 < this.Layers.Items(i).Image.ImagePoint2.X)
 						nx2 = this.Layers.Items(i).Image.ImagePoint2.X; 
 					if (ny2 < this.Layers.Items(i).Image.ImagePoint2.Y)

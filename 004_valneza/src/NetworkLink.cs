@@ -41,6 +41,8 @@ namespace valneza
 			}
 			catch(Exception)
 			{
+				// A text left short would shift every later field of the file, so the save fails.
+				throw;
 			}
 		}
 		/// <summary>

@@ -21,7 +21,7 @@ namespace valneza
 			{
 				byte[] b = new byte[4];
 				b = br.ReadBytes(4);
-				recordNo = (bigToLittle(b)/2);
+				recordNo = bigToLittle(b);
 				b = br.ReadBytes(4);
 				contentLength = (bigToLittle(b)/2);
 				return true;

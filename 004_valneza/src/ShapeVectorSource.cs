@@ -166,11 +166,11 @@ namespace valneza
 
 				isOpen = true;
 
-				shpReader = new BinaryReader(new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+				shpReader = new BinaryReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 				// Assumes the path ends in a three-letter extension. For example, "roads.shp"
 				// becomes "roads.shx".
 				string shx = file.Substring(0, file.Length - 3) + "shx";
-				shxReader = new BinaryReader(new FileStream(shx, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+				shxReader = new BinaryReader(new FileStream(shx, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 				shapeHeader.readFromStream(shpReader);
 
                 // set global box to the shapefile header box
@@ -301,7 +301,7 @@ namespace valneza
 		{
 			try
 			{
-				sdxReader = new BinaryReader(new FileStream(sdx, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+				sdxReader = new BinaryReader(new FileStream(sdx, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 				spatialIndex.openIndex(sdxReader, globalBox);
 			}
 			catch (Exception)

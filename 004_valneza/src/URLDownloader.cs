@@ -63,6 +63,7 @@ namespace valneza
 		public bool downloadURL(string url, string filename)
 		{
 			int block = 0;
+			bool done = true;
 			try
 			{
 				HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
@@ -97,13 +98,14 @@ namespace valneza
 				catch(Exception e)
 				{
 					GarsaLix.GARLERALogger.LogError("URLDownloader.downloadURL", e, url);
+					done = false;
 				}
 
 				bw.Flush();
 				outStream.Flush();
 				outStream.Close();
 				httpResponse.Close();
-				return true;
+				return done;
 			}
 			catch(Exception ex)
 			{

@@ -80,8 +80,8 @@ namespace valneza
             }
         }
         /// <summary>
-        /// A zero width or height is ignored, so the old bitmaps are kept. Every call makes new
-        /// bitmaps, and their content is lost.
+        /// A zero width or height is ignored, so the old bitmaps are kept. Every call disposes the
+        /// old bitmaps and makes new ones, and their content is lost.
         /// </summary>
         public void setupDevice(int w, int h)
         {
@@ -91,18 +91,22 @@ namespace valneza
                 devW = w;
                 devH = h;
 
+                if (paintBMP != null) { paintGraphics.Dispose(); paintBMP.Dispose(); }
                 paintBMP = null;
                 paintBMP = new Bitmap(w, h);
                 paintGraphics = Graphics.FromImage(paintBMP);
 
+                if (tempBMP != null) { tempGraphics.Dispose(); tempBMP.Dispose(); }
                 tempBMP = null;
                 tempBMP = new Bitmap(w, h);
                 tempGraphics = Graphics.FromImage(tempBMP);
 
+                if (opaqueBMP != null) { opaqueGraphics.Dispose(); opaqueBMP.Dispose(); }
                 opaqueBMP = null;
                 opaqueBMP = new Bitmap(w, h);
                 opaqueGraphics = Graphics.FromImage(opaqueBMP);
 
+                if (trackerBMP != null) { trackerGraphics.Dispose(); trackerBMP.Dispose(); }
                 trackerBMP = null;
                 trackerBMP = new Bitmap(w, h);
                 trackerGraphics = Graphics.FromImage(trackerBMP);

@@ -80,7 +80,7 @@ namespace valneza
             }
             try
             {
-                result = System.Convert.ToDouble(n.Attributes.GetNamedItem(attr).Value);
+                result = System.Convert.ToDouble(n.Attributes.GetNamedItem(attr).Value, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (System.Exception)
             {

@@ -105,7 +105,7 @@ namespace valneza
       try {
         // A single Read call is assumed to fill the whole buffer; the cast to int limits files to
         // 2 GB.
-        FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+        FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         byte[] b = new byte[fs.Length];
         fs.Read(b, 0, (int)fs.Length);
         row[field] = b;
