@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using gsControl;
 using MapAuthor;
@@ -70,6 +72,10 @@ namespace MapAuthor.Tests
             string shp = TestSupport.CopyShapefile("squares");
             using (FormMain main = Start(conn))
             {
+                // cancelled at the file dialog: no map is left behind, and none is current
+                TestSupport.DriveModals(() => Click(main, "miNewShape"), f => f.DialogResult = f.Text == "Open" ? DialogResult.Cancel : DialogResult.OK);
+                Assert.Equal(0, conn.openQuery("select * from map_view").Rows.Count);
+                Assert.Equal("", TestSupport.DriveModals(() => Click(main, "miProperties"), f => f.DialogResult = DialogResult.Cancel));
                 string titles = TestSupport.DriveModals(() => Click(main, "miNewShape"), f => Answer(f, shp, "Single theme"));
                 Assert.StartsWith("New map\nOpen\nRepresentation\nLayer data\nNew shapefile\n", titles);
                 DataTable map = conn.openQuery("select * from map_view where view_type_id=1002");
@@ -91,6 +97,8 @@ namespace MapAuthor.Tests
                 Assert.Equal(1, main.MapControl.Map.Layers.Count);
                 Assert.NotEqual(Color.White.ToArgb(), PixelAt(main, 5, 5).ToArgb());
                 Assert.Equal(Color.White.ToArgb(), PixelAt(main, 15, 5).ToArgb());
+                // a shapefile map has no Google layer, though it has a layer
+                Assert.Equal(0, new MapModel(conn).getGoogleLayerID(id));
             }
         }
 
@@ -253,6 +261,29 @@ namespace MapAuthor.Tests
                 Assert.NotEqual(Color.White.ToArgb(), johannesburg.ToArgb());
                 Assert.Equal(PixelAt(main, 18.42, -33.92), johannesburg);
             }
+            // under a decimal comma three classes of equal size still get their fractional bounds
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                TestSupport.DriveModals(() => FormNumericThemes.showThemes(null, LayerOf(conn, map), conn), f =>
+                {
+                    if (f is FormNumericThemes)
+                    {
+                        TestSupport.Find<ComboBox>(f, "comboBox1").SelectedIndex = 1;
+                        TestSupport.Find<NumericUpDown>(f, "nudRanges").Value = 3;
+                        TestSupport.Find<RadioButton>(f, "rbEqualSize").Checked = true;
+                    }
+                    f.DialogResult = DialogResult.OK;
+                });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            DataTable thirds = conn.openQuery("select * from rep_field order by rep_field_dispord");
+            Assert.Equal(3, thirds.Rows.Count);
+            Assert.Equal(3.7e6 + 1.9e6 / 3, conn.readDbl(thirds, 0, "rep_field_maxval"), 3);
         }
 
         [Fact]

@@ -61,7 +61,9 @@ namespace MapAuthor
             fl.Text = formcaption;
             fl.label1.Text = labelcaption;
             fl.ShowDialog(parent);
-            return fl.selectedID;
+            int id = fl.selectedID;
+            fl.Dispose();
+            return id;
         }
 
         private void FormLookup_Load(object sender, EventArgs e)

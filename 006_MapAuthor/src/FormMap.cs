@@ -48,15 +48,18 @@ namespace MapAuthor {
                 f.gbGoogle.Visible = false;
                 f.gbShape.Visible = true;
                 f.gbShape.Top = f.gbGoogle.Top;
+                int oldMapID = ctl.CurrentMapID;
                 mapid = f.mapModel.appendMap(maptype, ctl.LoggedInUser.Metatable.ID, true);
                 ctl.CurrentMapID = mapid;
                 MessageBox.Show("Please select a shapefile for your new map now.", "New map",
                     MessageBoxButtons.OK, MessageBoxIcon.Information);
                 int layer = FormShapeLayer.addMapLayer(f, ctl);
                 // A new map row has already been appended and set as the current map by this
-                // point. Cancelling here returns -1 without removing that row.
+                // point. Cancelling here removes that row and puts the current map back.
                 if (layer <= 0) // they cancelled
                 {
+                    f.mapModel.doDelete(mapid);
+                    ctl.CurrentMapID = oldMapID;
                     return -1;
                 }
                 LayerModel layerModel = new LayerModel(ctl.Connection);

@@ -33,13 +33,15 @@ namespace MapAuthor
         {
             try
             {
-                OdbcConnection conn = new OdbcConnection("Driver={Microsoft dBASE Driver (*.dbf)};Dbq=c:\\projects\\mapauthor\\samples");
-                conn.Open();
-                OdbcDataAdapter odbcDA = new OdbcDataAdapter();
-                OdbcCommand odbcCmd = new OdbcCommand("select * from co99_d00.dbf", conn);
-                odbcDA.SelectCommand = odbcCmd;
-                DataSet dataSet = new DataSet();//ds is an empty DataSet
-                odbcDA.Fill(dataSet);//Either you specify the table name or it will take default named as TABLE
+                using (OdbcConnection conn = new OdbcConnection("Driver={Microsoft dBASE Driver (*.dbf)};Dbq=c:\\projects\\mapauthor\\samples"))
+                {
+                    conn.Open();
+                    OdbcDataAdapter odbcDA = new OdbcDataAdapter();
+                    OdbcCommand odbcCmd = new OdbcCommand("select * from co99_d00.dbf", conn);
+                    odbcDA.SelectCommand = odbcCmd;
+                    DataSet dataSet = new DataSet();//ds is an empty DataSet
+                    odbcDA.Fill(dataSet);//Either you specify the table name or it will take default named as TABLE
+                }
             }
             catch (Exception) { }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Windows.Forms;
 using GarsaLix;
@@ -44,11 +45,11 @@ namespace MapAuthor
                 ssql.Append(",'");
                 ssql.Append(tlabel);
                 ssql.Append("',");
-                // The double is written in the current culture's format. In a culture that uses a
-                // decimal comma, this would produce a malformed SQL number.
-                ssql.Append(rmin);
+                // The doubles are written in the invariant format, so a culture that uses a decimal
+                // comma still gives SQL numbers.
+                ssql.Append(rmin.ToString(CultureInfo.InvariantCulture));
                 ssql.Append(",");
-                ssql.Append(rmax);
+                ssql.Append(rmax.ToString(CultureInfo.InvariantCulture));
                 ssql.Append(",'");
                 ssql.Append(escapeSql(field));
                 ssql.Append("',");

@@ -95,7 +95,7 @@ namespace MapAuthor
 				// Reloads this model's record from mapid, so later reads of metaTable refer to
 				// that map rather than the one loaded before.
 				metaTable.Retrieve(mapid,dbConnection);
-				StringBuilder s = new StringBuilder("select * from layer where map_view_id=");
+				StringBuilder s = new StringBuilder("select * from layer where layer_type_id=2002 and map_view_id=");
 				s.Append(mapid);
 				DataTable dt = dbConnection.openQuery(s);
 				if (dt.Rows.Count > 0)
