@@ -47,6 +47,7 @@ namespace MapAuthor.Tests
             Assert.Equal(3700000, t.getMinimum("pop"));
             Assert.Equal(5600000, t.getMaximum("pop"));
             Assert.Equal(2, t.getFeatureIndexByValue("name", "dur"));
+            Assert.True(t.Seek("name", "cape town"));
             t.Close();
         }
 
@@ -91,24 +92,30 @@ namespace MapAuthor.Tests
         [Fact]
         public void DbfIndexHoldsTheKeysInKeyOrder()
         {
-            string dbf = Path.ChangeExtension(TestSupport.CopyShapefile("roads"), ".dbf");
-            DBFAttrTable t = new DBFAttrTable();
-            Assert.True(t.Open("", dbf));
-            Assert.True(t.createIndex("NAME", "byname"));
-            t.Close();
             // a count, then records of position, next and previous record number and the 10-char key
-            byte[] idx = Bytes(dbf.Replace(".dbf", "byname.idx"));
-            int n = BitConverter.ToInt32(idx, 0), c = -1;
-            Assert.Equal(5, n);
-            Array.Resize(ref idx, 4 + n * 22);   // the last key is written only as long as it is
-            Func<int, int, int> at = (rec, i) => BitConverter.ToInt32(idx, 4 + (rec - 1) * 22 + 4 * i);
-            for (int rec = 1; rec <= n; rec++)
-                if (at(rec, 2) == -1) c = rec;
-            string order = "";
-            for (int k = 0; k < n && c != -1; k++, c = at(c, 1))
-                order += at(c, 0) + Encoding.ASCII.GetString(idx, 16 + (c - 1) * 22, 10).TrimEnd('\0') + " ";
-            Assert.Equal("1ab 2ad 3bc 4bd 5dc ", order);
-            Assert.Equal(-1, c);
+            Func<string, string, string> order = (name, field) =>
+            {
+                string dbf = Path.ChangeExtension(TestSupport.CopyShapefile(name), ".dbf");
+                DBFAttrTable t = new DBFAttrTable();
+                Assert.True(t.Open("", dbf));
+                Assert.True(t.createIndex(field, "by"));
+                t.Close();
+                byte[] idx = Bytes(dbf.Replace(".dbf", "by.idx"));
+                int n = BitConverter.ToInt32(idx, 0), c = -1;
+                Array.Resize(ref idx, 4 + n * 22);   // the last key is written only as long as it is
+                Func<int, int, int> at = (rec, i) => BitConverter.ToInt32(idx, 4 + (rec - 1) * 22 + 4 * i);
+                for (int rec = 1; rec <= n; rec++)
+                    if (at(rec, 2) == -1) c = rec;
+                string s = n + ":";
+                for (int k = 0; k < n && c != -1; k++, c = at(c, 1))
+                    s += " " + at(c, 0) + Encoding.ASCII.GetString(idx, 16 + (c - 1) * 22, 10).TrimEnd('\0');
+                Assert.Equal(-1, c);
+                return s;
+            };
+            // keys go in as ab, bc, ad, dc, bd: between, after and between again
+            Assert.Equal("5: 1ab 2ad 3bc 4bd 5dc", order("roads", "NAME"));
+            // the last key sorts before both earlier ones
+            Assert.Equal("3: 13700000 24600000 35600000", order("towns", "POP"));
         }
 
         [Fact]
@@ -123,6 +130,9 @@ namespace MapAuthor.Tests
             ShapeRecordHeader head = new ShapeRecordHeader();
             Assert.True(head.readFromStream(hr));
             Assert.Equal(2, head.recordNo);
+            MemoryStream saved = new MemoryStream();
+            Assert.True(head.saveToStream(new BinaryWriter(saved)));
+            Assert.Equal(new ArraySegment<byte>(shpBytes, (int)hr.BaseStream.Position - 8, 8), saved.ToArray());
             Assert.True(new Achiver().archiveFile(shp, dir + "copy.shp"));
             Assert.Equal(shpBytes, Bytes(dir + "copy.shp"));
 
@@ -164,7 +174,8 @@ namespace MapAuthor.Tests
         [Fact]
         public void RoadIsCutIntoTenMetrePiecesLabelledWithTheirChainages()
         {
-            // road N1, 40 m from 1.000 km to 1.040 km; its tables are read through the ODBC data source gs_dbf
+            // road N1, 40 m from 1.000 km to 1.040 km, and N2, 19 m from 2.048 km to 2.067 km;
+            // their tables are read through the ODBC data source gs_dbf
             string dir = TestSupport.NewFolder(), shp = dir + "lines.shp";
             ShapeVectorSource w = new ShapeVectorSource();
             Assert.True(w.Create(shp, 3, new FileStream(shp, FileMode.Create), new FileStream(dir + "lines.shx", FileMode.Create)));
@@ -174,18 +185,26 @@ namespace MapAuthor.Tests
             g.AddCoordinate(new GSPoint(40, 0));
             road.Geometries.Add(g);
             Assert.True(w.appendFeature(road));
+            road = new Feature(2);
+            g = new Geometry(2, 2);
+            g.AddCoordinate(new GSPoint(0, 10));
+            g.AddCoordinate(new GSPoint(19, 10));
+            road.Geometries.Add(g);
+            Assert.True(w.appendFeature(road));
             w.Close();
-            Sqlite(dir + "gs.db", "create table 'lines.dbf'(road text, fromkm real, tokm real); insert into 'lines.dbf' values('N1', 1, 1.04);"
-                + " create table 'iri.dbf'(road text, fromkm real, tokm real, iri real); insert into 'iri.dbf' values('N1+', 1, 1.04, 2.5);");
+            Sqlite(dir + "gs.db", "create table 'lines.dbf'(road text, fromkm real, tokm real); insert into 'lines.dbf' values('N1', 1, 1.04), ('N2', 2.048, 2.067);"
+                + " create table 'iri.dbf'(road text, fromkm real, tokm real, iri real); insert into 'iri.dbf' values('N1+', 1, 1.04, 2.5), ('N2+', 2.04, 2.07, 3.5);");
             File.WriteAllText(dir + "odbc.ini", "[gs_dbf]\nDriver=SQLite3\nDatabase=" + dir + "gs.db\n");
             string ini = Environment.GetEnvironmentVariable("ODBCINI");
             Environment.SetEnvironmentVariable("ODBCINI", dir + "odbc.ini");
             try { new DynamicSegmentation(shp, "road", dir + "iri.dbf", "road", "fromkm", "tokm", "iri", dir + "iri.mif"); }
             finally { Environment.SetEnvironmentVariable("ODBCINI", ini); }
-            Assert.Equal(new[] { "\"N1+\",1,1.01,2.5", "\"N1+\",1.01,1.02,2.5", "\"N1+\",1.02,1.03,2.5", "\"N1+\",1.03,1.04,2.5" },
-                File.ReadAllLines(dir + "iri.mid"));
+            // N2's first piece runs to the next 10 m mark and its last to the end chainage
+            Assert.Equal(new[] { "\"N1+\",1,1.01,2.5", "\"N1+\",1.01,1.02,2.5", "\"N1+\",1.02,1.03,2.5", "\"N1+\",1.03,1.04,2.5",
+                "\"N2+\",2.048,2.05,3.5", "\"N2+\",2.05,2.06,3.5", "\"N2+\",2.06,2.067,3.5" }, File.ReadAllLines(dir + "iri.mid"));
             string mif = File.ReadAllText(dir + "iri.mif");
-            Assert.EndsWith("PLINE 2\n0 0\n10 0\nPLINE 2\n10 0\n20 0\nPLINE 2\n20 0\n30 0\nPLINE 2\n30 0\n40 0\n", mif);
+            Assert.EndsWith("PLINE 2\n0 0\n10 0\nPLINE 2\n10 0\n20 0\nPLINE 2\n20 0\n30 0\nPLINE 2\n30 0\n40 0\n"
+                + "PLINE 2\n0 10\n2 10\nPLINE 2\n2 10\n12 10\nPLINE 2\n12 10\n19 10\n", mif);
         }
 
         [Fact]

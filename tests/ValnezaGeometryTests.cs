@@ -41,6 +41,9 @@ namespace MapAuthor.Tests
             Assert.Equal(2, f.FeatureID);
             Assert.Equal(5, f.PointCount);
             Assert.Equal(new[] { 20.0, 0, 30, 10 }, Box(f.BoundingBox));
+            // a part read without its feature's box still knows where it lies
+            Geometry part = vs.getFeature(0, false).Geometries.Items(0);
+            Assert.Equal(AbstractGSBase.GSRelationships.rlCovers, part.getRelationship(Square(2, 2, 2)));
 
             vs.setupView(new GSRectangle(22, 2, 28, 8));
             Assert.Equal(2, vs.getNextVisibleFeature().FeatureID);

@@ -100,7 +100,11 @@ namespace MapAuthor.Tests
             ShapeVectorSource towns = new ShapeVectorSource();
             towns.OpenFile(TestSupport.CopyShapefile("towns"));
             KMLProducer points = new KMLProducer();
-            points.writeFeature(towns.getFeature(0, true), new Theme());
+            // written alike where the decimal separator is a comma
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { points.writeFeature(towns.getFeature(0, true), new Theme()); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             Assert.Contains("<Point>\n<coordinates>\n18.42,-33.92\n</coordinates>\n</Point>", points.KMLString);
         }
     }

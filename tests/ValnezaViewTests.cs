@@ -420,8 +420,10 @@ namespace MapAuthor.Tests
                                     while (r.ReadLine().Length > 0) { }
                                     byte[] body = request[0] == "POST" || request[1].StartsWith("/wms") ? image : product;
                                     byte[] head = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n");
+                                    if (request[1].EndsWith("/cut"))   // sent in one chunk
+                                        head = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n" + body.Length.ToString("x") + "\r\n");
                                     o.Write(head, 0, head.Length);
-                                    bool cut = request[1] == "/short";   // the connection drops halfway through the body
+                                    bool cut = request[1] == "/short" || request[1].EndsWith("/cut");   // the connection drops halfway through the body
                                     o.Write(body, 0, cut ? body.Length / 2 : body.Length);
                                     if (cut) { client.Close(); break; }
                                 }
@@ -459,6 +461,9 @@ namespace MapAuthor.Tests
                 done = true;
                 Assert.Equal("Exception\n", TestSupport.CloseModals(() => done = d.downloadURL(url + "short", dir + "short.jpeg")));
                 Assert.False(done);
+                // so is an image or POST response whose connection drops partway
+                Assert.Equal("Exception\nException\n", TestSupport.CloseModals(() => done = d.downloadWMSURL(url + "wms/cut", dir + "cut.png", "", "", "") | d.postURL(url + "cut", dir + "cut.png")));
+                Assert.False(done);
             }
             finally
             {
@@ -480,6 +485,10 @@ namespace MapAuthor.Tests
             Assert.Equal(Color.FromArgb(127, 127, 255).ToArgb(), b.GetPixel(25, 40).ToArgb());
             Assert.Equal(Color.FromArgb(255, 127, 127).ToArgb(), b.GetPixel(50, 40).ToArgb());
             Assert.Equal(Color.White.ToArgb(), b.GetPixel(40, 40).ToArgb());
+            // a map frame from 10% to 90% each way
+            view.Layout.MapFrame.setupFrame(10, 10, 90, 90);
+            view.setupDeviceDims(100, 100, 0, 0, 0);
+            Assert.Equal(new Rectangle(10, 10, 80, 80), view.Layout.MapFrame.DeviceRectangle);
         }
 
         [Fact]

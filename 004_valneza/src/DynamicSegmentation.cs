@@ -106,20 +106,20 @@ namespace valneza
 
 		private double roundDownTo10(double n)
 		{
-			// Convert.ToInt32 rounds to nearest (banker's rounding), not down: 47 gives 50 and 25
-			// gives 20.
-			int ni = Convert.ToInt32(n/10.0);
+			// Rounds down: 47 gives 40 and 25 gives 20.
+			int ni = (int)Math.Floor(n/10.0);
 			return ni*10;
 		}
 
 		private double roundUpTo10(double n)
 		{
-			int ni = Convert.ToInt32(n/10.0);
-			// Also rounds to nearest before adding one step: 47 gives 60, 43 gives 50.
+			int ni = (int)Math.Floor(n/10.0);
+			// Rounds down before adding one step, giving the next mark above: 47 and 43 give 50,
+			// 40 gives 50.
 			return (ni+1)*10;
 		}
 
-		private void writePolyline(GSPoint p1, GSPoint p2, double ch)
+		private void writePolyline(GSPoint p1, GSPoint p2, double ch, double toch)
 		{
 			if (p1 == null || p2 == null)
 			{
@@ -128,7 +128,7 @@ namespace valneza
 
 			// The MID row is written first, so a segment without a matching chainage row produces
 			// neither record and both files stay aligned.
-			if (!writePolyToMid(ch)) // only write polyline if there is a corresponding record in the DBF
+			if (!writePolyToMid(ch, toch)) // only write polyline if there is a corresponding record in the DBF
 				return;
 
 			mifWriter.WriteLine("PLINE 2");
@@ -188,7 +188,7 @@ namespace valneza
 			return -1;
 		}
 
-		private bool writePolyToMid(double ch)
+		private bool writePolyToMid(double ch, double toch)
 		{
 			int r = gotoChainage(ch);
 
@@ -198,10 +198,10 @@ namespace valneza
 				sb.Append("\"");
 				sb.Append(segmentTable.Rows[r][segmentLinkField]);
 				sb.Append("\",");
-				// FROMKM and TOKM span 10 m, e.g. ch 1230 writes 1.23 and 1.24.
+				// FROMKM and TOKM are the piece's ends, e.g. ch 1230 to 1240 writes 1.23 and 1.24.
 				sb.Append(ch/1000.0);
 				sb.Append(",");
-				sb.Append((ch+10.0)/1000.0);
+				sb.Append(toch/1000.0);
 				sb.Append(",");
 				sb.Append(segmentTable.Rows[r][attributeField]);
 	
@@ -235,7 +235,7 @@ namespace valneza
 			double ch = roundUpTo10(frmchainage);
 			GSPoint p2 = getCoordinateAtChainage(feature, frmchainage, ch);
 
-			writePolyline(p1, p2, frmchainage);
+			writePolyline(p1, p2, frmchainage, ch);
 
 			// Walks in 10 m steps, each new piece starting where the last ended and labelled with
 			// its start chainage, until the end chainage or a point past the line's length; the
@@ -247,7 +247,7 @@ namespace valneza
 				p2 = getCoordinateAtChainage(feature, frmchainage, Math.Min(ch + 10.0, tochainage));
 				if (p2 != null && p1 != null)
 				{
-					writePolyline(p1, p2, ch);
+					writePolyline(p1, p2, ch, Math.Min(ch + 10.0, tochainage));
 				}
 				ch += 10.0;
 			}

@@ -998,10 +998,10 @@ namespace valneza
         {
             GSRelationships s = GSRelationships.rlDisjoint;
             popXYList();
-            if (bBox.X2 < g.BoundingBox.X1 ||
-                bBox.Y2 < g.BoundingBox.Y1 ||
-                bBox.X1 > g.BoundingBox.X2 ||
-                bBox.Y1 > g.BoundingBox.Y2)
+            if (BoundingBox.X2 < g.BoundingBox.X1 ||
+                BoundingBox.Y2 < g.BoundingBox.Y1 ||
+                BoundingBox.X1 > g.BoundingBox.X2 ||
+                BoundingBox.Y1 > g.BoundingBox.Y2)
             {
                 return GSRelationships.rlDisjoint;
             }

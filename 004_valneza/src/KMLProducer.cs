@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using GarsaLix;
 using System.Collections.Generic;
 
@@ -71,12 +72,12 @@ namespace valneza
 		private void writeCoordinates(Geometry geom)
 		{
 			// Each pair is written as KML's lon,lat: X, a comma, then Y, one pair per line.
-			// Append(double) formats numbers with the current culture.
+			// Numbers take the invariant culture's decimal point, whatever the machine's culture.
 			for (int i = 0; i < geom.CoordinateCount; i++)
 			{
-				kmlStr.Append(geom.Coordinates(i).X);
+				kmlStr.Append(geom.Coordinates(i).X.ToString(CultureInfo.InvariantCulture));
 				kmlStr.Append(",");
-				kmlStr.Append(geom.Coordinates(i).Y);
+				kmlStr.Append(geom.Coordinates(i).Y.ToString(CultureInfo.InvariantCulture));
 				kmlStr.Append("\n");
 			}
 		}

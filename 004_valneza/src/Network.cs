@@ -270,8 +270,8 @@ namespace valneza
         }
 
         /// <summary>
-        /// Writes the network file and spatial index. Any exception is logged and ignored, so the
-        /// following loadShapeNwk fails to open a missing or partial file.
+        /// Writes the network file and spatial index. Any exception is logged and the partial network
+        /// file removed, so the following loadShapeNwk fails to open it and the next open builds it.
         /// </summary>
         private void buildShapeNWK(String nwk)
         {
@@ -325,6 +325,11 @@ namespace valneza
             catch (System.Exception e)
             {
                 GARLERALogger.LogError("Network.buildShapeNWK", e, nwk);
+                if (nwkWriter != null)
+                {
+                    nwkWriter.Close();
+                }
+                File.Delete(nwk);
             }
         }
         /// <summary>

@@ -23,7 +23,7 @@ namespace valneza
 				b = br.ReadBytes(4);
 				recordNo = bigToLittle(b);
 				b = br.ReadBytes(4);
-				contentLength = (bigToLittle(b)/2);
+				contentLength = bigToLittle(b);
 				return true;
 			}
 			catch(Exception err)

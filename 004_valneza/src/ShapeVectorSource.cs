@@ -213,10 +213,9 @@ namespace valneza
 
 			try
 			{
-                    // Because of this check, the method reports false here when the source is
-                    // already open.
+                    // Nothing is reloaded when the source is already open.
                     if (!shouldReopen(connection, table))
-                        return false;
+                        return true;
 
                     // The table name is concatenated into the SQL text, so only names made of the
                     // characters isSafeTableName allows are accepted.

@@ -37,14 +37,14 @@ namespace valneza
 				try
 				{
 					// Copies one byte at a time until ReadByte throws at end of stream; that
-					// exception is the loop's only exit and is swallowed.
+					// exception is the loop's only exit and is swallowed, any other one fails the download.
 					while (true)
 					{
 						byte bt = brIn.ReadByte();
 						bw.Write(bt);
 					}
 				}
-				catch(Exception)
+				catch(EndOfStreamException)
 				{
 				}
 
@@ -137,7 +137,7 @@ namespace valneza
 						bw.Write(bt);
 					}
 				}
-				catch(Exception)
+				catch(EndOfStreamException)
 				{
 				}
 

@@ -26,8 +26,8 @@ namespace valneza
 		{
 			// The frame rectangle is held as percentages of the drawable area. Left and top are
 			// offset by the margins, but no right margin is subtracted. For w=1000, leftmargin=100
-			// and X1=10, the left edge is 100 + 900*10/100 = 190.
-			deviceRect = new Rectangle((int)(leftmargin + (w-leftmargin)*frameRect.X1/100), (int)(topmargin + (h-topmargin-bottommargin)*frameRect.Y1/100), (int)((w-leftmargin)*frameRect.X2/100), (int)((h-topmargin-bottommargin)*frameRect.Y2/100));
+			// and X1=10, the left edge is 100 + 900*10/100 = 190; X2=90 makes it 900*80/100 wide.
+			deviceRect = new Rectangle((int)(leftmargin + (w-leftmargin)*frameRect.X1/100), (int)(topmargin + (h-topmargin-bottommargin)*frameRect.Y1/100), (int)((w-leftmargin)*(frameRect.X2-frameRect.X1)/100), (int)((h-topmargin-bottommargin)*(frameRect.Y2-frameRect.Y1)/100));
 		}
 		public Rectangle DeviceRectangle
 		{

@@ -334,7 +334,7 @@ namespace valneza
 					return true;
 				}
 				//just goto the record here, we dont mind
-				gotoRecord(fid);
+				gotoRecord(fid-1);
 				// Only field 0 of the current record is compared against column 0 of each filtered
 				// row; a feature is drawn when any row matches.
 				string theFID= getFieldValue(0);
@@ -388,9 +388,8 @@ namespace valneza
 		{
 			try
 			{
-				// Records are visited from 1 up to RecordCount here, while other loops start at 0;
 				// value is not lower-cased, so it should be passed in lower case to match.
-				for(int i=1;i<=RecordCount();i++)
+				for(int i=0;i<RecordCount();i++)
 				{
 					gotoRecord(i);
 					if(getFieldValue(field).ToLower().CompareTo(value)==0)
