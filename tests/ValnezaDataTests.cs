@@ -102,7 +102,7 @@ namespace MapAuthor.Tests
                 t.Close();
                 byte[] idx = Bytes(dbf.Replace(".dbf", "by.idx"));
                 int n = BitConverter.ToInt32(idx, 0), c = -1;
-                Array.Resize(ref idx, 4 + n * 22);   // the last key is written only as long as it is
+                Assert.Equal(4 + n * 22, idx.Length);   // each key takes its full 10 chars, the last too
                 Func<int, int, int> at = (rec, i) => BitConverter.ToInt32(idx, 4 + (rec - 1) * 22 + 4 * i);
                 for (int rec = 1; rec <= n; rec++)
                     if (at(rec, 2) == -1) c = rec;
@@ -152,8 +152,8 @@ namespace MapAuthor.Tests
                     if (o is int) w.Write((int)o); else { w.Write(((string)o).Length); w.Write(((string)o).ToCharArray()); }
             }
             Assert.True(new DBFAttrTable().extractCompressed(dir + "t.cmp", dir + "t.dbf"));
-            GC.Collect();   // extractCompressed leaves its table open: the finalizer writes the last value
-            GC.WaitForPendingFinalizers();
+            byte[] tb = Bytes(dir + "t.dbf");
+            Assert.Equal(0x1a, tb[tb.Length - 1]);   // the end-of-file byte is on disk once it returns
             DBFAttrTable t = new DBFAttrTable();
             Assert.True(t.Open("", dir + "t.dbf"));
             Assert.Equal("ab|1 bc|22", Row(t, 0, "NAME", "CODE") + " " + Row(t, 1, "NAME", "CODE"));
@@ -187,8 +187,8 @@ namespace MapAuthor.Tests
             Assert.True(w.appendFeature(road));
             road = new Feature(2);
             g = new Geometry(2, 2);
-            g.AddCoordinate(new GSPoint(0, 10));
-            g.AddCoordinate(new GSPoint(19, 10));
+            g.AddCoordinate(new GSPoint(0, 10.5));
+            g.AddCoordinate(new GSPoint(19, 10.5));
             road.Geometries.Add(g);
             Assert.True(w.appendFeature(road));
             w.Close();
@@ -197,14 +197,17 @@ namespace MapAuthor.Tests
             File.WriteAllText(dir + "odbc.ini", "[gs_dbf]\nDriver=SQLite3\nDatabase=" + dir + "gs.db\n");
             string ini = Environment.GetEnvironmentVariable("ODBCINI");
             Environment.SetEnvironmentVariable("ODBCINI", dir + "odbc.ini");
+            // the files are alike where the decimal separator is a comma
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             try { new DynamicSegmentation(shp, "road", dir + "iri.dbf", "road", "fromkm", "tokm", "iri", dir + "iri.mif"); }
-            finally { Environment.SetEnvironmentVariable("ODBCINI", ini); }
+            finally { Environment.SetEnvironmentVariable("ODBCINI", ini); System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             // N2's first piece runs to the next 10 m mark and its last to the end chainage
             Assert.Equal(new[] { "\"N1+\",1,1.01,2.5", "\"N1+\",1.01,1.02,2.5", "\"N1+\",1.02,1.03,2.5", "\"N1+\",1.03,1.04,2.5",
                 "\"N2+\",2.048,2.05,3.5", "\"N2+\",2.05,2.06,3.5", "\"N2+\",2.06,2.067,3.5" }, File.ReadAllLines(dir + "iri.mid"));
             string mif = File.ReadAllText(dir + "iri.mif");
             Assert.EndsWith("PLINE 2\n0 0\n10 0\nPLINE 2\n10 0\n20 0\nPLINE 2\n20 0\n30 0\nPLINE 2\n30 0\n40 0\n"
-                + "PLINE 2\n0 10\n2 10\nPLINE 2\n2 10\n12 10\nPLINE 2\n12 10\n19 10\n", mif);
+                + "PLINE 2\n0 10.5\n2 10.5\nPLINE 2\n2 10.5\n12 10.5\nPLINE 2\n12 10.5\n19 10.5\n", mif);
         }
 
         [Fact]

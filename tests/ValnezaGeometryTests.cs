@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
+using System.Drawing;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using valneza;
 using Xunit;
 
@@ -74,10 +76,27 @@ namespace MapAuthor.Tests
             Assert.Equal(3, r.FeatureType());
             Assert.Equal(new[] { -5.0, 0, 10, 20 }, Box(r.BoundingBox));
             Assert.Equal(10, r.getFeature(0, true).Y(2));
+            // the closest point of a line read without its feature's box
+            int at = 0;
+            double px = 0, py = 0;
+            Assert.Equal(1, r.getFeature(0, false).Geometries.Items(0).minimumPerpendicular(5, 1, ref at, ref px, ref py), 9);
             Feature f = r.getFeature(1, true);
             Assert.Equal(2, f.Geometries.Count);
             Assert.Equal(new[] { -5.0, 0, 5, 5 }, new[] { f.X(0), f.X(1), f.X(2), f.Y(3) });
             Assert.Equal(new[] { -5.0, 5, 5, 20 }, Box(f.BoundingBox));
+            r.Close();
+
+            // opened read-write by its path, the file takes a third feature
+            ShapeVectorSource rw = new ShapeVectorSource();
+            Assert.True(rw.OpenReadWrite(shp));
+            Feature three = new Feature(2);
+            three.Geometries.Add(Geom(2, 0, 30, 10, 30));
+            Assert.True(rw.appendFeature(three));
+            rw.Close();
+            Assert.True(r.OpenFile(shp));
+            Assert.Equal(3, r.TotalFeatureCount);
+            Assert.Equal(new[] { -5.0, 0, 10, 30 }, Box(r.BoundingBox));
+            Assert.Equal(30, r.getFeature(2, true).Y(1));
             r.Close();
         }
 
@@ -92,6 +111,9 @@ namespace MapAuthor.Tests
             Assert.Equal(new[] { 5.0, 5 }, new[] { c.X, c.Y });
             Assert.True(sq.isWithin(2, 8));
             Assert.False(sq.isWithin(12, 8));
+            Assert.False(sq.isWithin(20, 0));   // on the line of an edge, past its end
+            // straight below a diamond's top corner
+            Assert.True(Geom(5, 5, 0, 0, 5, 5, 10, 10, 5, 5, 0).isWithin(5, 2));
             Assert.Equal(AbstractGSBase.GSRelationships.rlCovers, sq.getRelationship(Square(2, 2, 2)));
             Assert.Equal(AbstractGSBase.GSRelationships.rlOverlaps, sq.getRelationship(Square(5, 5, 10)));
             Assert.Equal(AbstractGSBase.GSRelationships.rlDisjoint, sq.getRelationship(Square(20, 0, 5)));
@@ -101,6 +123,26 @@ namespace MapAuthor.Tests
             Geometry g3 = new Geometry(3, 1);
             g3.AddCoordinate(copy);
             Assert.Equal(new[] { 3.0, 4, 0 }, new[] { g3.X(0), g3.Y(0), g3.Coordinates(0).Z });
+
+            // saved after its area, a triangle with room for 10 points writes its count and 3 pairs
+            Geometry tri = Geom(10, 0, 0, 0, 10, 10, 0);
+            tri.calcArea();
+            string saved = TestSupport.NewFolder() + "tri.bin";
+            using (FileStream fs = new FileStream(saved, FileMode.Create))
+                Assert.True(tri.saveToStream(fs));
+            Assert.Equal(4 + 3 * 8, new FileInfo(saved).Length);
+
+            // a line with more points on screen than its Graphic holds is thinned and drawn
+            CoordinateTransformer ct = new CoordinateTransformer { DeviceWidth = 100, DeviceHeight = 100 };
+            ct.CurrentView.Assign(new GSRectangle(0, 0, 100, 100));
+            ct.GlobalRect.Assign(ct.CurrentView);
+            Geometry zigzag = Geom(5, 10, 10, 30, 50, 50, 10, 70, 50, 90, 10);
+            zigzag.geometryType = Geometry.eGeometryTypes.gtLine;
+            Graphic two = new Graphic(2);
+            using (Bitmap b = new Bitmap(100, 100))
+            using (Graphics g = Graphics.FromImage(b))
+                Assert.True(Task.Run(() => zigzag.Draw(g, new Theme(), ct, two, 100)).Wait(10000));
+            Assert.Equal(2, two.PointCount);
 
             // a sketched line: room for many points, four used
             Geometry line = Geom(65535, 0, 0, 10, 0, 20, 0, 30, 0);
@@ -146,8 +188,27 @@ namespace MapAuthor.Tests
             net.calcShortestRoute(2, 0, "NAME");
             Assert.True(net.UnMatchFlag);
             Assert.False(net.IsValidRoute);
+            // from a link to itself the route is that link
+            Assert.Equal("", TestSupport.CloseModals(() => net.calcShortestRouteFromLinks(0, 0, "")));
+            Assert.True(net.IsValidRoute);
+            Assert.Equal("ab", string.Join(" ", net.routeLinks.ConvertAll(l => l.LinkName)));
             // a link whose name cannot be written fails its save instead of leaving a short record
             Assert.ThrowsAny<Exception>(() => new NetworkLink { LinkName = null }.saveToStream(new BinaryWriter(new MemoryStream())));
+
+            // a road in two parts makes two links, both with the road's record
+            string shp = TestSupport.NewFolder() + "parts.shp";
+            ShapeVectorSource w = new ShapeVectorSource();
+            Assert.True(w.Create(shp, 3, new FileStream(shp, FileMode.Create), new FileStream(Path.ChangeExtension(shp, ".shx"), FileMode.Create)));
+            Feature ab = new Feature(2), bc = new Feature(2);
+            ab.Geometries.Add(Geom(2, 0, 0, 5, 0));
+            ab.Geometries.Add(Geom(2, 5, 0, 10, 0));
+            bc.Geometries.Add(Geom(2, 10, 0, 10, 10));
+            Assert.True(w.appendFeature(ab) && w.appendFeature(bc));
+            w.Close();
+            File.Copy(Path.Combine(TestSupport.RepoRoot, "tests", "data", "roads.dbf"), Path.ChangeExtension(shp, ".dbf"));
+            Network parts = new Network();
+            Assert.True(parts.openShapefile(shp, "LENGTH", "LENGTH", "", "NAME"));
+            Assert.Equal("ab ab bc", parts.Links(0).LinkName + " " + parts.Links(1).LinkName + " " + parts.Links(2).LinkName);
         }
 
         [Fact]

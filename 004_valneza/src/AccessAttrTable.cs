@@ -73,6 +73,8 @@ namespace valneza
 			catch(Exception e)
 			{
 				GarsaLix.GARLERALogger.LogError("OleDbAttrTable.Open", e, connection + " " + table);
+				if (OleDbConn != null)
+					OleDbConn.Close();
 				isOpen = false;
 				return false;
 			}
@@ -216,6 +218,8 @@ namespace valneza
 			}
 			catch(Exception e)
 			{
+				if (OleDbConn != null)
+					OleDbConn.Close();
 				if (showerror)
 				{
 					GarsaLix.GARLERALogger.LogError("AccessAttrTable.actionQuery", e, sql);

@@ -45,6 +45,9 @@ namespace valneza
             }
             catch (Exception err)
             {
+                // Streams opened before the error are closed, so neither file stays locked.
+                if (readStream != null) readStream.Close();
+                if (writeStream != null) writeStream.Close();
                 GARLERALogger.LogError("Archiver.archiveFile", err, filename);
                 return false;
             }

@@ -165,11 +165,11 @@ namespace valneza
         public AbstractAttrTable AggregateTable{get{return aggregateTable;}}
         public void DrawLegend(Graphics g)
         {
-            // The box outline is drawn before the fill, so the fill paints over its inner edge.
+            // The box is filled before its outline is drawn, so the fill leaves the outline whole.
             if(showLegend&&legendEntries.Count>0)
             {
-                g.DrawRectangle(legendBoxTheme.ThemePen,legendRectangle.Left,legendRectangle.Top,legendRectangle.Width,legendRectangle.Height);
                 g.FillRectangle(legendBoxTheme.ThemeBrush,legendRectangle.Left,legendRectangle.Top,legendRectangle.Width,legendRectangle.Height);
+                g.DrawRectangle(legendBoxTheme.ThemePen,legendRectangle.Left,legendRectangle.Top,legendRectangle.Width,legendRectangle.Height);
                 Graphic g2=new Graphic(1);
                 for(int i=0;i<legendEntries.Count;i++)
                 {

@@ -23,12 +23,12 @@ namespace valneza
         }
 
         /// <summary>
-        /// Replaces the key array, so a value longer than the key size makes the record write more
-        /// chars.
+        /// Replaces the key array with exactly the key size: a shorter value is padded with '\0',
+        /// as unwritten key chars read back, and a longer one is cut.
         /// </summary>
         public void setValue(string value)
         {
-            indexValue = value.ToCharArray();
+            indexValue = value.PadRight(recordSize - 12, '\0').ToCharArray(0, recordSize - 12);
         }
         public bool Read(BinaryReader br, int rn)
         {

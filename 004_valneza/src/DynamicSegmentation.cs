@@ -3,6 +3,7 @@ using System.Text;
 using System.Data;
 using System.Data.Odbc;
 using System.IO;
+using System.Globalization;
 
 namespace valneza
 {
@@ -134,17 +135,17 @@ namespace valneza
 			mifWriter.WriteLine("PLINE 2");
 
 			StringBuilder sb = new StringBuilder();
-			sb.Append(p1.X);
+			sb.Append(p1.X.ToString(CultureInfo.InvariantCulture));
 			sb.Append(" ");
-			sb.Append(p1.Y);
+			sb.Append(p1.Y.ToString(CultureInfo.InvariantCulture));
 
 			mifWriter.WriteLine(sb.ToString());
 
 		
 			sb = new StringBuilder();
-			sb.Append(p2.X);
+			sb.Append(p2.X.ToString(CultureInfo.InvariantCulture));
 			sb.Append(" ");
-			sb.Append(p2.Y);
+			sb.Append(p2.Y.ToString(CultureInfo.InvariantCulture));
 
 			mifWriter.WriteLine(sb.ToString());
 		}
@@ -198,12 +199,13 @@ namespace valneza
 				sb.Append("\"");
 				sb.Append(segmentTable.Rows[r][segmentLinkField]);
 				sb.Append("\",");
-				// FROMKM and TOKM are the piece's ends, e.g. ch 1230 to 1240 writes 1.23 and 1.24.
-				sb.Append(ch/1000.0);
+				// FROMKM and TOKM are the piece's ends, e.g. ch 1230 to 1240 writes 1.23 and 1.24;
+				// numbers take the invariant culture's decimal point, so no comma splits a column.
+				sb.Append((ch/1000.0).ToString(CultureInfo.InvariantCulture));
 				sb.Append(",");
-				sb.Append(toch/1000.0);
+				sb.Append((toch/1000.0).ToString(CultureInfo.InvariantCulture));
 				sb.Append(",");
-				sb.Append(segmentTable.Rows[r][attributeField]);
+				sb.Append(Convert.ToString(segmentTable.Rows[r][attributeField], CultureInfo.InvariantCulture));
 	
 				midWriter.WriteLine(sb.ToString());
 				return true;

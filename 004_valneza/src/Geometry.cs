@@ -277,9 +277,9 @@ namespace valneza
                 // The writer is not disposed, because disposing it would close the caller's
                 // FileStream.
                 mgcWriter = new BinaryWriter(fs);
-                mgcWriter.Write(coordCount);
+                mgcWriter.Write(CoordinateCount);
                 float x, y;
-                for (int i = 0; i < coordCount; i++)
+                for (int i = 0; i < CoordinateCount; i++)
                 {
                     x = (float)X(i);
                     y = (float)Y(i);
@@ -361,8 +361,9 @@ namespace valneza
         /// <summary>
         /// Converts vertices to device coordinates and feeds them to the Graphic. When addPoint
         /// rejects a point, the whole load restarts with a larger stride for off-screen points,
-        /// thinning them until the Graphic accepts every point. Points inside the view are always
-        /// taken one by one. The result is always true.
+        /// thinning them until the Graphic accepts every point. Points inside the view are taken
+        /// one by one until an attempt is rejected before any off-screen point. The result is
+        /// always true.
         /// </summary>
         private bool popGraphic(Graphic g)
         {
@@ -370,11 +371,13 @@ namespace valneza
             bool added = false;
             int cnt = 1;
             int lastcnt = 1;
+            int viscnt = 1;
             while (!added)
             {
 
                 g.clearPoints();
                 bool cont = true;
+                bool offscreen = false;
                 // The step cnt is set from the previous point's visibility, so a stride only
                 // applies after an off-screen vertex.
                 for (int i = 0; cont && i < coordCount; i+=cnt)
@@ -383,19 +386,25 @@ namespace valneza
                     y = coordTrans.CoordinateToDevY(Y(i));
                     if (coordTrans.isPointWithin(x, y))
                     {
-                        cnt = 1;
+                        cnt = viscnt;
                     }
                     else
                     {
                         cnt = lastcnt;
+                        offscreen = true;
                     }
                     cont = g.addPoint(x, y, false);
                 }
                 if (!cont)
                 {
                     // Each rejected attempt skips one more off-screen point per step: stride 2,
-                    // then 3, and so on.
+                    // then 3, and so on. An attempt that met no off-screen point before it was
+                    // rejected thins the points inside the view the same way.
                     lastcnt++;
+                    if (!offscreen)
+                    {
+                        viscnt++;
+                    }
                 }
                 else
                 {
@@ -716,15 +725,15 @@ namespace valneza
                 }
                 else
                 {
-                    // Y of the edge's line at the test x.
+                    // Y of the edge's line at the test x; on the edge only within its span.
                     double _y = ((y2 - y1) / (x2 - x1)) * (x - x1) + y1;
-                    if (y == _y)
+                    if (y == _y && (x1 - x) * (x2 - x) <= 0)
                     {
                         return true;
                     }
-                    // Inclusive span test: the edge counts when x lies between its endpoints,
-                    // including an endpoint itself.
-                    if (!(x2 < x && x1 < x) && !(x2 > x && x1 > x))
+                    // Half-open span test: the edge counts when x lies from its left end up to,
+                    // but not including, its right end, so a shared vertex counts once.
+                    if ((x1 <= x && x < x2) || (x2 <= x && x < x1))
                     {
                         ctr++;
                         if (_y >= y)
@@ -817,8 +826,8 @@ namespace valneza
         /// </summary>
         public double minimumPerpendicular(double xp, double yp, ref int index, ref double xpp, ref double ypp)
         {
-            // Tests the stored bBox fields directly rather than the lazy BoundingBox property.
-            if (xp < bBox.X1 || xp > bBox.X2 || yp < bBox.Y1 || yp > bBox.Y2)
+            // Tests the lazy BoundingBox property, which scans a part read by readShapeChunk.
+            if (xp < BoundingBox.X1 || xp > BoundingBox.X2 || yp < BoundingBox.Y1 || yp > BoundingBox.Y2)
             {
                 xpp = 0.0;
                 ypp = 0.0;

@@ -365,9 +365,8 @@ namespace valneza
                 {
                     try
                     {
-                        // Uses the link ID as the record number, so records only line up when each
-                        // feature has exactly one geometry.
-                        dbfTable.gotoRecord(link.ID);
+                        // The feature's own record, so every geometry of the feature gets its attributes.
+                        dbfTable.gotoRecord(feature.FeatureID - 1);
                         link.LinkName = Convert.ToString(dbfTable.getFieldValue(nameField));
                         link.Cost12 = Convert.ToDouble(dbfTable.getFieldValue(cost12Field));
                         link.Cost21 = Convert.ToDouble(dbfTable.getFieldValue(cost21Field));
@@ -566,7 +565,7 @@ namespace valneza
             nodeList[fromNode].permLabel = 0;
             nodeList[fromNode].tempLabel = 0;
             addUnsettled(fromnode);
-            int newnode = fromnode;
+            int newnode = -1;
 
             // Checks newnode before the next extraction, so the search halts right after tonode is
             // settled.

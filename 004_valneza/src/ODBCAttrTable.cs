@@ -62,6 +62,8 @@ namespace valneza
 			catch(System.Exception ex)
 			{
 				GARLERALogger.LogError("ODBCAttrTable.Open", ex, connection + " " + table);
+				if(odbcConn != null)
+					odbcConn.Close();
 				// Any failure leaves isOpen false and is only logged; callers must check the
 				// return value.
 				isOpen = false;
@@ -110,6 +112,8 @@ namespace valneza
 			}
 			catch(System.Exception ex) 
 			{
+				if(odbcConn != null)
+					odbcConn.Close();
 				if(showerror)
 				{
 					GARLERALogger.LogError("ODBCAttrTable.actionQuery", ex, sql);

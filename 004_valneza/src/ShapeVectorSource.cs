@@ -141,8 +141,9 @@ namespace valneza
 		{
             if (this.OpenFile(shapefile))
             {
-                // The writer is opened only on the .shp file. No .shx writer is set here.
+                // Writers are opened on the .shp file and on its .shx index.
                 shpWriter = new BinaryWriter(new FileStream(shapefile, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+                shxWriter = new BinaryWriter(new FileStream(shapefile.Substring(0, shapefile.Length - 3) + "shx", FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
                 return true;
             }
             else

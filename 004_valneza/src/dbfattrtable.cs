@@ -452,6 +452,7 @@ namespace valneza
 					}
 					theDBF.Post();
 				}
+				theDBF.Close();
 				ifs.Close();
 				return true;
 			}

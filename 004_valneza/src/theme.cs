@@ -180,7 +180,7 @@ namespace valneza
 
 			////////// Font
 				textFont=new System.Drawing.Font(tblTheme.AsString("theme_textfont"),tblTheme.AsInt("theme_textsize"));
-				TextScalable=(tblTheme.AsInt("theme_textscalable")==0?true:false);
+				TextScalable=tblTheme.AsBool("theme_textscalable");
 				int hAlign=tblTheme.AsInt("theme_texthalign");
 				int vAlign=tblTheme.AsInt("theme_textvalign");
 
