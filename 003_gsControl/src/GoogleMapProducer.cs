@@ -376,7 +376,7 @@ namespace gsControl
                     case (int)AbstractGSBase.GSUserFeatureTypes.UFTEllipse:
                         createEllipse(tbl, n);
                         break;
-                    case 5010:
+                    case zentaZaControl.nftRectangle:
                         createRectangle(tbl, n);
                         break;
                 }

@@ -83,7 +83,7 @@ namespace gsControl
         private const int nftLine = 5003;
         private const int nftArrow = 5004;
         private const int nftPolygon = 5005;
-        private const int nftRectangle = 5010;
+        internal const int nftRectangle = 5010;
         private const int nftEllipse = 5011;
         #endregion
         #region " Private Members "
