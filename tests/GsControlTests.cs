@@ -1,7 +1,5 @@
 using System.Drawing;
-using System.Globalization;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using gsControl;
 using QuasaVia;
@@ -204,9 +202,7 @@ namespace MapAuthor.Tests
                 map.GeocodedEvent += (s, e) => found = e;
                 GoogleMapProducer page = (GoogleMapProducer)((WebBrowser)map.Controls["webBrowser1"]).ObjectForScripting;
                 page.GeocodedEvent += (s, e) => geocoded = e;
-                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-                try
+                TestSupport.InCulture("de-DE", () =>
                 {
                     map.Redraw();
                     js = File.ReadAllText(map.TempFolder + "gm.js");
@@ -219,8 +215,7 @@ namespace MapAuthor.Tests
                     Assert.Equal(new[] { 18.4, -33.9 }, new[] { geocoded.GeocodedX, geocoded.GeocodedY });
                     Assert.Equal("", TestSupport.CloseModals(() => page.setView("roadmap", "-33.9", "18.4", "9", "-34.5", "18.5", "-33.5", "19.5")));
                     Assert.Equal(new[] { 18.5, -34.5, 19.5, -33.5 }, View(map));
-                }
-                finally { Thread.CurrentThread.CurrentCulture = culture; }
+                });
                 // a feature that cannot be read ends its layer's function, which the page still calls
                 using (FileStream shp = new FileStream(towns, FileMode.Open)) shp.SetLength(100);
                 Assert.NotEqual("", TestSupport.CloseModals(() => map.Redraw()));

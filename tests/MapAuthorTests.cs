@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using gsControl;
 using MapAuthor;
@@ -262,25 +260,16 @@ namespace MapAuthor.Tests
                 Assert.Equal(PixelAt(main, 18.42, -33.92), johannesburg);
             }
             // under a decimal comma three classes of equal size still get their fractional bounds
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try
+            TestSupport.InCulture("de-DE", () => TestSupport.DriveModals(() => FormNumericThemes.showThemes(null, LayerOf(conn, map), conn), f =>
             {
-                TestSupport.DriveModals(() => FormNumericThemes.showThemes(null, LayerOf(conn, map), conn), f =>
+                if (f is FormNumericThemes)
                 {
-                    if (f is FormNumericThemes)
-                    {
-                        TestSupport.Find<ComboBox>(f, "comboBox1").SelectedIndex = 1;
-                        TestSupport.Find<NumericUpDown>(f, "nudRanges").Value = 3;
-                        TestSupport.Find<RadioButton>(f, "rbEqualSize").Checked = true;
-                    }
-                    f.DialogResult = DialogResult.OK;
-                });
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+                    TestSupport.Find<ComboBox>(f, "comboBox1").SelectedIndex = 1;
+                    TestSupport.Find<NumericUpDown>(f, "nudRanges").Value = 3;
+                    TestSupport.Find<RadioButton>(f, "rbEqualSize").Checked = true;
+                }
+                f.DialogResult = DialogResult.OK;
+            }));
             DataTable thirds = conn.openQuery("select * from rep_field order by rep_field_dispord");
             Assert.Equal(3, thirds.Rows.Count);
             Assert.Equal(3.7e6 + 1.9e6 / 3, conn.readDbl(thirds, 0, "rep_field_maxval"), 3);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -92,17 +91,14 @@ namespace MapAuthor.Tests
 
             // a date and a decimal number written on a day-first, decimal-comma machine
             Assert.True(conn.execSQL("create table visit (visit_id INT, visit_dt DATETIME, visit_km DOUBLE)"));
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
-            try
+            TestSupport.InCulture("fr-FR", () =>
             {
                 MetaTable v = new MetaTable("visit", conn);
                 v.Append(conn);
                 v.Fields.FieldByName("visit_dt").AsDateTime = new DateTime(2024, 2, 1);
                 v.Fields.FieldByName("visit_km").AsDouble = 7.5;
                 Assert.Equal("", TestSupport.CloseModals(() => conn.execSQL(v.getInsertCommand())));
-            }
-            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            });
             DataTable t = conn.openQuery("select * from visit");
             Assert.Equal(new DateTime(2024, 2, 1), t.Rows[0]["visit_dt"]);
             Assert.Equal(7.5, conn.readDbl(t, 0, "visit_km"));

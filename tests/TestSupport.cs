@@ -13,6 +13,15 @@ namespace MapAuthor.Tests
     // Temporary folders, databases made from the shipped schema file, and the closing of modal boxes.
     static class TestSupport
     {
+        // Runs action with the thread's culture set to name, then puts the old one back.
+        public static void InCulture(string name, Action action)
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try { action(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
         public static string RepoRoot
         {
             get

@@ -198,10 +198,8 @@ namespace MapAuthor.Tests
             string ini = Environment.GetEnvironmentVariable("ODBCINI");
             Environment.SetEnvironmentVariable("ODBCINI", dir + "odbc.ini");
             // the files are alike where the decimal separator is a comma
-            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try { new DynamicSegmentation(shp, "road", dir + "iri.dbf", "road", "fromkm", "tokm", "iri", dir + "iri.mif"); }
-            finally { Environment.SetEnvironmentVariable("ODBCINI", ini); System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            try { TestSupport.InCulture("de-DE", () => new DynamicSegmentation(shp, "road", dir + "iri.dbf", "road", "fromkm", "tokm", "iri", dir + "iri.mif")); }
+            finally { Environment.SetEnvironmentVariable("ODBCINI", ini); }
             // N2's first piece runs to the next 10 m mark and its last to the end chainage
             Assert.Equal(new[] { "\"N1+\",1,1.01,2.5", "\"N1+\",1.01,1.02,2.5", "\"N1+\",1.02,1.03,2.5", "\"N1+\",1.03,1.04,2.5",
                 "\"N2+\",2.048,2.05,3.5", "\"N2+\",2.05,2.06,3.5", "\"N2+\",2.06,2.067,3.5" }, File.ReadAllLines(dir + "iri.mid"));

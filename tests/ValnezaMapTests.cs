@@ -101,10 +101,7 @@ namespace MapAuthor.Tests
             towns.OpenFile(TestSupport.CopyShapefile("towns"));
             KMLProducer points = new KMLProducer();
             // written alike where the decimal separator is a comma
-            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try { points.writeFeature(towns.getFeature(0, true), new Theme()); }
-            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            TestSupport.InCulture("de-DE", () => points.writeFeature(towns.getFeature(0, true), new Theme()));
             Assert.Contains("<Point>\n<coordinates>\n18.42,-33.92\n</coordinates>\n</Point>", points.KMLString);
         }
     }

@@ -303,10 +303,7 @@ namespace MapAuthor.Tests
             // a number in the XML reads the same where the decimal separator is a comma
             XMLUtilities xu = new XMLUtilities();
             Assert.True(xu.LoadXMLFile(xml));
-            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try { Assert.Equal(2.5, xu.getNodeAttrDouble(xu.XmlDoc.DocumentElement, "scale")); }
-            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            TestSupport.InCulture("de-DE", () => Assert.Equal(2.5, xu.getNodeAttrDouble(xu.XmlDoc.DocumentElement, "scale")));
         }
 
         static MouseEventArgs Mouse(int x, int y)
