@@ -136,13 +136,18 @@ namespace MapAuthor.Tests
             CoordinateTransformer ct = new CoordinateTransformer { DeviceWidth = 100, DeviceHeight = 100 };
             ct.CurrentView.Assign(new GSRectangle(0, 0, 100, 100));
             ct.GlobalRect.Assign(ct.CurrentView);
-            Geometry zigzag = Geom(5, 10, 10, 30, 50, 50, 10, 70, 50, 90, 10);
-            zigzag.geometryType = Geometry.eGeometryTypes.gtLine;
-            Graphic two = new Graphic(2);
-            using (Bitmap b = new Bitmap(100, 100))
-            using (Graphics g = Graphics.FromImage(b))
-                Assert.True(Task.Run(() => zigzag.Draw(g, new Theme(), ct, two, 100)).Wait(10000));
-            Assert.Equal(2, two.PointCount);
+            Func<Geometry, int, int> drawnPoints = (l, size) =>
+            {
+                l.geometryType = Geometry.eGeometryTypes.gtLine;
+                Graphic graphic = new Graphic(size);
+                using (Bitmap b = new Bitmap(100, 100))
+                using (Graphics g = Graphics.FromImage(b))
+                    Assert.True(Task.Run(() => l.Draw(g, new Theme(), ct, graphic, 100)).Wait(10000));
+                return graphic.PointCount;
+            };
+            Assert.Equal(2, drawnPoints(Geom(5, 10, 10, 30, 50, 50, 10, 70, 50, 90, 10), 2));
+            // ten points in view fill a Graphic of five just before one off the view
+            Assert.Equal(4, drawnPoints(Geom(11, 10, 10, 20, 50, 30, 10, 40, 50, 50, 10, 60, 50, 70, 10, 80, 50, 90, 10, 95, 50, 200, 50), 5));
 
             // a sketched line: room for many points, four used
             Geometry line = Geom(65535, 0, 0, 10, 0, 20, 0, 30, 0);

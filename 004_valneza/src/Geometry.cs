@@ -362,7 +362,7 @@ namespace valneza
         /// Converts vertices to device coordinates and feeds them to the Graphic. When addPoint
         /// rejects a point, the whole load restarts with a larger stride for off-screen points,
         /// thinning them until the Graphic accepts every point. Points inside the view are taken
-        /// one by one until an attempt is rejected before any off-screen point. The result is
+        /// one by one until an attempt is rejected before any off-screen point is taken. The result is
         /// always true.
         /// </summary>
         private bool popGraphic(Graphic g)
@@ -384,6 +384,7 @@ namespace valneza
                 {
                     x = coordTrans.CoordinateToDevX(X(i));
                     y = coordTrans.CoordinateToDevY(Y(i));
+                    cont = g.addPoint(x, y, false);
                     if (coordTrans.isPointWithin(x, y))
                     {
                         cnt = viscnt;
@@ -391,14 +392,14 @@ namespace valneza
                     else
                     {
                         cnt = lastcnt;
-                        offscreen = true;
+                        // only a taken off-screen point has a stride after it to thin
+                        offscreen |= cont;
                     }
-                    cont = g.addPoint(x, y, false);
                 }
                 if (!cont)
                 {
                     // Each rejected attempt skips one more off-screen point per step: stride 2,
-                    // then 3, and so on. An attempt that met no off-screen point before it was
+                    // then 3, and so on. An attempt that took no off-screen point before it was
                     // rejected thins the points inside the view the same way.
                     lastcnt++;
                     if (!offscreen)

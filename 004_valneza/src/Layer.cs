@@ -209,8 +209,8 @@ namespace valneza
 		}
 
 		/// <summary>
-		/// theGraphic must hold all of a feature's points on screen, or Geometry.popGraphic never
-		/// finishes.
+		/// theGraphic must hold all of a feature's points on screen, or Geometry.popGraphic thins
+		/// them.
 		/// </summary>
 		private void fitGraphic(Feature f)
 		{
