@@ -36,10 +36,15 @@ namespace MapAuthor.Tests
         {
             if (f.Text == "Open")
             {
-                foreach (Control c in f.Controls)
-                    if (c.GetType() == typeof(ComboBox) && c.Text == "") c.Text = file;
-                foreach (Control c in f.Controls)
-                    if (c is Button && c.Text == "Open") { ((Button)c).PerformClick(); return; }
+                // the file's folder first, so the answer holds whatever folder the dialog starts in
+                foreach (string name in new[] { Path.GetDirectoryName(file), file })
+                {
+                    foreach (Control c in f.Controls)
+                        if (c.GetType() == typeof(ComboBox) && c.Text == "") c.Text = name;
+                    foreach (Control c in f.Controls)
+                        if (c is Button && c.Text == "Open") ((Button)c).PerformClick();
+                }
+                return;
             }
             if (f is FormLookup)
             {
