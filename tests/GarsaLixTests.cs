@@ -9,9 +9,9 @@ namespace MapAuthor.Tests
     public class GarsaLixTests
     {
         [Fact]
-        public void UUEncodeEscapesReservedCharactersOnly()
+        public void URLEncodeEscapesReservedCharactersOnly()
         {
-            Assert.Equal("a%20b%2C%2B%21%2A%27%2F%3F%23%26%3A%40%3Dz", GARLERAUtilities.UUEncode("a b,+!*'/?#&:@=z"));
+            Assert.Equal("a%20b%2C%2B%21%2A%27%2F%3F%23%26%3A%40%3Dz", GARLERAUtilities.URLEncode("a b,+!*'/?#&:@=z"));
         }
 
         [Fact]

@@ -31,22 +31,22 @@ namespace GarsaLix
             try
             {
                 StringBuilder data = new StringBuilder("callproc=");
-                data.Append(GARLERAUtilities.UUEncode(callproc));
+                data.Append(GARLERAUtilities.URLEncode(callproc));
                 data.Append("&err=");
-                data.Append(GARLERAUtilities.UUEncode(err));
+                data.Append(GARLERAUtilities.URLEncode(err));
                 data.Append("&extra=");
-                data.Append(GARLERAUtilities.UUEncode(extra));
+                data.Append(GARLERAUtilities.URLEncode(extra));
                 data.Append("&email=");
                 data.Append(EMail);
                 data.Append("&version=");
-                data.Append(GARLERAUtilities.UUEncode(Version));
+                data.Append(GARLERAUtilities.URLEncode(Version));
 
-                byte[] formBytes = System.Text.Encoding.ASCII.GetBytes(data.ToString());
-                HttpWebRequest Resqst = (HttpWebRequest)WebRequest.Create("http://www.errorreports.example/maerror.aspx");
-                Resqst.Method = "POST";
-                Resqst.ContentType = "application/x-www-form-urlencoded";
-                Resqst.ContentLength = formBytes.Length;
-                Stream postStream = Resqst.GetRequestStream();
+                byte[] formBytes = Encoding.ASCII.GetBytes(data.ToString());
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://www.errorreports.example/maerror.aspx");
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                request.ContentLength = formBytes.Length;
+                Stream postStream = request.GetRequestStream();
                 postStream.Write(formBytes, 0, formBytes.Length);
                 postStream.Close();
             }
@@ -75,9 +75,8 @@ namespace GarsaLix
             s.Append(e.StackTrace);
             s.Append(";\n");
 
-            GARLERALogger l = new GARLERALogger();
             errorFlag = true;
-            l.CreateLog(ErrorLogFileName, s.ToString());
+            new GARLERALogger().CreateLog(ErrorLogFileName, s.ToString());
 
             s = new StringBuilder("The following exception occurred: ");
             s.Append(e.Message);

@@ -9,7 +9,7 @@ namespace GarsaLix
         static Random rnd = new Random();
 
 
-        public static string UUEncode(string s)
+        public static string URLEncode(string s)
         {
             StringBuilder result = new StringBuilder("");
             for (int i = 0; i < s.Length; ++i)
