@@ -303,7 +303,7 @@ namespace QuasaVia
 
 				oleDbDataAdapter.Fill(dataSet);
 				oleDbCommand.Dispose();
-				return (DataTable)dataSet.Tables[0];			 
+				return dataSet.Tables[0];			 
 			}
 			catch(Exception e)
 			{

@@ -136,11 +136,9 @@ namespace QuasaVia
 		{
 			get 
 			{
-				uint retval;
 				try
 				{
-					retval=Convert.ToUInt32(Value);
-					return retval;
+					return Convert.ToUInt32(Value);
 				}
 				catch(Exception)
 				{

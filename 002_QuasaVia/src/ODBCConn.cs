@@ -37,18 +37,18 @@ namespace QuasaVia
 				odbcConn.Open( );
 
 
-				OdbcDataAdapter oleDbDataAdapter = new OdbcDataAdapter();
+				OdbcDataAdapter odbcDataAdapter = new OdbcDataAdapter();
 
-				OdbcCommand oleDbCommand = new OdbcCommand(sql, odbcConn);
+				OdbcCommand odbcCommand = new OdbcCommand(sql, odbcConn);
 
-				oleDbDataAdapter.SelectCommand = oleDbCommand;
+				odbcDataAdapter.SelectCommand = odbcCommand;
 				// Fills the dataset.
 				DataSet dataSet = new DataSet();
 
-				oleDbDataAdapter.Fill(dataSet);
+				odbcDataAdapter.Fill(dataSet);
 				odbcConn.Close();
 				err = "";
-				dataTable = (DataTable)dataSet.Tables[0];
+				dataTable = dataSet.Tables[0];
 				return dataTable;
 			}
 			catch(Exception e)
