@@ -162,14 +162,14 @@ namespace gsControl
             if (layerIndex >= 0 && featureID >= 0)
             {
                 Feature feat = mapView.Layers.Items(layerIndex).VectorSource.getFeature(featureID, true);
-                double wobble = 0.0;
+                double buffer = 0.0;
                 if (mapView.Layout.Transformer.Projection.CoordinateType == AbstractGSBase.GSCoordinateTypes.ctLatLong)
-                    wobble = 0.0000000000;
+                    buffer = 0.0000000000;
                 // Pads the box by a quarter of its width on the left and right and a quarter of its
                 // height above and below; a 100-unit-wide feature gets 25 units of side margin.
                 double deltax = (feat.BoundingBox.X2 - feat.BoundingBox.X1) / 4;
                 double deltay = (feat.BoundingBox.Y2 - feat.BoundingBox.Y1) / 4;
-                mapView.Layout.Transformer.zoomBox(feat.BoundingBox.X1 - deltax, feat.BoundingBox.Y1 - deltay, feat.BoundingBox.X2 + deltax, feat.BoundingBox.Y2 + deltay, wobble);
+                mapView.Layout.Transformer.zoomBox(feat.BoundingBox.X1 - deltax, feat.BoundingBox.Y1 - deltay, feat.BoundingBox.X2 + deltax, feat.BoundingBox.Y2 + deltay, buffer);
                 // Redraw before highlighting so the red outline is painted over the new view
                 // rather than erased by it.
                 gsControl.Redraw();

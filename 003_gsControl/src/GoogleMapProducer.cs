@@ -611,7 +611,6 @@ namespace gsControl
 
         public void setMapViewType( string mvt)
         {
-            string t = mvt;
         }
         public void setView(string mvt, string x, string y, string zoom, string x1, string y1, string x2, string y2)
         {

@@ -274,8 +274,8 @@ namespace gsControl
         }
         private ShapeVectorSource geocodingShape;
         private DBFAttrTable geocodingDBF;
-        FileStream geocodingFS1;
-        FileStream geocodingFS2;
+        FileStream geocodingShpStream;
+        FileStream geocodingShxStream;
         private void createGeocodingShape(string shpfile)
         {
             try
@@ -287,9 +287,9 @@ namespace gsControl
                 // error is only logged.
                 string dbffile = shpfile.Substring(0, shpfile.Length - 3) + "dbf";
                 // FileMode.Create overwrites an existing file of the same name.
-                geocodingFS1 = new FileStream(shpfile, FileMode.Create);
-                geocodingFS2 = new FileStream(shpfile.Substring(0, shpfile.Length - 3) + "shx", FileMode.Create);
-                geocodingShape.Create(shpfile, 1, geocodingFS1, geocodingFS2);
+                geocodingShpStream = new FileStream(shpfile, FileMode.Create);
+                geocodingShxStream = new FileStream(shpfile.Substring(0, shpfile.Length - 3) + "shx", FileMode.Create);
+                geocodingShape.Create(shpfile, 1, geocodingShpStream, geocodingShxStream);
 
                 geocodingDBF = new DBFAttrTable();
                 geocodingDBF.Create("", dbffile);
@@ -341,9 +341,9 @@ namespace gsControl
                 // NextID gives each geocoding session its own page and script, so ID 42 yields
                 // TempFolder + "gm42.js" and "gm42.html". TempFolder is concatenated as is, so it
                 // must end with a path separator.
-                int ttemp = conn.NextID();
+                int pageID = conn.NextID();
                 jsFile.Append("gm");
-                jsFile.Append(ttemp);
+                jsFile.Append(pageID);
                 jsFile.Append(".js");
                 lastGoogleJS = jsFile.ToString();
                 
@@ -352,12 +352,12 @@ namespace gsControl
                 googleProducer.setupGeocodingJS(jsFile.ToString());
                 StringBuilder htmlFile = new StringBuilder(TempFolder);
                 htmlFile.Append("gm");
-                htmlFile.Append(ttemp);
+                htmlFile.Append(pageID);
                 htmlFile.Append(".html");
                 lastGoogleHTML = htmlFile.ToString();
                 // The page refers to the script by bare file name, so both files must stay in the
                 // same folder.
-                googleProducer.createHTMLFile(htmlFile.ToString(), "gm"+Convert.ToString(ttemp)+".js");
+                googleProducer.createHTMLFile(htmlFile.ToString(), "gm"+Convert.ToString(pageID)+".js");
                 // The producer is exposed to page script before navigating, so it is reachable as
                 // soon as the page loads.
                 webBrowser1.ObjectForScripting = googleProducer;
@@ -508,7 +508,7 @@ namespace gsControl
                 this.openFromDB(this.dbConnection, mapview, user);
                 // Cutting four characters turns "html" into "js", so "out\map.html" gives
                 // "out\map.js".
-                String jsfile = htmlfile.Substring(0, htmlfile.Length - 4) + "js"; ;
+                String jsfile = htmlfile.Substring(0, htmlfile.Length - 4) + "js";
                 this.googleProducer.createViewJS(jsfile,
                     mapViewTable.AsDouble("map_view_xc"),
                     mapViewTable.AsDouble("map_view_yc"),
@@ -924,8 +924,7 @@ namespace gsControl
         public valneza.Theme showThemeDialog(valneza.Theme theme)
         {
             FormTheme formTheme = new FormTheme();
-            Theme newTheme = formTheme.showTheme(theme);
-            return newTheme;
+            return formTheme.showTheme(theme);
         }
         public void IndicateGeneral()
         {
