@@ -22,7 +22,7 @@ namespace valneza
 		/// Replaces each double quote with the XML entity &amp;quot;. Other characters pass through
 		/// unchanged.
 		/// </summary>
-		private string stripQuotes(string s)
+		private string escapeQuotes(string s)
 		{
 			StringBuilder sb = new StringBuilder();
 			for(int i=0; i<s.Length; i++)
@@ -67,7 +67,7 @@ namespace valneza
 						{
 							n++;
 							axlLayer.ID = n;
-							sAXL.Append(axlLayer.getXML(stripQuotes(featureprojection), stripQuotes(imageprojection)));
+							sAXL.Append(axlLayer.getXML(escapeQuotes(featureprojection), escapeQuotes(imageprojection)));
 						}
 						sAXL.Append(line);
 						sAXL.Append("\n");

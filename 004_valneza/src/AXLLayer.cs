@@ -26,7 +26,7 @@ namespace valneza
 
 		/// <summary>
 		/// The &lt;LAYER&gt; element, one tag per line. The two projection strings go into double-quoted
-		/// attributes as they are, so their quotes must already be escaped (AXLFile.stripQuotes does
+		/// attributes as they are, so their quotes must already be escaped (AXLFile.escapeQuotes does
 		/// this); the names are escaped here.
 		/// </summary>
 		public string getXML(string featureprojection, string imageprojection)
