@@ -287,7 +287,7 @@ namespace MapAuthor.Tests
             Assert.Equal(new[] { 18.42, -33.92, 31.03, -26.2 }, Box(new PlateCarreeProjection().ProjectRectangle(new GSRectangle(18.42, -33.92, 31.03, -26.2))));
             Assert.Equal(new[] { 1.5, 2 }, new[] { new NullProjection().Unproject(new GSPoint(1.5, 2)).X, new NullProjection().Project(new GSPoint(1.5, 2)).Y });
             Assert.Equal(111319.49, albers.Ellipsoid.longitudeToCartesianX(1, 60), 2);
-            Assert.Equal(-222638.98, albers.Ellipsoid.longitudeToCartesianY(0, -2), 2);
+            Assert.Equal(-222638.98, albers.Ellipsoid.latitudeToCartesianY(0, -2), 2);
         }
     }
 }

@@ -58,9 +58,9 @@ namespace valneza
 
 
       /// <summary>
-      /// Despite the name this returns the projected Y from latitude; longitude is ignored.
+      /// Returns the projected Y from latitude; longitude is ignored.
       /// </summary>
-      public double longitudeToCartesianY(double longitude,double latitude)
+      public double latitudeToCartesianY(double longitude,double latitude)
       {
          try
          {
