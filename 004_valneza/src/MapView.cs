@@ -711,20 +711,20 @@ namespace valneza
 				// Starts one interval below the floored edge. For X1 = 123 and xminor = 50:
 				// floor(2.46) * 50 - 50 = 50, giving lines at 50, 100, 150 and onward while below
 				// X2.
-				double ftop = Math.Floor(this.Layout.Transformer.GlobalRect.X1 / xminor) * xminor - xminor; 
-				double fstart = Math.Floor(this.Layout.Transformer.GlobalRect.Y1 / yminor) * yminor - yminor; 
+				double xstart = Math.Floor(this.Layout.Transformer.GlobalRect.X1 / xminor) * xminor - xminor; 
+				double ystart = Math.Floor(this.Layout.Transformer.GlobalRect.Y1 / yminor) * yminor - yminor; 
 				// clear the opaque bitmap 
 				viewBitmaps.clearOpaque(); 
 				GSPoint p = new GSPoint(); 
-				Theme First = new Theme(); 
-				Theme Second = new Theme(); 
-				Second.ThemeBrush = new SolidBrush(Color.Black); 
-				Theme Third = new Theme(); 
+				Theme lineTheme = new Theme(); 
+				Theme textTheme = new Theme(); 
+				textTheme.ThemeBrush = new SolidBrush(Color.Black); 
+				Theme textBoxTheme = new Theme(); 
 
-				First.ThemePen = new Pen(new SolidBrush(Theme.getColor(minorcolour)), minorthickness); 
-				Second.TextFont = new Font(textfont, textsize); 
+				lineTheme.ThemePen = new Pen(new SolidBrush(Theme.getColor(minorcolour)), minorthickness); 
+				textTheme.TextFont = new Font(textfont, textsize); 
 				
-				double ix = ftop; 
+				double ix = xstart; 
 				double iy = 0; 
 
 				while (ix < this.Layout.Transformer.GlobalRect.X2)
@@ -738,10 +738,10 @@ namespace valneza
 					p.Y = this.Layout.Transformer.GlobalRect.Y2; 
 					this.Layout.Transformer.CoordinateToDevice(ref p); 
 					g.addPoint(p.iX, p.iY, false); 
-					g.drawLine(viewBitmaps.OpaqueGraphics, First);
+					g.drawLine(viewBitmaps.OpaqueGraphics, lineTheme);
 					ix += xminor; 
 				}
-				iy = fstart; 
+				iy = ystart; 
 				while (iy < this.Layout.Transformer.GlobalRect.Y2)
 				{
 					g.clearPoints(); 
@@ -752,17 +752,17 @@ namespace valneza
 					p.X = this.Layout.Transformer.GlobalRect.X2; 
 					this.Layout.Transformer.CoordinateToDevice(ref p); 
 					g.addPoint(p.iX, p.iY, false); 
-					g.drawLine(viewBitmaps.OpaqueGraphics, First); 
+					g.drawLine(viewBitmaps.OpaqueGraphics, lineTheme); 
 					iy += yminor; 
 				}
 				
-				First.ThemePen = new Pen(new SolidBrush(Theme.getColor(majorcolour)), majorthickness); 
-				Second.TextFont = new Font(textfont, textsize); 
+				lineTheme.ThemePen = new Pen(new SolidBrush(Theme.getColor(majorcolour)), majorthickness); 
+				textTheme.TextFont = new Font(textfont, textsize); 
 
-				ftop = Math.Floor(this.Layout.Transformer.GlobalRect.X1 / xmajor) * xmajor - xmajor; 
-				fstart = Math.Floor(this.Layout.Transformer.GlobalRect.Y1 / ymajor) * ymajor - ymajor; 
+				xstart = Math.Floor(this.Layout.Transformer.GlobalRect.X1 / xmajor) * xmajor - xmajor; 
+				ystart = Math.Floor(this.Layout.Transformer.GlobalRect.Y1 / ymajor) * ymajor - ymajor; 
 				
-				ix = ftop; 
+				ix = xstart; 
 				iy = 0; 
 
 				while (ix < this.Layout.Transformer.GlobalRect.X2)
@@ -774,16 +774,16 @@ namespace valneza
 					g.addPoint(p.iX, p.iY, false); 
 					// X labels sit on the frame's bottom edge, text from formatstring, e.g.
 					// "{0:0.0}" gives "150.0".
-					g.drawText(viewBitmaps.OpaqueGraphics, Second, Third, p.iX, this.Layout.MapFrame.DeviceRectangle.Bottom, System.String.Format(formatstring, ix), 1, 0);
+					g.drawText(viewBitmaps.OpaqueGraphics, textTheme, textBoxTheme, p.iX, this.Layout.MapFrame.DeviceRectangle.Bottom, System.String.Format(formatstring, ix), 1, 0);
 				
 					p.Y = this.Layout.Transformer.GlobalRect.Y2; 
 					this.Layout.Transformer.CoordinateToDevice(ref p); 
 					g.addPoint(p.iX, p.iY, false); 
-					g.drawLine(viewBitmaps.OpaqueGraphics, First);
+					g.drawLine(viewBitmaps.OpaqueGraphics, lineTheme);
 					ix += xmajor; 
 				}
-				iy = fstart; 
-				Second.StringFormat.Alignment = StringAlignment.Near; 
+				iy = ystart; 
+				textTheme.StringFormat.Alignment = StringAlignment.Near; 
 				while (iy < this.Layout.Transformer.GlobalRect.Y2)
 				{
 					g.clearPoints(); 
@@ -792,12 +792,12 @@ namespace valneza
 					this.Layout.Transformer.CoordinateToDevice(ref p); 
 					// Y labels sit at the frame's left edge, raised by textsize pixels above their
 					// line.
-					g.drawText(viewBitmaps.OpaqueGraphics, Second, Third, this.Layout.MapFrame.DeviceRectangle.Left, p.iY - textsize, System.String.Format(formatstring, iy), 1, 0);
+					g.drawText(viewBitmaps.OpaqueGraphics, textTheme, textBoxTheme, this.Layout.MapFrame.DeviceRectangle.Left, p.iY - textsize, System.String.Format(formatstring, iy), 1, 0);
 					g.addPoint(p.iX, p.iY, false); 
 					p.X = this.Layout.Transformer.GlobalRect.X2; 
 					this.Layout.Transformer.CoordinateToDevice(ref p); 
 					g.addPoint(p.iX, p.iY, false); 
-					g.drawLine(viewBitmaps.OpaqueGraphics, First); 
+					g.drawLine(viewBitmaps.OpaqueGraphics, lineTheme); 
 					iy += ymajor; 
 				}
 				viewBitmaps.copyOpaqueGraphics(opacity); 
