@@ -263,14 +263,14 @@ namespace valneza
                 return;
             }
             //converts mouse click to view coordinate space
-            GSPoint ce = new GSPoint();
-            ce.iX = e.X;
-            ce.iY = e.Y;
-            mapView.Layout.Transformer.DeviceToCoordinate(ref ce);
+            GSPoint clicked = new GSPoint();
+            clicked.iX = e.X;
+            clicked.iY = e.Y;
+            mapView.Layout.Transformer.DeviceToCoordinate(ref clicked);
 
             //use a routine in AbstractGSVectors (getClosestFeature) to determine which
             //screen feature was clicked so we can highlight the selected features
-            int closest = mapView.ActiveLayer.VectorSource.getClosestFeature(ce.X, ce.Y);
+            int closest = mapView.ActiveLayer.VectorSource.getClosestFeature(clicked.X, clicked.Y);
             // A result of -1 means no feature was found, and the selection is left as it was.
             if (closest != -1)
             {
@@ -430,14 +430,14 @@ namespace valneza
 		internal void drawDragPolygon(Graphics g)
 		{
 			viewBitmaps.clearTempGraphics();	
-			GSPoint ip = userGraphic.Coordinates(0);
+			GSPoint last = userGraphic.Coordinates(0);
 			for(int i=0; i < userGraphic.CoordinateCount-1; i++)
 			{
-				GSPoint ip1 = userGraphic.Coordinates(i);
-				ip = userGraphic.Coordinates(i+1);
-				viewBitmaps.getTempGraphics().DrawLine(Pens.Black, ip1.iX, ip1.iY, ip.iX, ip.iY);
+				GSPoint prev = userGraphic.Coordinates(i);
+				last = userGraphic.Coordinates(i+1);
+				viewBitmaps.getTempGraphics().DrawLine(Pens.Black, prev.iX, prev.iY, last.iX, last.iY);
 			}
-			viewBitmaps.getTempGraphics().DrawLine(Pens.Black, ip.iX, ip.iY, moveCoord.iX, moveCoord.iY);
+			viewBitmaps.getTempGraphics().DrawLine(Pens.Black, last.iX, last.iY, moveCoord.iX, moveCoord.iY);
 			viewBitmaps.copyTempGraphics(g);
 		}
 
