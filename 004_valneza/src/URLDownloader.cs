@@ -33,15 +33,14 @@ namespace valneza
 				FileStream outStream = new FileStream( filename, FileMode.Create,
 					FileAccess.Write, FileShare.ReadWrite );
 				BinaryReader brIn = new BinaryReader(resStream);
-				BinaryWriter bw = new BinaryWriter((Stream) outStream);
+				BinaryWriter bw = new BinaryWriter(outStream);
 				try
 				{
 					// Copies one byte at a time until ReadByte throws at end of stream; that
 					// exception is the loop's only exit and is swallowed, any other one fails the download.
 					while (true)
 					{
-						byte bt = brIn.ReadByte();
-						bw.Write(bt);
+						bw.Write(brIn.ReadByte());
 					}
 				}
 				catch(EndOfStreamException)
@@ -56,7 +55,7 @@ namespace valneza
 			catch(Exception ex)
 			{
 				GarsaLix.GARLERALogger.LogError("URLDownloader.downloadWMSURL", ex, url);
-				return false;;
+				return false;
 			}
 		}
 
@@ -73,24 +72,24 @@ namespace valneza
 				FileStream outStream = new FileStream( filename, FileMode.Create,
 					FileAccess.Write, FileShare.ReadWrite );
 				BinaryReader brIn = new BinaryReader(resStream);
-				BinaryWriter bw = new BinaryWriter((Stream) outStream);
+				BinaryWriter bw = new BinaryWriter(outStream);
 				try
 				{
-					int x = 0;
+					int length = 0;
 					// The response is expected to begin with a 4-byte length that counts itself;
 					// for a file name without ".jpeg" that length is copied to the output as well.
-					x = brIn.ReadInt32();
+					length = brIn.ReadInt32();
 					if(filename.IndexOf(".jpeg") < 0)
-						bw.Write(x);
+						bw.Write(length);
 					// Payload after the length is copied in 1024-byte blocks plus a remainder,
-					// e.g. x = 2052 gives 2 blocks and 0 left over.
-					int blocks = (x-4)/1024;
+					// e.g. length = 2052 gives 2 blocks and 0 left over.
+					int blocks = (length-4)/1024;
 					byte[] bt = new byte[1024];
 					for(block =0;block<blocks;block++){
 						bt = brIn.ReadBytes(1024);
 						bw.Write(bt,0,1024);
 					}
-					Int32 remain = (x-4) - blocks*1024;
+					Int32 remain = (length-4) - blocks*1024;
 					bt=new byte[remain];
 					bt=brIn.ReadBytes(remain);
 					bw.Write(bt,0,remain);
@@ -110,7 +109,7 @@ namespace valneza
 			catch(Exception ex)
 			{
 				GarsaLix.GARLERALogger.LogError("URLDownloader.downloadURL", ex, url);
-				return false;;
+				return false;
 			}
 		}
 
@@ -128,13 +127,12 @@ namespace valneza
 				FileStream outStream = new FileStream( filename, FileMode.Create,
 					FileAccess.Write, FileShare.ReadWrite );
 				BinaryReader brIn = new BinaryReader(resStream);
-				BinaryWriter bw = new BinaryWriter((Stream) outStream);
+				BinaryWriter bw = new BinaryWriter(outStream);
 				try
 				{
 					while (true)
 					{
-						byte bt = brIn.ReadByte();
-						bw.Write(bt);
+						bw.Write(brIn.ReadByte());
 					}
 				}
 				catch(EndOfStreamException)
@@ -150,7 +148,7 @@ namespace valneza
 			catch(Exception ex)
 			{
 				GarsaLix.GARLERALogger.LogError("URLDownloader.postURL", ex, url);
-				return false;;
+				return false;
 			}
 		}
 	
