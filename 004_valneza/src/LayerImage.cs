@@ -113,8 +113,7 @@ namespace valneza
                br.Y = ImagePoint1.Y-((dHeight/pHeight)*(image.Height-ImagePoint1.iY));
                trans.CoordinateToDevice(ref br);
 
-               Rectangle r = new Rectangle(tp.iX,tp.iY,(br.iX - tp.iX),(br.iY-tp.iY));
-               return r;
+               return new Rectangle(tp.iX,tp.iY,(br.iX - tp.iX),(br.iY-tp.iY));
             }
             else
                return new Rectangle(0,0,0,0);

@@ -82,8 +82,6 @@ namespace valneza
 				mapFrame.Draw(g);
 				legendFrame.Draw(g);
 				titleFrame.Draw(g);
-				Graphic gg = new Graphic(1);
-				Theme t = new Theme();
 				return true;
 			}
 			catch(System.Exception ex)

@@ -51,9 +51,9 @@ namespace valneza
 				try
 				{
 					viewWidth = mapView.Layout.Transformer.getViewWidth();
-					double x = Math.Round(Math.Log10(viewWidth),0);
+					double exponent = Math.Round(Math.Log10(viewWidth),0);
 					double res = viewWidth/(mapView.Layout.MapFrame.DeviceRectangle.Right - mapView.Layout.MapFrame.DeviceRectangle.Left);
-					scaleBarIncrement = Math.Pow(10.0,x);
+					scaleBarIncrement = Math.Pow(10.0,exponent);
 					unitSize = scaleBarIncrement/res;
 					numDivisions = (int)(sbRectangle.Width/unitSize);
 					if(numDivisions < 2)

@@ -33,8 +33,7 @@ namespace valneza
 				// first and the root element second.
 				for (int i = 0; i < xmlUtils.XmlDoc.ChildNodes[1].ChildNodes.Count; i++)
 				{
-					XmlNode xn = xmlUtils.XmlDoc.ChildNodes[1].ChildNodes[i];
-					parseEntry(xn);
+					parseEntry(xmlUtils.XmlDoc.ChildNodes[1].ChildNodes[i]);
 				}
 				return true;
 			}
