@@ -198,8 +198,7 @@ namespace valneza
                 // Cleared first so BoundingBox rescans the new coordinates instead of trusting the
                 // box from the previous contents.
                 bboxCalculated = false;
-                byte[] b = new byte[n * 2 * 8];
-                b = br.ReadBytes(n * 2 * 8);
+                byte[] b = br.ReadBytes(n * 2 * 8);
                 BytesToDoubles(b, coordList, n * 2);
                 // coordCount and currentCoord follow the points read, not the array size.
                 coordCount = n;
@@ -835,12 +834,11 @@ namespace valneza
                 return double.MaxValue;
             }
             double mind = double.MaxValue;
-            // Despite their names, maxx and maxy collect the smallest X and Y, and minx and miny
-            // the largest.
-            double maxx = double.MaxValue;
-            double maxy = double.MaxValue;
-            double minx = double.MinValue;
-            double miny = double.MinValue;
+            // minx and miny collect the smallest X and Y, and maxx and maxy the largest.
+            double minx = double.MaxValue;
+            double miny = double.MaxValue;
+            double maxx = double.MinValue;
+            double maxy = double.MinValue;
             index = -1;
             for (int i = 0; i < CoordinateCount - 1; i++)
             {
@@ -854,55 +852,55 @@ namespace valneza
                     index = i;
                     mind = d;
                 }
-                if (X(i) < maxx)
-                {
-                    maxx = X(i);
-                }
-                if (Y(i) < maxy)
-                {
-                    maxy = Y(i);
-                }
-                if (X(i) > minx)
+                if (X(i) < minx)
                 {
                     minx = X(i);
                 }
-                if (Y(i) > miny)
+                if (Y(i) < miny)
                 {
                     miny = Y(i);
                 }
+                if (X(i) > maxx)
+                {
+                    maxx = X(i);
+                }
+                if (Y(i) > maxy)
+                {
+                    maxy = Y(i);
+                }
             }
             // The loop stops before the last vertex, so it is folded into the extent here.
-            if (X(coordCount - 1) < maxx)
-            {
-                maxx = X(coordCount - 1);
-            }
-            if (Y(coordCount - 1) < maxy)
-            {
-                maxy = Y(coordCount - 1);
-            }
-            if (X(coordCount - 1) > minx)
+            if (X(coordCount - 1) < minx)
             {
                 minx = X(coordCount - 1);
             }
-            if (Y(coordCount - 1) > miny)
+            if (Y(coordCount - 1) < miny)
             {
                 miny = Y(coordCount - 1);
             }
+            if (X(coordCount - 1) > maxx)
+            {
+                maxx = X(coordCount - 1);
+            }
+            if (Y(coordCount - 1) > maxy)
+            {
+                maxy = Y(coordCount - 1);
+            }
             // A point outside the extent of the vertices reports double.MaxValue even after a
             // segment matched.
-            if (xp < maxx)
+            if (xp < minx)
             {
                 mind = double.MaxValue;
             }
-            if (xp > minx)
+            if (xp > maxx)
             {
                 mind = double.MaxValue;
             }
-            if (yp < maxy)
+            if (yp < miny)
             {
                 mind = double.MaxValue;
             }
-            if (yp > miny)
+            if (yp > maxy)
             {
                 mind = double.MaxValue;
             }
