@@ -12,7 +12,7 @@ namespace valneza
 		/// Holds one value per dimension. The default constructor makes three, so Z on a two-value
 		/// point throws.
 		/// </summary>
-		private double[] aP;
+		private double[] values;
 		private int nDims = 3;
 		private int ix = 0;
 		private int iy = 0;
@@ -21,33 +21,33 @@ namespace valneza
 
 		public GSPoint()
 		{
-			aP = new double[3];
+			values = new double[3];
 		}
 
 		public GSPoint(double x, double y)
 		{
-			aP = new double[2];
+			values = new double[2];
 			nDims = 2;
-			aP[0] = x;
-			aP[1] = y;
+			values[0] = x;
+			values[1] = y;
 		}
 
 		public GSPoint(double x, double y, double z)
 		{
-			aP = new double[3];
+			values = new double[3];
 			nDims = 3;
-			aP[0] = x;
-			aP[1] = y;
-			aP[2] = z;
+			values[0] = x;
+			values[1] = y;
+			values[2] = z;
 		}
 
 		public void Assign(GSPoint p)
 		{
 			nDims = p.Dimensions;
-			aP = new double[p.Dimensions]; 
+			values = new double[p.Dimensions]; 
 			for (int i=0; i < p.Dimensions; i++)
 			{
-				aP[i] = p.Value(i); 
+				values[i] = p.Value(i); 
 			}
 		}
 
@@ -82,11 +82,11 @@ namespace valneza
 		{
 			get
 			{
-				return aP[0];
+				return values[0];
 			}
 			set
 			{
-				aP[0] = value;
+				values[0] = value;
 			}
 		}
 
@@ -94,11 +94,11 @@ namespace valneza
 		{
 			get
 			{
-				return aP[1];
+				return values[1];
 			}
 			set
 			{
-				aP[1] = value;
+				values[1] = value;
 			}
 		}
 
@@ -106,11 +106,11 @@ namespace valneza
 		{
 			get
 			{
-				return aP[2];
+				return values[2];
 			}
 			set
 			{
-				aP[2] = value;
+				values[2] = value;
 			}
 		}
 
@@ -124,7 +124,7 @@ namespace valneza
 			set
 			{
 				nDims = value;
-				aP = new double[value];
+				values = new double[value];
 			}
 		}
 
@@ -138,12 +138,12 @@ namespace valneza
 				return 0;
 			}
 			else
-				return aP[index];
+				return values[index];
 		}
 
 		public void setValue(int index, double d)
 		{
-			aP[index] = d;
+			values[index] = d;
 		}
 
 		public override bool saveToStream(System.IO.FileStream fs)

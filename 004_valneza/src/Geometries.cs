@@ -42,7 +42,7 @@ namespace valneza
             if (index >= geomList.Count)
                 return null;
 
-            return (Geometry)geomList[index];
+            return geomList[index];
         }
         public int Count
         {
