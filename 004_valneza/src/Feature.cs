@@ -233,10 +233,10 @@ namespace valneza
                 // Find the largest part
                 for (int loop = 0; loop < this.Geometries.Count; loop++)
                 {
-                    double templen = Geometries.Items(loop).calcArea();
-                    if (templen > largestarea)
+                    double area = Geometries.Items(loop).calcArea();
+                    if (area > largestarea)
                     {
-                        largestarea = templen;
+                        largestarea = area;
                         retPt = this.Geometries.Items(loop).getCentroid();
                     }
                 }

@@ -146,8 +146,8 @@ namespace valneza
 			// The ellipse is a circle centred on (x1, y1) whose radius is the distance to (x2,
 			// y2). For (0,0) to (3,4) the radius is 5 and the bounding box is (-5,-5,10,10). The
 			// sorted lx/rx/ly/ry values are not used.
-			int thewidth = (int)CoGo.calcJoin(x1, y1, x2, y2);
-			Rectangle r = new Rectangle(x1 - thewidth, y1 - thewidth, thewidth * 2, thewidth * 2);
+			int radius = (int)CoGo.calcJoin(x1, y1, x2, y2);
+			Rectangle r = new Rectangle(x1 - radius, y1 - radius, radius * 2, radius * 2);
 			g.DrawEllipse(theme.ThemePen, r);
 			g.FillEllipse(theme.ThemeBrush, r);
         }
@@ -237,8 +237,7 @@ namespace valneza
 		public double getTextWidthFactor(Graphics g, Theme theme, double scale)
 		{
 			Rectangle r = getTextRect(theme, "0000000000", scale, 0);
-			double w = r.Width / 10.0;
-			return w;
+			return r.Width / 10.0;
 		}
 
 		public void drawText(Graphics g, Theme ttext, int x, int y, string text, double scale)
