@@ -298,7 +298,7 @@ namespace valneza
                 spatialIndex.createNewIndex(sdxWriter, shapeSource.BoundingBox);
                 for (int i = 0; i < this.shapeSource.TotalFeatureCount; i++)
                 {
-                    Feature f = (Feature)shapeSource.getFeature(i, true);
+                    Feature f = shapeSource.getFeature(i, true);
                     writeNwkFeature(f);
                 }
 
@@ -344,7 +344,7 @@ namespace valneza
 
                 NetworkLink link = new NetworkLink();
                 link.ID = linkCounter;
-                Geometry g = (Geometry)feature.Geometries.Items(i);
+                Geometry g = feature.Geometries.Items(i);
 
 
                 NetworkNode node = new NetworkNode();
@@ -394,8 +394,7 @@ namespace valneza
         public int snapToLink(double x, double y, ref double xp, ref double yp)
         {
 
-            int featid = getClosestLink(x, y, ref xp, ref yp);
-            return featid;
+            return getClosestLink(x, y, ref xp, ref yp);
         }
 
         /// <summary>
@@ -406,14 +405,14 @@ namespace valneza
         {
 
             double mindist = 9e99;
-            int shapeid = -1;
+            int segment = -1;
 
             int featid = shapeSource.getClosestFeature(x, y);
             Feature f = shapeSource.getFeature(featid, true);
             for (int i = 0; i < f.Geometries.Count; i++)
             {
                 double tx = 0, ty = 0;
-                double dist = f.Geometries.Items(i).minimumPerpendicular(x, y, ref shapeid, ref tx, ref ty);
+                double dist = f.Geometries.Items(i).minimumPerpendicular(x, y, ref segment, ref tx, ref ty);
                 if (dist < mindist)
                 {
                     mindist = dist;
@@ -715,8 +714,7 @@ namespace valneza
         private void addSettled(int n)
         {
             lastToNode = n;
-            NetworkSettled s = new NetworkSettled(n);
-            settledNodes[settledCounter++] = s;
+            settledNodes[settledCounter++] = new NetworkSettled(n);
             if (!firstLinkFlag)
             {
                 // Fires when the second node is settled: the link joining the first two settled
@@ -724,8 +722,7 @@ namespace valneza
                 if (settledCounter == 2)
                 {
                     firstLinkFlag = true;
-                    NetworkLink link = getLinkIJ(0, 1);
-                    matchValue = link.MatchValue;
+                    matchValue = getLinkIJ(0, 1).MatchValue;
                 }
             }
 
@@ -759,8 +756,7 @@ namespace valneza
             GSPoint p = new GSPoint();
             p.X = Nodes(n).X;
             p.Y = Nodes(n).Y;
-            NetworkSettled u = new NetworkSettled(n);
-            unSettled[unsettledCounter++] = u;
+            unSettled[unsettledCounter++] = new NetworkSettled(n);
         }
 
         private void removeUnsettled(int n)
@@ -906,9 +902,9 @@ namespace valneza
         {
             String shx = shp.Substring(0, shp.Length - 3) + "shx";
 
-            FileStream tmpShp = new FileStream(shp, FileMode.Create);
-            FileStream tmpShx = new FileStream(shx, FileMode.Create);
-            routeShp.Create(shp, 3, (Stream)tmpShp, (Stream)tmpShx);
+            FileStream shpStream = new FileStream(shp, FileMode.Create);
+            FileStream shxStream = new FileStream(shx, FileMode.Create);
+            routeShp.Create(shp, 3, shpStream, shxStream);
 
             String dbf = shp.Substring(0, shp.Length - 3) + "dbf";
             routeDbf.Create("N", dbf);
@@ -930,8 +926,8 @@ namespace valneza
                 routeDbf.setFieldValue("id", Convert.ToString(i));
 
             }
-            tmpShp.Close();
-            tmpShx.Close();
+            shpStream.Close();
+            shxStream.Close();
         }
 
 
@@ -948,7 +944,7 @@ namespace valneza
                 calcLeastCostRoute(nfrom, nto);
                 for (int i = 0; i < routeLinks.Count; i++)
                 {
-                    NetworkLink link = (NetworkLink)routeLinks[i];
+                    NetworkLink link = routeLinks[i];
                     if (link.Direction == 0)
                     {
                         d += link.Cost12;

@@ -42,8 +42,7 @@ namespace valneza
 			linkList.Clear();
 			for(int i=0; i < cnt; i++)
 			{
-				int val = br.ReadInt32();
-				addLinkID(val);
+				addLinkID(br.ReadInt32());
 			}
 		}
 
