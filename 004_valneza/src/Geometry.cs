@@ -679,7 +679,7 @@ namespace valneza
             double y1 = p.Y;
             double x2, y2;
             int ctr = 0;
-            int cls = 0;
+            int crossings = 0;
             coordCount = coordList.Length / dimCount;
             for (int i = 1; i <= coordCount; i++)
             {
@@ -737,13 +737,13 @@ namespace valneza
                     {
                         ctr++;
                         if (_y >= y)
-                            cls++;
+                            crossings++;
                     }
                 }
                 x1 = x2;
                 y1 = y2;
             }
-            if (cls % 2 == 1)
+            if (crossings % 2 == 1)
             {
                 return true;
             }
