@@ -214,11 +214,11 @@ namespace valneza
 				return false;
 		}
 		
-		private void processFeature(Feature feature, int f)
+		private void processFeature(Feature feature, int record)
 		{
 			// The chainage search restarts from the first row for each feature.
 			curRow = 0;
-			sourceDBF.gotoRecord(f);
+			sourceDBF.gotoRecord(record);
 			if(!openRoadTable())
 			{ // released the resources if there is no segment table
 				segmentTable.Dispose();

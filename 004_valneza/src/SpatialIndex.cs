@@ -49,12 +49,10 @@ namespace valneza
 				offsetArray.Clear();
 				for (int i=0; i<tileOrder*tileOrder;i++)
 				{
-					int offs;
 					// Tile 0's head is at byte 4 and tile 1023's at byte 4096.
-					long offs2 = 4 + i*4; // 4 tile feature cnt, rows contain 4 byte offsets
-					sdxReader.BaseStream.Seek(offs2, SeekOrigin.Begin);
-					offs = sdxReader.ReadInt32();
-					offsetArray.Add(offs);
+					long headOffs = 4 + i*4; // 4 tile feature cnt, rows contain 4 byte offsets
+					sdxReader.BaseStream.Seek(headOffs, SeekOrigin.Begin);
+					offsetArray.Add(sdxReader.ReadInt32());
 				}
 				return true;
 			}
