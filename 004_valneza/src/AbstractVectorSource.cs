@@ -54,7 +54,7 @@ namespace valneza
 		public abstract bool Open(string connection, string table, string user, string pwd, string geometryfield, int geomfieldindex);
 		public abstract bool OpenFile(string file);
 		public abstract void Close();
-		public abstract bool Create(string spatialtable, int featuretype, Stream fs1, Stream fs2);
+		public abstract bool Create(string spatialtable, int featuretype, Stream shpStream, Stream shxStream);
 		public abstract bool Create(string connection, string table, string user, string pwd, string geometryfield, int geomfieldindex, double boxx1, double boxy1, double boxx2, double boxy2);
 		
 		public void ResetVisibleCounter()
@@ -131,8 +131,7 @@ namespace valneza
 				fs.Flush();
 				// now write head
 				fs.Seek(0, SeekOrigin.Begin);
-				int l = (int)fs.Length;
-				bw.Write(l);
+				bw.Write((int)fs.Length);
 				fs.Close();
 				return true;
 			}
@@ -172,7 +171,7 @@ namespace valneza
 						{
 							if (g.isWithin(x, y))
 							{
-								return (int)(f.FeatureID-1);
+								return f.FeatureID-1;
 							}
 						}
 						else if (f.GeometryType == Geometry.eGeometryTypes.gtLine)
@@ -183,7 +182,7 @@ namespace valneza
 							double dist = g.minimumPerpendicular(x, y, ref associd, ref ix, ref iy);
 							if (dist < mindist)
 							{
-								fid = (int)(f.FeatureID-1);
+								fid = f.FeatureID-1;
 								mindist = dist;
 							}
 						}
@@ -193,7 +192,7 @@ namespace valneza
 							double dist = CoGo.calcJoin(x, y, g.X(0), g.Y(0));
 							if (dist < mindist)
 							{
-								fid = (int)(f.FeatureID-1);
+								fid = f.FeatureID-1;
 								mindist = dist;
 							}
 						}

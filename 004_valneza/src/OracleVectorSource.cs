@@ -46,7 +46,7 @@ namespace valneza
 			isOpen = false;
 		}
 
-		public override bool Create(string spatialtable, int featuretype, Stream fs1, Stream fs2)
+		public override bool Create(string spatialtable, int featuretype, Stream shpStream, Stream shxStream)
 		{
 			return false;
 		}

@@ -82,13 +82,13 @@ namespace valneza
 			}
 		}
 			
-		override public bool Create(string spatialtable, int featuretype, Stream fs1, Stream fs2)
+		override public bool Create(string spatialtable, int featuretype, Stream shpStream, Stream shxStream)
 		{
 			try
 			{
 				this.SpatialTable = spatialtable;
-				shpWriter = new BinaryWriter(fs1);
-				shxWriter = new BinaryWriter(fs2);
+				shpWriter = new BinaryWriter(shpStream);
+				shxWriter = new BinaryWriter(shxStream);
 
 				// The header id is stored big-endian, as the shapefile format requires. The other
 				// header numbers are written as they are.
@@ -370,9 +370,7 @@ namespace valneza
 			// closed.
 			Reopen();
 			// Compute the location of the record in the SHX file
-			int ofs;
-			ofs = 100 + (id - 1) * 8;
-			shxReader.BaseStream.Seek(ofs, SeekOrigin.Begin);
+			shxReader.BaseStream.Seek(100 + (id - 1) * 8, SeekOrigin.Begin);
 			shxRecord.readFromStream(shxReader);
 			// multiply by 2 to get to the offset in bytes
 			return shxRecord.Offset * 2;
@@ -407,7 +405,7 @@ namespace valneza
 				Geometry geometry;
 				// Shape type 1 (point) records hold a type int followed by a single X and Y. Every
 				// other type is read as a multi-part record with a part index list.
-				if (shapeHeader.shapeType == 1)
+				if (shapeHeader.shapeType == (int)Geometry.eGeometryTypes.gtPoint)
 				{
 					geometry = new Geometry(2, 1);
 					geometry.geometryType = (Geometry.eGeometryTypes)shapeHeader.shapeType;
@@ -518,16 +516,16 @@ namespace valneza
 			{
 				switch (shapeHeader.shapeType)
 				{
-					case 1:		// point
+					case (int)Geometry.eGeometryTypes.gtPoint:		// point
 						appendPoint(f);
 						break;
-					case 3:		// polyline
+					case (int)Geometry.eGeometryTypes.gtLine:		// polyline
 						appendLinePoly(f);
 						break;
 					case 23:	// polyline M
 						appendLinePoly(f);
 						break;
-					case 5:		// polygon
+					case (int)Geometry.eGeometryTypes.gtPolygon:		// polygon
 						appendLinePoly(f);
 						break;
 					// Types 2 and 4 write no content, which leaves a record with only its header.
@@ -538,14 +536,14 @@ namespace valneza
 				}
 					
 				// update the record head and the content length
-				recordHead.contentLength = (int)newContentLength / 2;
+				recordHead.contentLength = newContentLength / 2;
 					
 				// write the header back
 				// update the headers...
 				shpWriter.BaseStream.Seek(newFeatureOffset, SeekOrigin.Begin);
 				recordHead.saveToStream(shpWriter);
 
-				shxRecord.contentLength = (int)newContentLength / 2;
+				shxRecord.contentLength = newContentLength / 2;
 
 				// Index entries are written at their fixed slot, 100 plus 8 bytes per earlier
 				// record, instead of being appended.
@@ -625,7 +623,7 @@ namespace valneza
 		{
 			// A point record's content is a 4-byte type plus two 8-byte doubles, 20 bytes in
 			// total.
-			int shapeType = 1;
+			int shapeType = (int)Geometry.eGeometryTypes.gtPoint;
 			shpWriter.Write(shapeType);
 			newContentLength += 4;
 			shpWriter.Write(f.Geometries.Items(0).X(0));
@@ -714,8 +712,7 @@ namespace valneza
 			get
 			{
 				Reopen();
-				GSRectangle box = new GSRectangle(shapeHeader.x1, shapeHeader.y1, shapeHeader.x2, shapeHeader.y2);
-				return box;
+				return new GSRectangle(shapeHeader.x1, shapeHeader.y1, shapeHeader.x2, shapeHeader.y2);
 			}
 		}//BoundingBox
 
@@ -780,46 +777,46 @@ namespace valneza
 		{
 			try
 			{
-				FileStream fs1 = new FileStream(zip, FileMode.Open);
-				BinaryReader br = new BinaryReader(fs1);
-				FileStream fs2 = new FileStream(shp, FileMode.Create);
+				FileStream zipStream = new FileStream(zip, FileMode.Open);
+				BinaryReader br = new BinaryReader(zipStream);
+				FileStream shpStream = new FileStream(shp, FileMode.Create);
 				// Replaces only the last character of the path, so "a.shp" becomes "a.shx".
 				string shx = shp.Substring(0, shp.Length - 1) + "x";
-				FileStream fs3 = new FileStream(shx, FileMode.Create);
+				FileStream shxStream = new FileStream(shx, FileMode.Create);
 
 				// Extracts from zpg format
-				int shpFlag = br.ReadInt32();
+				int fileLength = br.ReadInt32();
 				int shpSize = br.ReadInt32();
 				// The stored size is checked against the bytes left in the file before any buffer
 				// is allocated, so a corrupt size cannot trigger a huge allocation.
-				if (shpSize < 0 || shpSize > fs1.Length - fs1.Position)
+				if (shpSize < 0 || shpSize > zipStream.Length - zipStream.Position)
 				{
-					fs1.Close();
-					fs2.Close();
-					fs3.Close();
+					zipStream.Close();
+					shpStream.Close();
+					shxStream.Close();
 					throw new InvalidDataException("Invalid SHP size in zipped shapefile: " + shpSize);
 				}
 				byte [] buf = new byte[shpSize];
-				fs1.Read(buf, 0, shpSize);
-				fs2.Write(buf, 0, shpSize);
+				zipStream.Read(buf, 0, shpSize);
+				shpStream.Write(buf, 0, shpSize);
 
-				int shxFlag = br.ReadInt32();
-				if (shxFlag < 0 || shxFlag > fs1.Length - fs1.Position)
+				int shxSize = br.ReadInt32();
+				if (shxSize < 0 || shxSize > zipStream.Length - zipStream.Position)
 				{
-					fs1.Close();
-					fs2.Close();
-					fs3.Close();
-					throw new InvalidDataException("Invalid SHX size in zipped shapefile: " + shxFlag);
+					zipStream.Close();
+					shpStream.Close();
+					shxStream.Close();
+					throw new InvalidDataException("Invalid SHX size in zipped shapefile: " + shxSize);
 				}
-				buf = new byte[shxFlag];
-				fs1.Read(buf, 0, shxFlag);
-				fs3.Write(buf, 0, shxFlag);
+				buf = new byte[shxSize];
+				zipStream.Read(buf, 0, shxSize);
+				shxStream.Write(buf, 0, shxSize);
 				
-				fs1.Close();
-				fs2.Flush();
-				fs2.Close();
-				fs3.Flush();
-				fs3.Close();
+				zipStream.Close();
+				shpStream.Flush();
+				shpStream.Close();
+				shxStream.Flush();
+				shxStream.Close();
 
 				return true;
 			}
@@ -893,7 +890,7 @@ namespace valneza
 				recordHead.readFromStream(shpReader);
 
 				// use special project for point files
-				if (shapeHeader.shapeType == 1)
+				if (shapeHeader.shapeType == (int)Geometry.eGeometryTypes.gtPoint)
 				{
 					int shapetype = shpReader.ReadInt32();
 					double x = shpReader.ReadDouble();
@@ -912,7 +909,7 @@ namespace valneza
 
 					// loop through all the parts to project all the coordinates
 					// this only works because the chunks are read contiguously!
-					long datalen = shpReader.BaseStream.Position;
+					long coordinateOffset = shpReader.BaseStream.Position;
 					for (int i = 1; i <= polyRec.PartCount; i++)
 					{
 						// Compute the number of points
@@ -923,8 +920,8 @@ namespace valneza
 							double x = shpReader.ReadDouble();
 							double y = shpReader.ReadDouble();
 							projectCoordinates(x, y, 
-								(int)datalen, projection);
-							datalen += 16;
+								(int)coordinateOffset, projection);
+							coordinateOffset += 16;
 						}
 					}
 				}
