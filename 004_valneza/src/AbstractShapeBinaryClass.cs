@@ -24,9 +24,8 @@ namespace valneza
 			MemoryStream ms = new MemoryStream(bv);
 			BinaryReader br = new BinaryReader(ms,System.Text.Encoding.ASCII);
 			ms.Seek(0, SeekOrigin.Begin);
-			int ind = br.ReadInt32();
 			
-			return ind;
+			return br.ReadInt32();
 		}
 		/// <summary>
 		/// Inverse of bigToLittle: 10 becomes 00 00 00 0A.

@@ -34,8 +34,7 @@ namespace valneza
 				partList.Clear();
 				for(int i=0; i<=partCount; i++)
 				{
-					int j = 0;
-					partList.Add(j);
+					partList.Add(0);
 				}
 			}
 		}	
@@ -54,8 +53,7 @@ namespace valneza
 				partList.Clear();
 				for(int i=0; i<partCount;i++)
 				{
-					int ptr = br.ReadInt32();
-					partList.Add(ptr);
+					partList.Add(br.ReadInt32());
 				}
 				partList.Add(pointCount);
 
@@ -72,10 +70,10 @@ namespace valneza
 			try
 			{
 				bw.Write(shapeType);
-				bw.Write((double)x1);
-				bw.Write((double)y1);
-				bw.Write((double)x2);
-				bw.Write((double)y2);
+				bw.Write(x1);
+				bw.Write(y1);
+				bw.Write(x2);
+				bw.Write(y2);
 				bw.Write(partCount);
 				bw.Write(pointCount);
 				// Only the part starts are written here; the end marker and the points are not.
