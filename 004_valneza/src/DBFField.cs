@@ -34,20 +34,20 @@ namespace valneza
         {
             ;
         }
-        public bool loadFromStream(BinaryReader bw)
+        public bool loadFromStream(BinaryReader br)
         {
             try
             {
                 for (int i = 0; i < 11; i++)
-                    name[i] = bw.ReadChar();
+                    name[i] = br.ReadChar();
 
                 for (int i = 0; i < 5; i++)
-                    fieldType[i] = bw.ReadChar();
+                    fieldType[i] = br.ReadChar();
 
-                fieldLength = bw.ReadByte();
-                decimalCount = bw.ReadByte();
+                fieldLength = br.ReadByte();
+                decimalCount = br.ReadByte();
                 for (int i = 0; i < 14; i++)
-                    dummy[i] = bw.ReadChar();
+                    dummy[i] = br.ReadChar();
                 return true;
             }
             catch (Exception err)
@@ -64,13 +64,13 @@ namespace valneza
         {
             get
             {
-                string sb = "";
+                string fieldName = "";
                 for (int i = 0; i < 11; i++)
                 {
                     if (name[i] != 0)
-                        sb += name[i];
+                        fieldName += name[i];
                 }
-                return sb;
+                return fieldName;
             }
             set
             {
@@ -95,13 +95,13 @@ namespace valneza
                 for (int j = 0; j < 4; j++)
                     bw.Write(ff);
 
-                ff = (byte)fieldLength;
+                ff = fieldLength;
                 bw.Write(ff);
-                ff = (byte)decimalCount;
+                ff = decimalCount;
                 bw.Write(decimalCount);
                 for (i = 0; i < 14; i++)
                 {
-                    ff = (byte)0;
+                    ff = 0;
                     bw.Write(ff);
                 }
                 return true;
@@ -120,9 +120,7 @@ namespace valneza
         {
             try
             {
-                char[] inx = new char[fieldLength];
-                inx = br.ReadChars(fieldLength);
-                Value = new String(inx).Trim();
+                Value = new String(br.ReadChars(fieldLength)).Trim();
                 return true;
             }
             catch (Exception err)
@@ -142,7 +140,7 @@ namespace valneza
             {
                 int n;
                 if (Value.Length > fieldLength)
-                    n = (int)fieldLength;
+                    n = fieldLength;
                 else
                     n = Value.Length;
 

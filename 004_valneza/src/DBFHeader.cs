@@ -99,7 +99,7 @@ namespace valneza
                     thefield.fieldIndex = loop;
 
                     fieldList.Add(thefield);
-                    ((DBFField)fieldList[loop]).loadFromStream(br);
+                    thefield.loadFromStream(br);
                 }
 
                 return true;

@@ -62,16 +62,16 @@ namespace valneza
             return sb.ToString().CompareTo(key);
         }
 
-        public bool Write(BinaryWriter br, int rn)
+        public bool Write(BinaryWriter bw, int rn)
         {
             try
             {
                 int pos = 4 + ((rn - 1) * recordSize);
-                br.Seek(pos, SeekOrigin.Begin);
-                br.Write(Position);
-                br.Write(nextRecord);
-                br.Write(previousRecord);
-                br.Write(indexValue);
+                bw.Seek(pos, SeekOrigin.Begin);
+                bw.Write(Position);
+                bw.Write(nextRecord);
+                bw.Write(previousRecord);
+                bw.Write(indexValue);
                 return true;
             }
             catch (Exception)

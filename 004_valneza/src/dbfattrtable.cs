@@ -233,8 +233,8 @@ namespace valneza
 			{
 				Open("",TableName);
 				currentRecord=rn;
-				int thisRecord=dbfHeader.headerSize+1 + rn*dbfHeader.recordSize;
-				dbfReader.BaseStream.Seek(thisRecord,System.IO.SeekOrigin.Begin);
+				int recordOffset=dbfHeader.headerSize+1 + rn*dbfHeader.recordSize;
+				dbfReader.BaseStream.Seek(recordOffset,System.IO.SeekOrigin.Begin);
 				for(int i=0;i<dbfHeader.fieldCount;i++)
 				{
 					dbfHeader.Fields(i).readValue(dbfReader);
@@ -258,8 +258,8 @@ namespace valneza
 		public override bool setFieldValue(string field,string value)
 		{
 			// need to seek to the correct record. currentRecord stores this.
-			int thisRecord=dbfHeader.headerSize + currentRecord *dbfHeader.recordSize;
-			dbfWriter.BaseStream.Seek(thisRecord,SeekOrigin.Begin);
+			int recordOffset=dbfHeader.headerSize + currentRecord *dbfHeader.recordSize;
+			dbfWriter.BaseStream.Seek(recordOffset,SeekOrigin.Begin);
 			dbfWriter.Write(' ');	// write the "not deleted flag
 			for(int i=0;i<dbfHeader.fieldCount;i++)
 			{
@@ -297,7 +297,7 @@ namespace valneza
 					{}
 				if(s.Length>dbfHeader.Fields(i).fieldLength)
 				{
-					s=s.Substring(0,(int)dbfHeader.Fields(i).fieldLength);
+					s=s.Substring(0,dbfHeader.Fields(i).fieldLength);
 				}
 				
 				sb=new StringBuilder();
@@ -314,7 +314,7 @@ namespace valneza
 				s=dbfHeader.Fields(i).Value;
 				if(s.Length>dbfHeader.Fields(i).fieldLength)
 				{
-					s=s.Substring(0,(int)dbfHeader.Fields(i).fieldLength);
+					s=s.Substring(0,dbfHeader.Fields(i).fieldLength);
 				}
 				// we need to pad the string with spaces.
 				StringBuilder temp=new StringBuilder();
@@ -430,9 +430,9 @@ namespace valneza
 				System.IO.BinaryReader tinput=new System.IO.BinaryReader(ifs);
 				int retval=tinput.ReadInt32();
 				// this is the return value for the data section size
-				int fieldsize=tinput.ReadInt32();
+				int fieldCount=tinput.ReadInt32();
 				
-				for(int i=0;i<fieldsize;i++)
+				for(int i=0;i<fieldCount;i++)
 				{
 					AttributeField fld=new AttributeField();
 					fld.FieldSize=tinput.ReadInt32();
@@ -445,7 +445,7 @@ namespace valneza
 				for(int r=0;r<numRecords;r++)
 				{
 					theDBF.Append();
-					for(int i=0;i<fieldsize;i++)
+					for(int i=0;i<fieldCount;i++)
 					{
 						string val=readString(tinput);
 						theDBF.setFieldValue(theDBF.Fields(i).FieldName,val);
