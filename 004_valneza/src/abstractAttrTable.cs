@@ -46,7 +46,7 @@ namespace valneza
 		protected string  previousLabel="";
 		protected GSTableTypes tableType = GSTableTypes.ttDBF;
 		public bool HasUserFields=false;
-		protected QuasaVia.ODBCConn o = new QuasaVia.ODBCConn();
+		protected QuasaVia.ODBCConn odbc = new QuasaVia.ODBCConn();
 		
 		protected int labelFieldIndex=0;
 		public int themeFieldIndex=-1;
@@ -79,7 +79,7 @@ namespace valneza
 		}
 
 		public QuasaVia.ODBCConn ODBC{
-			get{return o;}			
+			get{return odbc;}			
 		}
 		/// <summary>
 		/// opens the attribute table from connection string and tablename
@@ -325,12 +325,12 @@ namespace valneza
 				}
 
 				//no datatable drawn, cant be shown then
-				if(o.Table==null){
+				if(odbc.Table==null){
 					return true;
 				}
 
 				//shown all then its shown
-				if(RecordCount()==o.Table.Rows.Count){
+				if(RecordCount()==odbc.Table.Rows.Count){
 					return true;
 				}
 				//just goto the record here, we dont mind
@@ -339,16 +339,16 @@ namespace valneza
 				// row; a feature is drawn when any row matches.
 				string theFID= getFieldValue(0);
 				bool found=false;
-				for(int j=0;j<o.Table.Rows.Count;j++){
+				for(int j=0;j<odbc.Table.Rows.Count;j++){
 
 					//we need to match the first one, then goto
 					//the next one, if they are good, then set the flag
 					//and shoot out
-					if(theFID.CompareTo(Convert.ToString(o.Table.Rows[j][0]))==0){
+					if(theFID.CompareTo(Convert.ToString(odbc.Table.Rows[j][0]))==0){
 						found=true;
-						for(int k=0;k<o.Table.Columns.Count && found==true;k++){
+						for(int k=0;k<odbc.Table.Columns.Count && found==true;k++){
 							string theValue= getFieldValue(k);
-							if(theFID.CompareTo(Convert.ToString(o.Table.Rows[j][0]))!=0){
+							if(theFID.CompareTo(Convert.ToString(odbc.Table.Rows[j][0]))!=0){
 								found=false;
 							}
 						}
@@ -678,7 +678,7 @@ namespace valneza
 							//for polylines it gets the longest segment center as the "labelable part"
 							valneza.GSPoint cent;
 							double angle=0.0;
-							if(vs.FeatureType()==1 || vs.FeatureType()==5){
+							if(vs.FeatureType()==(int)Geometry.eGeometryTypes.gtPoint || vs.FeatureType()==(int)Geometry.eGeometryTypes.gtPolygon){
 								cent = f.LargestPartCentroid;
 							}
 							else{
@@ -736,7 +736,7 @@ namespace valneza
 					return;
 				}
 				//well lets just put it above the background for now
-				if(vs.FeatureType()==1)
+				if(vs.FeatureType()==(int)Geometry.eGeometryTypes.gtPoint)
 				{
 					// For feature type 1 the label moves up by one font height so it sits above
 					// the centroid.
