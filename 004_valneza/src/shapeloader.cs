@@ -133,22 +133,22 @@ namespace valneza
 
         // Extract the shp file
         FileStream fs = new FileStream(shp, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-        BinaryWriter sw = new BinaryWriter(fs);
+        BinaryWriter bw = new BinaryWriter(fs);
         // Only the first row is read; an empty table throws here and the method returns false.
-        BinaryReader sr = new BinaryReader(new MemoryStream((byte[])dt.Rows[0]["shp"]));
+        BinaryReader br = new BinaryReader(new MemoryStream((byte[])dt.Rows[0]["shp"]));
         // Copies byte by byte from the stored array into the new file.
-        for (int i = 0; i < sr.BaseStream.Length; i++) {
-          sw.Write(sr.ReadByte());
+        for (int i = 0; i < br.BaseStream.Length; i++) {
+          bw.Write(br.ReadByte());
         }
         fs.Close();
 
         // Extract the shx file
         string fn = shp.Substring(0,shp.Length-1) + "x";
         fs = new FileStream(fn, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-        sw = new BinaryWriter(fs);
-        sr = new BinaryReader(new MemoryStream((byte[])dt.Rows[0]["shx"]));
-        for (int i = 0; i < sr.BaseStream.Length; i++) {
-          sw.Write(sr.ReadByte());
+        bw = new BinaryWriter(fs);
+        br = new BinaryReader(new MemoryStream((byte[])dt.Rows[0]["shx"]));
+        for (int i = 0; i < br.BaseStream.Length; i++) {
+          bw.Write(br.ReadByte());
         }
         fs.Close();
         odbcConn.Close();
