@@ -85,13 +85,12 @@ namespace valneza
         }
         int iB = Convert.ToInt32(sBbuilder.ToString());
         // The alpha channel is always 255, because this overload takes only red, green and blue.
-        System.Drawing.Color tst = System.Drawing.Color.FromArgb(iR, iG, iB);
-        return tst;
+        return System.Drawing.Color.FromArgb(iR, iG, iB);
       }
       else
       {
         // White is the result for any name that is not in the table.
-        System.Drawing.Color returpColor = System.Drawing.Color.White;
+        System.Drawing.Color notFoundColor = System.Drawing.Color.White;
         // Scans the first 148 slots. These are the slots filled by populateSVGColours.
         for (int i = 0; i < 148; i++)
         {
@@ -110,7 +109,7 @@ namespace valneza
           }
         }
         // Reached for unknown names, which fall back to White rather than throwing.
-        return returpColor;
+        return notFoundColor;
       }
     }
 

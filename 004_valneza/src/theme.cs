@@ -141,8 +141,7 @@ namespace valneza
 		private System.Drawing.Color fromIntColour(int i)
 		{
 			byte[] myBytes=BitConverter.GetBytes(i);
-			System.Drawing.Color redder=System.Drawing.Color.FromArgb(myBytes[3],myBytes[2],myBytes[1],myBytes[0]);
-			return redder;
+			return System.Drawing.Color.FromArgb(myBytes[3],myBytes[2],myBytes[1],myBytes[0]);
 		}
 		public void loadFromDB(DBConnection conn,int id)
 		{
