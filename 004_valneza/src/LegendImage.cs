@@ -205,10 +205,10 @@ namespace valneza
 
       private void drawOperational(string descr)
       {
-         Theme mylineTheme = new Theme();
+         Theme boxTheme = new Theme();
          // Enlarged by one pixel above and three below the sample rectangle.
-         theGraphics.DrawRectangle(mylineTheme.ThemePen,graphicRect.Left,graphicRect.Top-1,graphicRect.Width,graphicRect.Height+3);
-         theGraphics.FillRectangle(mylineTheme.ThemeBrush,graphicRect.Left,graphicRect.Top-1,graphicRect.Width,graphicRect.Height+3);
+         theGraphics.DrawRectangle(boxTheme.ThemePen,graphicRect.Left,graphicRect.Top-1,graphicRect.Width,graphicRect.Height+3);
+         theGraphics.FillRectangle(boxTheme.ThemeBrush,graphicRect.Left,graphicRect.Top-1,graphicRect.Width,graphicRect.Height+3);
 
          Theme textTheme = new Theme();
          Graphic zoneLetter = new Graphic(1);
@@ -259,9 +259,9 @@ namespace valneza
 
          Graphic aGraphic = new Graphic(1);
          // Centre of the legend's width, whatever rectangle the last drawThemeGraphic call left.
-         int mapCenter = lWidth/2;
+         int legendCenter = lWidth/2;
          captionTextTheme.StringFormat.Alignment = StringAlignment.Center;
-         aGraphic.drawText(theGraphics,captionTextTheme,mapCenter,topOffset/2,MainCaption,100);
+         aGraphic.drawText(theGraphics,captionTextTheme,legendCenter,topOffset/2,MainCaption,100);
 
          // Text pass and symbol pass both start from the same first row below the caption.
          currentY = topOffset;

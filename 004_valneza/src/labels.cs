@@ -9,7 +9,7 @@ namespace valneza
     private ArrayList labelList;
     private Graphic theGraphic;
     public bool AllowOverlaps = false;
-    private double theFactor = 1.0;
+    private double textWidthFactor = 1.0;
 
     public Labels()
     {
@@ -25,12 +25,11 @@ namespace valneza
       Theme theme, double scale, double angle
       )
     {
-      // Ten wide characters give an average width per character, so a 120-pixel box sets theFactor
-      // to 12.
-      string test = "wwwwwwwwww";
-      Rectangle bb = theGraphic.getTextRect(theme, test, scale, angle);
+      // Ten wide characters give an average width per character, so a 120-pixel box sets
+      // textWidthFactor to 12.
+      Rectangle bb = theGraphic.getTextRect(theme, "wwwwwwwwww", scale, angle);
       // Integer division: the width is truncated before being stored as a double.
-      theFactor = bb.Width/10;
+      textWidthFactor = bb.Width/10;
     }
     
     private Rectangle getTextRect(Theme theme, string text) 
