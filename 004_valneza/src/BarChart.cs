@@ -35,7 +35,7 @@ namespace valneza
 				double curheight = 0;
 				double vheight = 0;
 				
-				double lheight = (double)ChartRectangle.Height * 0.80;
+				double lheight = ChartRectangle.Height * 0.80;
 				
 				DrawLegend(g);
 				for(int i=0; i < Fields.Count; i++)

@@ -178,7 +178,7 @@ namespace valneza
         /// </summary>
         private int isInNumbers(double nfrom, double nto, int lrstruct)
         {
-            if ((int)lrstruct == (int)HouseNumberStructures.hnNoNumbers)
+            if (lrstruct == (int)HouseNumberStructures.hnNoNumbers)
                 return 0;
 
             // missing data
@@ -198,14 +198,14 @@ namespace valneza
                     return 0;
             }
 
-            if ((int)lrstruct == (int)HouseNumberStructures.hnEven)
+            if (lrstruct == (int)HouseNumberStructures.hnEven)
             {
                 if (StreetNumber % 2 == 0)
                     return 1;
                 else
                     return 0;
             }
-            else if ((int)lrstruct == (int)HouseNumberStructures.hnOdd)
+            else if (lrstruct == (int)HouseNumberStructures.hnOdd)
             {
                 // In C# the remainder of a negative odd number is -1, so negative numbers never
                 // count as odd.

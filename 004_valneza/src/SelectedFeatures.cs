@@ -92,7 +92,7 @@ namespace valneza
             SelectedFeature f = (SelectedFeature)selectedList[i];
             // layerID is used as a position in the layer list, so reordering or removing layers
             // changes which layer is read.
-            Feature ff = (Feature)mapView.Layers.Items(f.layerID).VectorSource.getFeature(f.featureID, true);
+            Feature ff = mapView.Layers.Items(f.layerID).VectorSource.getFeature(f.featureID, true);
             this.drawSelectBlock(ff.BoundingBox.X1, ff.BoundingBox.Y1, g);
             this.drawSelectBlock((ff.BoundingBox.X1 + ff.BoundingBox.X2) / 2, ff.BoundingBox.Y1, g);
             this.drawSelectBlock(ff.BoundingBox.X1, ff.BoundingBox.Y2, g);

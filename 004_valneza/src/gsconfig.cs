@@ -150,7 +150,7 @@ namespace valneza
         FileMode.Open,
         FileAccess.Read,
         FileShare.ReadWrite);
-        BinaryReader br = new BinaryReader((System.IO.Stream)fs);
+        BinaryReader br = new BinaryReader(fs);
         lastID = br.ReadInt32() + 1;
         fs.Close();
       }
@@ -158,7 +158,7 @@ namespace valneza
 
       // Create truncates the file, so the stored value is always exactly one int.
       FileStream fs2 = new FileStream(lastfile, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-      BinaryWriter bw = new BinaryWriter((System.IO.Stream)fs2);
+      BinaryWriter bw = new BinaryWriter(fs2);
       bw.Write(lastID);
       bw.Flush();
       fs2.Close();
