@@ -146,22 +146,22 @@ namespace valneza
       string lastfile = Path.GetTempPath();
       lastfile+= @"mgcid.dat";
       try {
-        FileStream fs = new FileStream(lastfile,
+        FileStream readStream = new FileStream(lastfile,
         FileMode.Open,
         FileAccess.Read,
         FileShare.ReadWrite);
-        BinaryReader br = new BinaryReader(fs);
+        BinaryReader br = new BinaryReader(readStream);
         lastID = br.ReadInt32() + 1;
-        fs.Close();
+        readStream.Close();
       }
       catch (Exception) {}
 
       // Create truncates the file, so the stored value is always exactly one int.
-      FileStream fs2 = new FileStream(lastfile, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-      BinaryWriter bw = new BinaryWriter(fs2);
+      FileStream writeStream = new FileStream(lastfile, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+      BinaryWriter bw = new BinaryWriter(writeStream);
       bw.Write(lastID);
       bw.Flush();
-      fs2.Close();
+      writeStream.Close();
       return lastID;
     }
 
