@@ -141,8 +141,7 @@ namespace valneza
 					for (int i = 0; i < attrTable.RecordCount(); i++)
 					{
 						attrTable.gotoRecord(i);
-						string s = attrTable.getFieldValue(address.KeyField);
-						if (address.isKeyMatch(s))
+						if (address.isKeyMatch(attrTable.getFieldValue(address.KeyField)))
 						{
 							GeocodingLocality loc = new GeocodingLocality();
 							loc.FeatureNumber = i;

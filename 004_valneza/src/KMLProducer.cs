@@ -87,8 +87,7 @@ namespace valneza
 			{
 				kmlStr.Append("<LineString>\n");
 				kmlStr.Append("<coordinates>\n");
-				Geometry g  = feature.Geometries.Items(j);
-				writeCoordinates(g);
+				writeCoordinates(feature.Geometries.Items(j));
 				kmlStr.Append("</coordinates>\n");
 				kmlStr.Append("</LineString>\n");
 			}
@@ -100,8 +99,7 @@ namespace valneza
 			{
 				kmlStr.Append("<Polygon>\n");
 				kmlStr.Append("<outerBoundaryIs>\n<LinearRing>\n<coordinates>\n");
-				Geometry g  = feature.Geometries.Items(j);
-				writeCoordinates(g);
+				writeCoordinates(feature.Geometries.Items(j));
 				kmlStr.Append("</coordinates>\n</LinearRing>\n</outerBoundaryIs>\n");
 				kmlStr.Append("</Polygon>\n");
 			}

@@ -164,13 +164,13 @@ namespace valneza
                 userGeom.AddCoordinate(ptt);
             }
 
-            Geometry uGeom = userGeom.createBuffer(this.bufferDistance);
+            Geometry bufferGeom = userGeom.createBuffer(this.bufferDistance);
 
             theGraphic.clearPoints();
 
-            for (int loop = 0; loop < uGeom.CoordinateCount; loop++)
+            for (int loop = 0; loop < bufferGeom.CoordinateCount; loop++)
             {
-                GSPoint ptt = uGeom.Coordinates(loop);
+                GSPoint ptt = bufferGeom.Coordinates(loop);
                 ct.CoordinateToDevice(ref ptt);
                 theGraphic.addPoint(ptt.iX, ptt.iY, false);
             }
