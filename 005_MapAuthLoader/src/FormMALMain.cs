@@ -70,7 +70,6 @@ namespace MapAuthLoader
             HttpWebRequest request;
             HttpWebResponse response = null;
             Stream stream;
-            String buffer;
             StringBuilder sb;
             byte[] byteBuffer;
             int byteCounter;
@@ -81,7 +80,6 @@ namespace MapAuthLoader
                 response = (HttpWebResponse)request.GetResponse();
                 stream = response.GetResponseStream();
 
-                buffer = null;
                 sb = new StringBuilder();
                 byteBuffer = new byte[8192];
                 byteCounter = 0;
@@ -90,8 +88,7 @@ namespace MapAuthLoader
                     byteCounter = stream.Read(byteBuffer, 0, byteBuffer.Length);
                     if (byteCounter != 0)
                     {
-                        buffer = Encoding.ASCII.GetString(byteBuffer, 0, byteCounter);
-                        sb.Append(buffer);
+                        sb.Append(Encoding.ASCII.GetString(byteBuffer, 0, byteCounter));
                     }
                 } while (byteCounter > 0);
                 response.Close();
@@ -140,7 +137,7 @@ namespace MapAuthLoader
             TextWriter tw;
             try
             {
-                tw = new StreamWriter((sb.ToString()));
+                tw = new StreamWriter(sb.ToString());
                 tw.WriteLine(this.newVersion);
                 tw.Close();
             }
@@ -208,7 +205,7 @@ namespace MapAuthLoader
                         fs.Write(byteBuffer, 0, byteCounter);
 
                         this.totalBytes += byteCounter;
-                        int percentage = (int)(((double)this.totalBytes / 1200000.0) * 100);
+                        int percentage = (int)((this.totalBytes / 1200000.0) * 100);
                         if (this.lastPercent != percentage)
                         {
                             this.lastPercent = percentage;
