@@ -247,7 +247,7 @@ namespace MapAuthor
                     // The field is read as an integer, so fractions are dropped. A value outside
                     // the control's Minimum..Maximum throws, which ends the whole populateForm
                     // through its catch.
-                    nud.Value = (decimal)metaTable.Fields.FieldByName(ctl.Name).AsInteger;
+                    nud.Value = metaTable.Fields.FieldByName(ctl.Name).AsInteger;
                 }
                 else if (ctltype.CompareTo("GSNumericText") == 0)
                 {
