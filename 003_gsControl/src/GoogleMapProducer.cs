@@ -586,25 +586,25 @@ namespace gsControl
         {
             // This returns a standalone snippet with fixed red styling that draws on the global
             // map variable instead of mp. It does not touch jsString.
-            StringBuilder tw = new StringBuilder("var polyCoords=[\n");
+            StringBuilder sb = new StringBuilder("var polyCoords=[\n");
 
             for (int c = 0; c < points.Count; c++)
             {
-                if (c > 0) tw.Append(",\n");
-                tw.Append(" new google.maps.LatLng("); tw.Append(points[c].Y.ToString(CultureInfo.InvariantCulture));
-                tw.Append(",");
-                tw.Append(points[c].X.ToString(CultureInfo.InvariantCulture));
-                tw.Append(")");                
+                if (c > 0) sb.Append(",\n");
+                sb.Append(" new google.maps.LatLng("); sb.Append(points[c].Y.ToString(CultureInfo.InvariantCulture));
+                sb.Append(",");
+                sb.Append(points[c].X.ToString(CultureInfo.InvariantCulture));
+                sb.Append(")");                
             }
 
-            tw.Append("]\n");
-            tw.Append("var polyg=new google.maps.Polygon({paths: polyCoords,\n");
-            tw.Append("strokeColor: \"#FF0000\",\n strokeOpacity: 0.8,\n ");
-            tw.Append("strokeWeight: 2,\n ");
-            tw.Append("fillColor: \"#FF0000\",     fillOpacity: 0.35   });\n");
+            sb.Append("]\n");
+            sb.Append("var polyg=new google.maps.Polygon({paths: polyCoords,\n");
+            sb.Append("strokeColor: \"#FF0000\",\n strokeOpacity: 0.8,\n ");
+            sb.Append("strokeWeight: 2,\n ");
+            sb.Append("fillColor: \"#FF0000\",     fillOpacity: 0.35   });\n");
 
-            tw.Append("polyg.setMap(map);\n");
-            return tw.ToString();
+            sb.Append("polyg.setMap(map);\n");
+            return sb.ToString();
         }
 
         #endregion
@@ -737,10 +737,9 @@ namespace gsControl
 
         }
 
-        private double estimatePixels( double x1,  double y1,  double x2,  double y2)
+        private double estimateDistance( double x1,  double y1,  double x2,  double y2)
         {
-            double dist = CoGo.LatLongDistance(x1, y1, x2, y2);
-            return dist;
+            return CoGo.LatLongDistance(x1, y1, x2, y2);
         }
         /// <summary>
         /// write the points that represent a feature so it can be drawn by google 
@@ -769,7 +768,7 @@ namespace gsControl
                 {     
                     // eliminate the points that are too close for the current resolution
                     // if we consider the map to be scalable at the current resolution
-                    double dist = estimatePixels(g.Coordinates(c).X, g.Coordinates(c).Y, lastx, lasty);
+                    double dist = estimateDistance(g.Coordinates(c).X, g.Coordinates(c).Y, lastx, lasty);
                     // Only points further than the resolution from the last point kept are
                     // written. The first and last points are always kept, so a line never loses
                     // its endpoints. The distance comes from CoGo.LatLongDistance, not from
