@@ -25,7 +25,6 @@ namespace gsControl
         private string tempFolder;
         private DBConnection dbConnection;
         private StringBuilder jsString;
-        private StringBuilder htmlString;
         private int instanceID = 0;
         private bool geocodeFlag = false;
         public List<gsEventArgs> geocodeAddresses = new List<gsEventArgs>();
