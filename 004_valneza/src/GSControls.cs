@@ -452,9 +452,9 @@ namespace valneza
 			// The radius is the pixel distance from the first point to the cursor, truncated to an
 			// int. A centre at (0,0) and the cursor at (3,4) gives a radius of 5 and an ellipse
 			// box of 10 by 10.
-			GSPoint ip = userGraphic.Coordinates(0);
-			int radius = (int)(Math.Sqrt((ip.iX -moveCoord.iX)*(ip.iX -moveCoord.iX)+(ip.iY-moveCoord.iY)*(ip.iY-moveCoord.iY)));
-			viewBitmaps.getTempGraphics().DrawEllipse(Pens.Black, ip.iX-radius, ip.iY-radius, radius*2, radius*2);
+			GSPoint centre = userGraphic.Coordinates(0);
+			int radius = (int)(Math.Sqrt((centre.iX -moveCoord.iX)*(centre.iX -moveCoord.iX)+(centre.iY-moveCoord.iY)*(centre.iY-moveCoord.iY)));
+			viewBitmaps.getTempGraphics().DrawEllipse(Pens.Black, centre.iX-radius, centre.iY-radius, radius*2, radius*2);
 			viewBitmaps.copyTempGraphics(g);
 		}
 
