@@ -75,22 +75,20 @@ namespace valneza
 				BinaryWriter bw = new BinaryWriter(outStream);
 				try
 				{
-					int length = 0;
 					// The response is expected to begin with a 4-byte length that counts itself;
 					// for a file name without ".jpeg" that length is copied to the output as well.
-					length = brIn.ReadInt32();
+					int length = brIn.ReadInt32();
 					if(filename.IndexOf(".jpeg") < 0)
 						bw.Write(length);
 					// Payload after the length is copied in 1024-byte blocks plus a remainder,
 					// e.g. length = 2052 gives 2 blocks and 0 left over.
 					int blocks = (length-4)/1024;
-					byte[] bt = new byte[1024];
+					byte[] bt;
 					for(block =0;block<blocks;block++){
 						bt = brIn.ReadBytes(1024);
 						bw.Write(bt,0,1024);
 					}
 					Int32 remain = (length-4) - blocks*1024;
-					bt=new byte[remain];
 					bt=brIn.ReadBytes(remain);
 					bw.Write(bt,0,remain);
 				}
