@@ -636,7 +636,6 @@ namespace valneza
 			// layers use their bounding box. Oracle spatial tables are not included here, unlike
 			// in autoCalcExtents. With none of these layers, the result stays at the inverted
 			// ±9.0E+99 sentinels.
-			GSRectangle res = new GSRectangle(9.0E+99, 9.0E+99, -9.0E+99, -9.0E+99);
 			double nx1 = 9.0E+99; 
 			double ny1 = 9.0E+99; 
 			double nx2 = -9.0E+99; 
@@ -668,8 +667,7 @@ namespace valneza
 						ny2 = this.Layers.Items(i).VectorSource.BoundingBox.Y2; 
 				}
 			}	
-			res = new GSRectangle(nx1, ny1, nx2, ny2); 
-			return res; 
+			return new GSRectangle(nx1, ny1, nx2, ny2); 
 		}
 
 		/// <summary>
