@@ -42,9 +42,7 @@ namespace valneza
             // returned.
             Image img = Image.FromFile(ImageFile);
 
-            Rectangle destRect = getDestRect(ct,img);
-
-            g.DrawImage(img,destRect,0,0,img.Width,img.Height,GraphicsUnit.Pixel);
+            g.DrawImage(img,getDestRect(ct,img),0,0,img.Width,img.Height,GraphicsUnit.Pixel);
 
             img.Dispose();
             return true;

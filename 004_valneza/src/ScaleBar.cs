@@ -77,8 +77,7 @@ namespace valneza
 		try
 		{
 		EncoderParameter ep = new EncoderParameter(Encoder.Quality,100L);
-		ImageCodecInfo[] info = ImageCodecInfo.GetImageEncoders();
-		foreach(ImageCodecInfo ici in info)
+		foreach(ImageCodecInfo ici in ImageCodecInfo.GetImageEncoders())
 		{
 			if(ici.FormatDescription.ToLower().CompareTo("jpeg")==0)
 			{

@@ -124,8 +124,7 @@ namespace valneza
          }
         public void cancelClipping(Graphics g)
         {
-            RectangleF orig = new RectangleF(0, 0, devW, devH);
-            g.SetClip(orig);
+            g.SetClip(new RectangleF(0, 0, devW, devH));
         }
 
         /// <summary>
@@ -361,8 +360,7 @@ namespace valneza
 
         public void clearOpaque()
         {
-            Brush b = new SolidBrush(Color.White);
-            opaqueGraphics.FillRectangle(b, 0, 0, devW, devH);
+            opaqueGraphics.FillRectangle(new SolidBrush(Color.White), 0, 0, devW, devH);
         }
         /// <summary>
         /// Blends the opaque layer into paint. opacity is the weight of the layer. At 0.25, a layer
