@@ -170,7 +170,6 @@ namespace valneza
             {
                 g.FillRectangle(legendBoxTheme.ThemeBrush,legendRectangle.Left,legendRectangle.Top,legendRectangle.Width,legendRectangle.Height);
                 g.DrawRectangle(legendBoxTheme.ThemePen,legendRectangle.Left,legendRectangle.Top,legendRectangle.Width,legendRectangle.Height);
-                Graphic g2=new Graphic(1);
                 for(int i=0;i<legendEntries.Count;i++)
                 {
                     ChartLegendEntry l=(ChartLegendEntry)legendEntries[i];
@@ -281,8 +280,6 @@ namespace valneza
             r=new Rectangle(x-(int)(strb.ToString().Trim().Length*TextWidthFactor/2)-10,y-(int)TextTheme.TextFont.Size,
                 (int)(strb.ToString().Trim().Length* TextWidthFactor),(int)(TextTheme.TextFont.Size*1.5));
             x-=10;
-            DrawingLabel l=new DrawingLabel();
-            l.LabelRectangle=r;
             // The label collection decides whether this label may be placed; the background box
             // and text are drawn only when it accepts it.
             if(labelColl.Add(strb.ToString().Trim(),TextTheme,x,y,scale,0))

@@ -54,7 +54,6 @@ namespace valneza
       }
 
       DrawingLabel d = new DrawingLabel();
-      Graphic g = new Graphic(1);
       Rectangle r = getTextRect(theme, text);
       // Fallback box used when the alignment is none of the three cases below.
       Rectangle dr = new Rectangle(0,0,1,1);
