@@ -86,8 +86,7 @@ namespace valneza
         {
             if(scale==100) return 1;
             // Calculate scaling factor for fonts, symbols, etc.
-            double x=System.Math.Log(100/scale);
-            return x*2;
+            return System.Math.Log(100/scale)*2;
         }
         /// <summary>
         /// Fields are read in the same order saveToStream writes them; change both together or
@@ -253,14 +252,11 @@ namespace valneza
             // it. Width alone sets the radius, so labels assume a square chart rectangle.
             double r1=Math.PI*(a1+a2/2)/180;
             double w2=this.chartRectangle.Width/2;
-            double x1=chartRectangle.X;
-            double y1=chartRectangle.Y;
             // Sine is subtracted because screen y grows downward while the slice angles run
             // counter-clockwise.
-            y=(int)y1+(int)w2-(int)(w2*2/3*Math.Sin(r1));
-            x=(int)x1+(int)w2+(int)(w2*2/3*Math.Cos(r1));
+            y=chartRectangle.Y+(int)w2-(int)(w2*2/3*Math.Sin(r1));
+            x=chartRectangle.X+(int)w2+(int)(w2*2/3*Math.Cos(r1));
             x+=5;
-            Rectangle r=new Rectangle(0,0,1,1);
             System.Text.StringBuilder strb=new System.Text.StringBuilder();
             if(isMapInstance)
             {
@@ -277,7 +273,7 @@ namespace valneza
             // Label box width is estimated from character count times TextWidthFactor, not
             // measured, so a wide font can overflow it. With 6 characters and the factor 11 it is
             // 66 pixels wide.
-            r=new Rectangle(x-(int)(strb.ToString().Trim().Length*TextWidthFactor/2)-10,y-(int)TextTheme.TextFont.Size,
+            Rectangle r=new Rectangle(x-(int)(strb.ToString().Trim().Length*TextWidthFactor/2)-10,y-(int)TextTheme.TextFont.Size,
                 (int)(strb.ToString().Trim().Length* TextWidthFactor),(int)(TextTheme.TextFont.Size*1.5));
             x-=10;
             // The label collection decides whether this label may be placed; the background box
