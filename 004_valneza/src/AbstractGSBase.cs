@@ -47,8 +47,7 @@ namespace valneza
             {
                 if (i < s.Length) 
                 {
-                    char c = s[i];
-                    bw.Write(c);
+                    bw.Write(s[i]);
                 }
                 else 
                 {
@@ -67,8 +66,7 @@ namespace valneza
             StringBuilder strb=new StringBuilder();
             for (int i = 0; i < length; i++)
             {
-                char c = br.ReadChar();
-                strb.Append(c);
+                strb.Append(br.ReadChar());
             }
             return strb.ToString();
         }

@@ -111,8 +111,7 @@ namespace valneza
          try
          {
             EncoderParameter ep = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality,100L);
-            ImageCodecInfo[] iciListData = ImageCodecInfo.GetImageEncoders();
-            foreach (ImageCodecInfo ic in iciListData){
+            foreach (ImageCodecInfo ic in ImageCodecInfo.GetImageEncoders()){
                // Matches on the codec's format description, compared case-insensitively to "png".
                if (ic.FormatDescription.ToLower().CompareTo("png") == 0)
                {

@@ -68,8 +68,7 @@ namespace valneza
 				// to 1 afterwards.
 				if(themeList.Count==0)
 				{
-					Theme t = new Theme();
-					themeList.Add(t);
+					themeList.Add(new Theme());
 				}
 				return (Theme)themeList[0];
 			}

@@ -160,8 +160,7 @@ namespace valneza
 
             for (int loop = 0; loop < coordList.Count; loop++)
             {
-                GSPoint ptt = (GSPoint)coordList[loop];
-                userGeom.AddCoordinate(ptt);
+                userGeom.AddCoordinate((GSPoint)coordList[loop]);
             }
 
             Geometry bufferGeom = userGeom.createBuffer(this.bufferDistance);

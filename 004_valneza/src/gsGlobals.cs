@@ -207,8 +207,7 @@ namespace valneza
       // shorter list would throw ArgumentOutOfRangeException.
       for (int i = 0; i < 150; i++)
       {
-        SVGColour item = new SVGColour();
-        svgColours.Add(item);
+        svgColours.Add(new SVGColour());
       }
       ((SVGColour)svgColours[0]).name = "aliceblue";
       ((SVGColour)svgColours[0]).rgb = System.Drawing.Color.FromArgb(240, 248, 255);

@@ -34,12 +34,11 @@ namespace valneza
     
     private Rectangle getTextRect(Theme theme, string text) 
     {   // Return an estimate of the text rectangle
-      Rectangle r = new Rectangle(
+      return new Rectangle(
         0, -8,
         (int)(theme.TextFont.Size * text.Length / 1.5),
         (int)(theme.TextFont.Size * 1.5)
         );
-      return r;
     }
 
     public bool Add(
