@@ -210,8 +210,8 @@ namespace valneza
          theGraphics.FillRectangle(boxTheme.ThemeBrush,graphicRect.Left,graphicRect.Top-1,graphicRect.Width,graphicRect.Height+3);
 
          Theme textTheme = new Theme();
-         Graphic zoneLetter = new Graphic(1);
-         zoneLetter.drawText(theGraphics,textTheme,(graphicRect.Left + (graphicRect.Width)/2),(graphicRect.Top-((graphicRect.Height)/2))+2,descr,100);
+         Graphic aGraphic = new Graphic(1);
+         aGraphic.drawText(theGraphics,textTheme,(graphicRect.Left + (graphicRect.Width)/2),(graphicRect.Top-((graphicRect.Height)/2))+2,descr,100);
       }
 
       private void drawSymbol(Theme theme)

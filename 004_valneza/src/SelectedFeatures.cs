@@ -92,15 +92,15 @@ namespace valneza
             SelectedFeature f = (SelectedFeature)selectedList[i];
             // layerID is used as a position in the layer list, so reordering or removing layers
             // changes which layer is read.
-            Feature ff = mapView.Layers.Items(f.layerID).VectorSource.getFeature(f.featureID, true);
-            this.drawSelectBlock(ff.BoundingBox.X1, ff.BoundingBox.Y1, g);
-            this.drawSelectBlock((ff.BoundingBox.X1 + ff.BoundingBox.X2) / 2, ff.BoundingBox.Y1, g);
-            this.drawSelectBlock(ff.BoundingBox.X1, ff.BoundingBox.Y2, g);
-            this.drawSelectBlock((ff.BoundingBox.X1 + ff.BoundingBox.X2) / 2, ff.BoundingBox.Y2, g);
-            this.drawSelectBlock(ff.BoundingBox.X2, ff.BoundingBox.Y2, g);
-            this.drawSelectBlock(ff.BoundingBox.X2, (ff.BoundingBox.Y2 + ff.BoundingBox.Y1) / 2, g);
-            this.drawSelectBlock(ff.BoundingBox.X2, ff.BoundingBox.Y1, g);
-            this.drawSelectBlock(ff.BoundingBox.X1, (ff.BoundingBox.Y2 + ff.BoundingBox.Y1) / 2, g);
+            Feature feature = mapView.Layers.Items(f.layerID).VectorSource.getFeature(f.featureID, true);
+            this.drawSelectBlock(feature.BoundingBox.X1, feature.BoundingBox.Y1, g);
+            this.drawSelectBlock((feature.BoundingBox.X1 + feature.BoundingBox.X2) / 2, feature.BoundingBox.Y1, g);
+            this.drawSelectBlock(feature.BoundingBox.X1, feature.BoundingBox.Y2, g);
+            this.drawSelectBlock((feature.BoundingBox.X1 + feature.BoundingBox.X2) / 2, feature.BoundingBox.Y2, g);
+            this.drawSelectBlock(feature.BoundingBox.X2, feature.BoundingBox.Y2, g);
+            this.drawSelectBlock(feature.BoundingBox.X2, (feature.BoundingBox.Y2 + feature.BoundingBox.Y1) / 2, g);
+            this.drawSelectBlock(feature.BoundingBox.X2, feature.BoundingBox.Y1, g);
+            this.drawSelectBlock(feature.BoundingBox.X1, (feature.BoundingBox.Y2 + feature.BoundingBox.Y1) / 2, g);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace valneza
         private void drawSelectBlock(double x, double y, Graphics g)
         {
             GSPoint p = new GSPoint(x, y);
-            this.mapView.Layout.Transformer.CoordinateToDevice(ref p); ;
+            this.mapView.Layout.Transformer.CoordinateToDevice(ref p);
             Theme t = new Theme();
             t.ThemeBrush = Brushes.Black;
             theGraphic.drawRectangle(g, t, p.iX - 3, p.iY - 3, p.iX + 3, p.iY + 3);
