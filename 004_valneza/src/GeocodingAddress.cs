@@ -136,16 +136,16 @@ namespace valneza
             int right_hnstruct = 0;
 
             if (LeftStreetNumberFromField.Length > 0)
-                lnf = Convert.ToDouble(table.getDoubleValue(LeftStreetNumberFromField));
+                lnf = table.getDoubleValue(LeftStreetNumberFromField);
 
             if (LeftStreetNumberToField.Length > 0)
-                lnt = Convert.ToDouble(table.getDoubleValue(LeftStreetNumberToField));
+                lnt = table.getDoubleValue(LeftStreetNumberToField);
 
             if (RightStreetNumberFromField.Length > 0)
-                rnf = Convert.ToDouble(table.getDoubleValue(RightStreetNumberFromField));
+                rnf = table.getDoubleValue(RightStreetNumberFromField);
 
             if (RightStreetNumberToField.Length > 0)
-                rnt = Convert.ToDouble(table.getDoubleValue(RightStreetNumberToField));
+                rnt = table.getDoubleValue(RightStreetNumberToField);
 
             if (LeftHouseNumberStructureField.Length > 0)
             {
@@ -241,16 +241,16 @@ namespace valneza
             try
             {
                 if (LeftStreetNumberFromField.Length > 0)
-                    lnf = Convert.ToDouble(table.getDoubleValue(LeftStreetNumberFromField));
+                    lnf = table.getDoubleValue(LeftStreetNumberFromField);
 
                 if (LeftStreetNumberToField.Length > 0)
-                    lnt = Convert.ToDouble(table.getDoubleValue(LeftStreetNumberToField));
+                    lnt = table.getDoubleValue(LeftStreetNumberToField);
 
                 if (RightStreetNumberFromField.Length > 0)
-                    rnf = Convert.ToDouble(table.getDoubleValue(RightStreetNumberFromField));
+                    rnf = table.getDoubleValue(RightStreetNumberFromField);
 
                 if (RightStreetNumberToField.Length > 0)
-                    rnt = Convert.ToDouble(table.getDoubleValue(RightStreetNumberToField));
+                    rnt = table.getDoubleValue(RightStreetNumberToField);
 
                 if (LeftHouseNumberStructureField.Length > 0)
                 {
