@@ -245,17 +245,17 @@ namespace valneza
                 }
             }
         }
-        private void drawSliceLabel(Graphics g,float a1,float a2,int i,double scale)
+        private void drawSliceLabel(Graphics g,float startAngle,float sweepAngle,int i,double scale)
         {
             int x,y;
             // Mid-angle of the slice in radians; the label sits two thirds of the radius out along
             // it. Width alone sets the radius, so labels assume a square chart rectangle.
-            double r1=Math.PI*(a1+a2/2)/180;
+            double midAngle=Math.PI*(startAngle+sweepAngle/2)/180;
             double w2=this.chartRectangle.Width/2;
             // Sine is subtracted because screen y grows downward while the slice angles run
             // counter-clockwise.
-            y=chartRectangle.Y+(int)w2-(int)(w2*2/3*Math.Sin(r1));
-            x=chartRectangle.X+(int)w2+(int)(w2*2/3*Math.Cos(r1));
+            y=chartRectangle.Y+(int)w2-(int)(w2*2/3*Math.Sin(midAngle));
+            x=chartRectangle.X+(int)w2+(int)(w2*2/3*Math.Cos(midAngle));
             x+=5;
             System.Text.StringBuilder strb=new System.Text.StringBuilder();
             if(isMapInstance)
