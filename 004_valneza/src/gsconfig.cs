@@ -125,8 +125,7 @@ namespace valneza
         // Already extracted. Use this one
       }
       else {
-        Assembly a = Assembly.GetExecutingAssembly();
-        Stream s = a.GetManifestResourceStream("RENRILIOLib.template.mdb");
+        Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream("RENRILIOLib.template.mdb");
         byte[] b = new byte[s.Length];
         s.Read(b, 0, (int)s.Length);
 						
