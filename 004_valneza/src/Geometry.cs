@@ -678,7 +678,6 @@ namespace valneza
             double x1 = p.X;
             double y1 = p.Y;
             double x2, y2;
-            int ctr = 0;
             int crossings = 0;
             coordCount = coordList.Length / dimCount;
             for (int i = 1; i <= coordCount; i++)
@@ -735,7 +734,6 @@ namespace valneza
                     // but not including, its right end, so a shared vertex counts once.
                     if ((x1 <= x && x < x2) || (x2 <= x && x < x1))
                     {
-                        ctr++;
                         if (_y >= y)
                             crossings++;
                     }
@@ -984,9 +982,9 @@ namespace valneza
             int index = -1;
             for (int i = 0; i < CoordinateCount - 1; i++)
             {
-                double pp1 = 0;
-                double pp2 = 0;
-                double d = CoGo.perpendicularDistance(X(i), Y(i), X(i + 1), Y(i + 1), p.X, p.Y, ref pp1, ref pp2);
+                double xpp = 0;
+                double ypp = 0;
+                double d = CoGo.perpendicularDistance(X(i), Y(i), X(i + 1), Y(i + 1), p.X, p.Y, ref xpp, ref ypp);
                 if (d < mind)
                 {
                     mind = d;
