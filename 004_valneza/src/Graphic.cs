@@ -74,7 +74,7 @@ namespace valneza
 					return false;
                 }
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				return false;
 			}
@@ -123,29 +123,14 @@ namespace valneza
 				g.DrawLine(theme.ThemePen, x1, y1, x2, y2);
 				if (theme.IsFilledLine == true)
 				{
-					Pen pLine = new Pen(theme.LineFillBrush, theme.LineFillWidth);
-					g.DrawLine(pLine, x1, y1, x2, y2);
+					Pen pFill = new Pen(theme.LineFillBrush, theme.LineFillWidth);
+					g.DrawLine(pFill, x1, y1, x2, y2);
 				}
 		}
 		public void drawEllipse(Graphics g, Theme theme, int x1, int y1, int x2, int y2)
 		{
-			int lx=x1;
-			int rx=x2;
-			int ly=y1;
-			int ry=y2;
-			if (x1 > x2)
-			{
-				lx = x2;
-				rx = x1;
-			}
-			if (y1 > y2)
-			{
-				ly = y2;
-				ry = y1;
-			}
 			// The ellipse is a circle centred on (x1, y1) whose radius is the distance to (x2,
-			// y2). For (0,0) to (3,4) the radius is 5 and the bounding box is (-5,-5,10,10). The
-			// sorted lx/rx/ly/ry values are not used.
+			// y2). For (0,0) to (3,4) the radius is 5 and the bounding box is (-5,-5,10,10).
 			int radius = (int)CoGo.calcJoin(x1, y1, x2, y2);
 			Rectangle r = new Rectangle(x1 - radius, y1 - radius, radius * 2, radius * 2);
 			g.DrawEllipse(theme.ThemePen, r);
@@ -255,7 +240,6 @@ namespace valneza
 		/// </summary>
 		public Rectangle getTextRect(Theme ttext, string text, double scale, double angle)
 		{
-			int guess = text.Length;
 			StringAlignment save = ttext.StringFormat.Alignment;
 			rectGraphics.FillRectangle(Brushes.Yellow, 0, 0, 500, 30);
 			// Measuring always uses Near alignment so the text starts at x = 0. The caller's
