@@ -753,9 +753,6 @@ namespace valneza
 
         private void addUnsettled(int n)
         {
-            GSPoint p = new GSPoint();
-            p.X = Nodes(n).X;
-            p.Y = Nodes(n).Y;
             unSettled[unsettledCounter++] = new NetworkSettled(n);
         }
 
@@ -904,7 +901,7 @@ namespace valneza
 
             FileStream shpStream = new FileStream(shp, FileMode.Create);
             FileStream shxStream = new FileStream(shx, FileMode.Create);
-            routeShp.Create(shp, 3, shpStream, shxStream);
+            routeShp.Create(shp, (int)Geometry.eGeometryTypes.gtLine, shpStream, shxStream);
 
             String dbf = shp.Substring(0, shp.Length - 3) + "dbf";
             routeDbf.Create("N", dbf);
