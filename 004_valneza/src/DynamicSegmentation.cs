@@ -18,7 +18,6 @@ namespace valneza
 		private ODBCAttrTable sourceDBF = new ODBCAttrTable();
 		private DataTable segmentTable = null;
 		private OdbcDataAdapter odbcAdapter = null;
-		private OdbcCommand odbcCommand = null;
 		private DataSet dataSet = null;
 
 		private int curRow = 0;
