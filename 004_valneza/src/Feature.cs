@@ -202,10 +202,10 @@ namespace valneza
             GSPoint retPt = new GSPoint();
             for (int loop = 0; loop < geomList.Count; loop++)
             {
-                double templen = this.Geometries.Items(loop).calcLength();
-                if (templen > longestlen)
+                double length = this.Geometries.Items(loop).calcLength();
+                if (length > longestlen)
                 {
-                    longestlen = templen;
+                    longestlen = length;
                     retPt = this.Geometries.Items(loop).getLineCentre(ref angle);
                 }
             }
