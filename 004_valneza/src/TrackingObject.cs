@@ -170,14 +170,14 @@ namespace valneza
                         // symbol's Y plus 60.
                         int y = c.iY + (i + 1) * 20;
 
-                        Theme t = new Theme();
-                        t.TextFont = new Font("Arial", 10);
-                        t.ThemeBrush = Brushes.Black;
-                        t.StringFormat.Alignment = StringAlignment.Center;
+                        Theme textTheme = new Theme();
+                        textTheme.TextFont = new Font("Arial", 10);
+                        textTheme.ThemeBrush = Brushes.Black;
+                        textTheme.StringFormat.Alignment = StringAlignment.Center;
 
-                        Theme t2 = new Theme();
-                        t2.ThemeBrush = Brushes.Yellow;
-                        t2.ThemePen = Pens.Yellow;
+                        Theme textBoxTheme = new Theme();
+                        textBoxTheme.ThemeBrush = Brushes.Yellow;
+                        textBoxTheme.ThemePen = Pens.Yellow;
 
                         StringBuilder sb = new StringBuilder();
                         // The "Label: " prefix is only added when a label exists. Otherwise just
@@ -190,7 +190,7 @@ namespace valneza
                         sb.Append(this.DataFields(i).FieldValue);
 
                         // draw the text
-                        graph.drawText(g, t, t2, x, y, sb.ToString(), 100, 0);
+                        graph.drawText(g, textTheme, textBoxTheme, x, y, sb.ToString(), 100, 0);
                     }
                 }
 
