@@ -240,6 +240,7 @@ namespace valneza
 		/// </summary>
 		public Rectangle getTextRect(Theme ttext, string text, double scale, double angle)
 		{
+			int guess = text.Length;
 			StringAlignment save = ttext.StringFormat.Alignment;
 			rectGraphics.FillRectangle(Brushes.Yellow, 0, 0, 500, 30);
 			// Measuring always uses Near alignment so the text starts at x = 0. The caller's
