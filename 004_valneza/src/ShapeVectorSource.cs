@@ -410,23 +410,20 @@ namespace valneza
 					geometry = new Geometry(2, 1);
 					geometry.geometryType = (Geometry.eGeometryTypes)shapeHeader.shapeType;
 
-					int [] shapetype = new int[1]{0};
-					shapetype[0] = shpReader.ReadInt32();
-					double [] x = new double[1]{0};
-					x[0] = shpReader.ReadDouble();
-					double [] y = new double[1]{0};
-					y[0] = shpReader.ReadDouble();
+					int shapetype = shpReader.ReadInt32();
+					double x = shpReader.ReadDouble();
+					double y = shpReader.ReadDouble();
 					
-					geometry.AddCoordinate(x[0], y[0]);
+					geometry.AddCoordinate(x, y);
 
 					// Add the part to the feature
 					feature.Geometries.Add(geometry);
 
 					// Now setup the feature's bounding box
-					feature.BoundingBox.X1 = x[0];
-					feature.BoundingBox.Y1 = y[0];
-					feature.BoundingBox.X2 = x[0];
-					feature.BoundingBox.Y2 = y[0];
+					feature.BoundingBox.X1 = x;
+					feature.BoundingBox.Y1 = y;
+					feature.BoundingBox.X2 = x;
+					feature.BoundingBox.Y2 = y;
 				}
 				else
 				{
