@@ -116,15 +116,13 @@ namespace valneza
 				int len = 0;
 				bw.Write(len);
 				len = (int)shpReader.BaseStream.Length;
-				byte[] bbuf = new byte[len];
 				shpReader.BaseStream.Seek(0, SeekOrigin.Begin);
 				bw.Write(len);
-				bbuf = shpReader.ReadBytes(len);
+				byte[] bbuf = shpReader.ReadBytes(len);
 				bw.Write(bbuf, 0, len);
 				fs.Flush();
 				len = (int)shxReader.BaseStream.Length;
 				bw.Write(len);
-				bbuf = new byte[len];
 				shxReader.BaseStream.Seek(0, SeekOrigin.Begin);
 				bbuf = shxReader.ReadBytes(len);
 				bw.Write(bbuf, 0, len);

@@ -22,8 +22,7 @@ namespace valneza
 		{
 			try
 			{
-				byte[] bbuf = new byte[4];
-				bbuf = br.ReadBytes(4);
+				byte[] bbuf = br.ReadBytes(4);
 				Offset = bigToLittle(bbuf);
 				bbuf = br.ReadBytes(4);
 				contentLength = bigToLittle(bbuf);
@@ -39,8 +38,7 @@ namespace valneza
 		{
 			try
 			{
-				byte[] bbuf = new byte[4];
-				bbuf = littleToBig(Offset);
+				byte[] bbuf = littleToBig(Offset);
 				bw.Write(bbuf, 0, 4);
 				bbuf = littleToBig(contentLength);
 				bw.Write(bbuf, 0, 4);

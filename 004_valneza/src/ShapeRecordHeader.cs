@@ -19,8 +19,7 @@ namespace valneza
 		{
 			try
 			{
-				byte[] b = new byte[4];
-				b = br.ReadBytes(4);
+				byte[] b = br.ReadBytes(4);
 				recordNo = bigToLittle(b);
 				b = br.ReadBytes(4);
 				contentLength = bigToLittle(b);
@@ -36,8 +35,7 @@ namespace valneza
 		{
 			try
 			{
-				byte[] b = new byte[4];
-				b = this.littleToBig(recordNo);
+				byte[] b = this.littleToBig(recordNo);
 				bw.Write(b,0,4);
 				b = littleToBig(contentLength);
 				bw.Write(b,0,4);
