@@ -149,7 +149,7 @@ namespace valneza
 		{
 			this.Reopen();
 			int fid = -1;
-			GSRectangle box = spatialIndex.calcBlockRect(spatialIndex.calcTile(x, y)); ;
+			GSRectangle box = spatialIndex.calcBlockRect(spatialIndex.calcTile(x, y));
 			this.setupView(box);
 			// This start value is large enough that the first measured distance always replaces
 			// it.

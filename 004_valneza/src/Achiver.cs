@@ -34,8 +34,7 @@ namespace valneza
                 int n = 0;
                 while (n < readStream.Length)
                 {
-                    byte b = binReader.ReadByte();
-                    binWriter.Write(b);
+                    binWriter.Write(binReader.ReadByte());
                     n++;
                 }
                 writeStream.Flush();
