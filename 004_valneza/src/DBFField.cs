@@ -95,13 +95,10 @@ namespace valneza
                 for (int j = 0; j < 4; j++)
                     bw.Write(ff);
 
-                ff = fieldLength;
-                bw.Write(ff);
-                ff = decimalCount;
+                bw.Write(fieldLength);
                 bw.Write(decimalCount);
                 for (i = 0; i < 14; i++)
                 {
-                    ff = 0;
                     bw.Write(ff);
                 }
                 return true;
