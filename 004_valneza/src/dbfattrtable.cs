@@ -13,7 +13,6 @@ namespace valneza
 		private BinaryReader dbfReader;
 		private BinaryWriter dbfWriter;
 		private System.IO.FileStream dbfStream;
-		private System.Collections.ArrayList newFields;
 		private DBFIndexFile dbfIndex;
 
 		public DBFAttrTable()
@@ -317,14 +316,14 @@ namespace valneza
 					s=s.Substring(0,dbfHeader.Fields(i).fieldLength);
 				}
 				// we need to pad the string with spaces.
-				StringBuilder temp=new StringBuilder();
-				temp.Append(s);
+				StringBuilder padded=new StringBuilder();
+				padded.Append(s);
 				for(int p=0;p<(dbfHeader.Fields(i).fieldLength)-s.Length;p++)
 				{
 					// pad out with spaces 
-					temp.Append(" ");
+					padded.Append(" ");
 				}
-				s=temp.ToString();
+				s=padded.ToString();
 			}
 
 			byte[] b=System.Text.Encoding.ASCII.GetBytes(s);
