@@ -12,7 +12,7 @@ namespace valneza
 		public int[] unused = new int[5]; 
 		public byte[] fileLength = new byte[4];  
 		public int versionNo = 1000; 
-		public int shapeType =5; 
+		public int shapeType =(int)Geometry.eGeometryTypes.gtPolygon; 
 		public double x1 = 9e99;    
 		public double y1 = 9e99;
 		public double x2 = -9e99;   
@@ -70,10 +70,10 @@ namespace valneza
 				// Types 13 and 23 are read as 3, and 15 and 25 as 5, so later code sees only those
 				// two base types.
 				if(shapeType == 23 || shapeType == 13){
-					shapeType = 3;
+					shapeType = (int)Geometry.eGeometryTypes.gtLine;
 				}
 				else if(shapeType == 25 || shapeType == 15){
-					shapeType = 5;
+					shapeType = (int)Geometry.eGeometryTypes.gtPolygon;
 				}
 				x1 = br.ReadDouble();
 				y1 = br.ReadDouble();
